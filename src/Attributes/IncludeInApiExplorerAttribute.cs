@@ -1,0 +1,8 @@
+using System;
+
+namespace VetWebApi.Attributes {
+    [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class |
+                    AttributeTargets.Method)]
+    class IncludeInApiExplorerAttribute : Attribute {
+    }
+}

@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Net.Http;
+using System.Web;
+using System.Web.Http;
+using VetWebApi.Attributes;
+using VetWebApi.Models;
+using VetWebApi.Repository;
+using VetWebApi.UserBased;
+
+namespace VetWebApi.Controllers
+{
+    public class BaseController : ApiController
+    {
+        protected UserConnectionData sessionClassNew;
+
+        public string Validate(string uid)
+        {
+            string exc = "";
+            try
+            {
+                if (SessionClass.Current == null || SessionClass.Current.UserId == null)
+                {
+                    if (!String.IsNullOrEmpty(uid))
+                    {
+                        string exce = "";
+                        DataTable d = Token.getDataFromToken(uid, out exce);
+                        var newToken = Token.setAndGetToken(Crypto.Decrypt(Convert.ToString(d.Rows[0]["acPasword"])), d.Rows[0]["acDBName"].ToString(), d.Rows[0]["acUserId"].ToString(), d.Rows[0]["anHostId"].ToString(), d.Rows[0]["anDatabaseId"].ToString(), out exce);
+                        exc = newToken;
+                        Log.InsertLog("newToken:" + (String.IsNullOrEmpty(newToken) ? "" : "[hidden]") + "; exc=" + exce);
+                    }
+                }
+                else
+                {
+                    exc = uid;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.ToString());
+            }
+            return exc;
+        }
+
+        public void CreateResults(dynamic list, System.Type typ, ref ReturnClass rc, int? page = null, int? results = null,string timeToSync = null)
+        {
+            var returnClass = rc;
+            returnClass.totalResults = list.Count;
+            rc.syncDateTime = timeToSync; 
+            if (page != null && results != null)
+            {
+               
+                var d = (int)page - 1;
+                
+                int e = (int)results;
+                returnClass.results = list.Skip(d * e).Take(e);
+                rc.resultsPage = ((IEnumerable<Herd>)rc.results).Count();
+                rc.page = Convert.ToInt32(page);
+                rc.nextPage = rc.page;
+                if ((list.Skip((d + 1) * e).Take(e).Count() > 0))
+                {
+                    rc.nextPage = rc.page+1;
+                }
+            }
+            else
+            {
+                var returnClass2 = rc;
+                returnClass2.resultsPage = list.Count;
+                rc.results = list;
+            }
+        }
+        public void CreateResult(dynamic result, System.Type typ, ref ReturnClass rc,string timeToSync = null )
+        {
+            rc.resultsPage = 1;
+            rc.results = result;
+            rc.syncDateTime = timeToSync;
+        }
+
+        protected UserConnectionData GetUserConnectionDataAndToken()
+        {
+            UserConnectionData sc = new UserConnectionData();
+            if (this.ActionContext.ActionArguments.ContainsKey("SessionClass"))
+            {
+                sc = (UserConnectionData)(this.ActionContext.ActionArguments["SessionClass"]);
+
+                return sc;
+
+
+            }
+            return sc;
+        }
+
+        protected NotFoundWithObjectActionResult NotFound(string message)
+        {
+            return new NotFoundWithObjectActionResult(message, this.Request);
+        }
+
+        protected string GetSqlConnectionStringFromUser()
+        {
+
+            MyPrincipal principal = System.Threading.Thread.CurrentPrincipal as MyPrincipal;
+            if (principal != null)
+            {
+                return principal.UserDetails.SQLConectionString;
+            }
+            return String.Empty;
+        }
+
+
+    }
+}

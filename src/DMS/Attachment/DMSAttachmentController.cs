@@ -1,0 +1,64 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Web.Http;
+using System.Web.Http.Description;
+using VetWebApi.Attributes;
+using VetWebApi.Controllers;
+using VetWebApi.Models;
+using VetWebApi.Models.DMS.Attachment;
+using VetWebApi.Models.DMS.WFAuth;
+using VetWebApi.Repository.DMS.Attachment;
+
+namespace VetWebApi.DMS.Attachment
+{
+    public class DMSAttachmentController : BaseController
+    {
+        [HttpPost]
+        [ResponseType(typeof(Certificate))]
+        [IncludeInApiExplorer]
+        [Route("api/dms/attachment")]
+        public async Task<IHttpActionResult> CreateAttachment([FromBody] CreateAttachmentRequest car)
+        {
+            var rc = new ReturnClass();
+            try
+            {
+                var auth = new WFApiData()
+                {
+                    Domain = "PA_VET_DEMO1",
+                    Username = "demo_user",
+                    PlainPassword = "<password>"
+                };
+                auth.Password = auth.PlainPassword;
+                auth.isPawWeb = false;
+
+                if (!Request.Content.IsMimeMultipartContent())
+                {
+                    throw new HttpResponseException(HttpStatusCode.UnsupportedMediaType);
+                }
+                var provider = new MultipartMemoryStreamProvider();
+                await Request.Content.ReadAsMultipartAsync(provider);
+
+                foreach (var content in provider.Contents)
+                {
+                    var fileName = content.Headers.ContentDisposition.FileName.Trim(new char[] { '"' }); // name of the file
+                    var fileBytes = await content.ReadAsByteArrayAsync(); // bytes of the file
+
+                    var repository = new DMSAttachmentRepository(this.GetSqlConnectionStringFromUser());
+                    CreateAttachmentResponse car1 = await repository.CreateNewAttachment(auth, car, fileBytes);
+                    this.CreateResult<CreateAttachmentResponse>(car1, car1.GetType(), ref rc);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                rc.error = ex.Message;
+                rc.success = false;
+            }
+
+            return this.Ok(rc);
+        }
+
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Data.SqlClient;
+
+namespace VetWebApi.Repository
+{
+    public class Version : BaseRepository
+    {
+    }
+}
