@@ -30,8 +30,9 @@ namespace VetWebApi.Attributes
                 .ToDictionary(a => a.Key, a => a.Value);
             
             string version = metadata["version"];
-            actionExecutedContext.Response.Headers.Add("server_version", version);
-            actionExecutedContext.Response.Headers.Add("server_version_name", assembly.GetName().Version.ToString());
+            // No response yet when the action threw; the exception logger and handler take over.
+            actionExecutedContext.Response?.Headers.Add("server_version", version);
+            actionExecutedContext.Response?.Headers.Add("server_version_name", assembly.GetName().Version.ToString());
         }
         
     }

@@ -9,9 +9,7 @@ using VetWebApi.Attributes;
 using VetWebApi.Helpers;
 using VetWebApi.Models;
 using VetWebApi.Repository;
-using VetWebApi.Repository.Generic;
 using Elmah;
-using VetWebApi.Models.Codebook;
 using VetWebApi.Models.LoginModel;
 using System.Reflection;
 using VetWebApi;
@@ -39,7 +37,7 @@ namespace VetWebApi.BL
             testUser = new TestUserBL(username, password);
             if (testUser.IsTestUser() && !isPrivateServer) { FillListOfDatabasesFromTestUser(); } else { FillListOfDatabases(); }
             SetSelectedDatabase();
-            if(listOfDatabases == null || listOfDatabases.IsNullOrEmpty())
+            if(listOfDatabases == null || listOfDatabases.IEnumerableIsNullOrEmpty())
             {
                 this.isSuccess = false;
             }
@@ -220,7 +218,7 @@ namespace VetWebApi.BL
                     ssbPrivate.Password = changePass(password);
                     ssbPrivate.UserID = username;
                     ssbPrivate.ApplicationName = SQLAppName;
-                    if (selectedDatabase == null && !listOfDatabases.IsNullOrEmpty())
+                    if (selectedDatabase == null && !listOfDatabases.IEnumerableIsNullOrEmpty())
                     {
                         selectedDatabase = listOfDatabases.ElementAt(0);
                         ssbPrivate.InitialCatalog = selectedDatabase.name;
@@ -243,7 +241,7 @@ namespace VetWebApi.BL
                             ssb.ApplicationName = SQLAppName;
                             return ssb.ToString();
                         }
-                        else if (selectedDatabase == null && !listOfDatabases.IsNullOrEmpty())
+                        else if (selectedDatabase == null && !listOfDatabases.IEnumerableIsNullOrEmpty())
                         {
                             selectedDatabase = listOfDatabases.ElementAt(0);
                             ssb.InitialCatalog = selectedDatabase.name;

@@ -57,7 +57,7 @@ namespace VetWebApi.Controllers
                 
                 int e = (int)results;
                 returnClass.results = list.Skip(d * e).Take(e);
-                rc.resultsPage = ((IEnumerable<Herd>)rc.results).Count();
+                rc.resultsPage = ((IEnumerable<Models.Herd>)rc.results).Count();
                 rc.page = Convert.ToInt32(page);
                 rc.nextPage = rc.page;
                 if ((list.Skip((d + 1) * e).Take(e).Count() > 0))

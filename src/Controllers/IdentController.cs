@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Description;
-using Common;
 using VetWebApi.Attributes;
 using VetWebApi.Models;
 using VetWebApi.Models.Bill;

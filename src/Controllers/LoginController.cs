@@ -12,7 +12,6 @@ using System.Web.Http;
 using VetWebApi.Repository;
 using Newtonsoft.Json;
 using VetWebApi.Attributes;
-using VetWebApi.Internal;
 using VetWebApi.Models;
 using VetWebApi.UserBased;
 using VetWebApi.BL;

@@ -9,7 +9,6 @@ using VetWebApi.Models;
 using VetWebApi.Models.PeopleAndSubject;
 using VetWebApi.Repository;
 using Newtonsoft.Json;
-using Common;
 using System.Web;
 
 namespace VetWebApi.Controllers

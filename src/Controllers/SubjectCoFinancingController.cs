@@ -1,4 +1,3 @@
-using Microsoft.AspNet.WebApi.Extensions.Compression.Server;
 using System.Web.Http;
 using System.Web.Http.Description;
 using VetWebApi.Attributes;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Description;
-using Common;
 using VetWebApi.Attributes;
 using VetWebApi.Models;
 using VetWebApi.Repository;

@@ -1,5 +1,4 @@
 using Dapper;
-using Swashbuckle.Swagger.Annotations;
 using VetWebApi.Attributes;
 using VetWebApi.Models;
 using VetWebApi.Repository;

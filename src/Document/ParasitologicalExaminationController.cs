@@ -26,7 +26,7 @@ namespace VetWebApi.Document
                 var repository = new ParasitologicalExaminationRepository(this.GetSqlConnectionStringFromUser());
                 syncTime.timeToSync = repository.getDBTimeString();
                 var paraexams = repository.GetAllParasitologicalExaminationOffline(syncTime);
-                this.CreateResults(paraexams, paraexams.GetType(), ref rc, syncTime: syncTime.timeToSync);
+                this.CreateResults(paraexams, paraexams.GetType(), ref rc, timeToSync: syncTime.timeToSync);
             }
             catch (Exception ex)
             {

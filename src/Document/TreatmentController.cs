@@ -220,7 +220,7 @@ namespace VetWebApi.Document
         /// POST is used for a read so that TreatmentHistoryData can travel in the body.
         /// </summary>
         [HttpPost]
-        [ResponseType(typeof(IEnumerable<TreatmentAnimal>))]
+        [ResponseType(typeof(IEnumerable<Models.Treatment.TreatmentAnimal>))]
         [IncludeInApiExplorer]
         [Route("api/treatment/history")]
         public async Task<IHttpActionResult> GetStateHistoryForAnimal([FromBody]TreatmentHistoryData historyData)
@@ -335,7 +335,7 @@ namespace VetWebApi.Document
         /// TreatmentHistoryData used for state history.
         /// </summary>
         [HttpPost]
-        [ResponseType(typeof(IEnumerable<Bill.MoveItem>))]
+        [ResponseType(typeof(IEnumerable<Models.Bill.MoveItem>))]
         [IncludeInApiExplorer]
         [Route("api/treatment/item/history")]
         public async Task<IHttpActionResult> GetItemHistoryForAnimal([FromBody]TreatmentHistoryData historyData)
@@ -363,7 +363,7 @@ namespace VetWebApi.Document
         /// GetAnimalsOnTreatment.
         /// </summary>
         [HttpPost]
-        [ResponseType(typeof(IEnumerable<TreatmentAnimal>))]
+        [ResponseType(typeof(IEnumerable<Models.Treatment.TreatmentAnimal>))]
         [IncludeInApiExplorer]
         [Route("api/treatment/history/animals")]
         public async Task<IHttpActionResult> GetAnimalsOnTreatment([FromBody]TreatmentHistoryData historyData)
@@ -693,7 +693,7 @@ namespace VetWebApi.Document
         }
 
         [HttpPost]
-        [ResponseType(typeof(List<TreatmentAnimal>))]
+        [ResponseType(typeof(List<Models.Treatment.New.TreatmentAnimal>))]
         [IncludeInApiExplorer]
         [Route("api/offline/treatment/animal")]
         public async Task<IHttpActionResult> GetOfflineTreatmenAnimal([FromBody]SyncTime syncTime)

@@ -2,6 +2,7 @@ using System;
 using System.Data.SqlClient;
 using System.Web;
 using Dapper;
+using System.ComponentModel.DataAnnotations;
 
 namespace VetWebApi.Models
 {

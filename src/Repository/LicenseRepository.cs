@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using VetWebApi.Models;
-using static VetWebApi.Models.LicenseModel;
+using VetWebApi.Models.LicenseModel;
 
 namespace VetWebApi.Repository
 {

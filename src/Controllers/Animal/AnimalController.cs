@@ -1,3 +1,4 @@
+using Description = System.Web.Http.Description;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

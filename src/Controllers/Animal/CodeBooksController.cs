@@ -9,7 +9,7 @@ using VetWebApi.Controllers;
 using VetWebApi.Helpers;
 using VetWebApi.Models;
 using VetWebApi.Models.Bill;
-using VetWebApi.Models.InvoiceCodeBooked;
+using static VetWebApi.Models.InvoiceCodeBooked;
 using VetWebApi.Repository;
 
 namespace VetWebApi.Controllers.Animal

@@ -1,6 +1,3 @@
-using Common.SubjectUtil;
-using Common.TextUtils;
-using Common.VetData.Models.Models;
 using System;
 using System.Data.SqlClient;
 using System.Net.Http;
@@ -8,15 +5,9 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Description;
 using VetWebApi.Attributes;
-using VetWebApi.Fonts.Interface;
-using VetWebApi.Fonts.Print.Base;
-using VetWebApi.Fonts.Print.Receipt;
-using VetWebApi.Fonts.Print.Receipt.Close;
 using VetWebApi.Models;
 using VetWebApi.Models.Bill;
-using VetWebApi.Models.Obligation;
 using VetWebApi.Models.Register;
-using VetWebApi.Models.Vat;
 
 namespace VetWebApi.Controllers.Invoice
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Description;
-using Elmah;
 using RtfPipe;
 using VetWebApi.Attributes;
 using VetWebApi.Models;

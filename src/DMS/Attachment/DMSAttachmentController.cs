@@ -47,7 +47,7 @@ namespace VetWebApi.DMS.Attachment
 
                     var repository = new DMSAttachmentRepository(this.GetSqlConnectionStringFromUser());
                     CreateAttachmentResponse car1 = await repository.CreateNewAttachment(auth, car, fileBytes);
-                    this.CreateResult<CreateAttachmentResponse>(car1, car1.GetType(), ref rc);
+                    this.CreateResult(car1, car1.GetType(), ref rc);
                 }
 
             }

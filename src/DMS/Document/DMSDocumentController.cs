@@ -36,11 +36,11 @@ namespace VetWebApi.DMS.Document
                 try
                 {
                     CreateDocumentResponse cdResponse = await repository.CreateNewDocument(authenticationData, cdr);
-                    this.CreateResult<CreateDocumentResponse>(cdResponse, cdResponse.GetType(), ref rc);
+                    this.CreateResult(cdResponse, cdResponse.GetType(), ref rc);
                 }
                 catch(Exception ex)
                 {
-                    this.CreateResult<Exception>(ex, ex.GetType(), ref rc);
+                    this.CreateResult(ex, ex.GetType(), ref rc);
                 }
             }
             catch (Exception ex)

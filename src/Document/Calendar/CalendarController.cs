@@ -1,4 +1,3 @@
-using Swashbuckle.Swagger.Annotations;
 using VetWebApi.Attributes;
 using VetWebApi.Repository;
 using VetWebApi.Models;

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using Common;
 
 namespace VetWebApi.Models.PeopleAndSubject
 {

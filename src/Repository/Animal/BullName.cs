@@ -4,7 +4,6 @@ using VetWebApi.Attributes;
 using VetWebApi.Models;
 using VetWebApi.Models.Animals;
 using Dapper;
-using Common;
 using System.Net.Http;
 using Newtonsoft.Json;
 

@@ -88,7 +88,7 @@ namespace VetWebApi.Repository.Animal
                                 inner join tVT_Animals A on C.acId=A.acId
                                 where C.adTimeChg BETWEEN @timeFromSync AND @timeToSync";
                 // With no start time, only animals with acStatus '1' are returned.
-                if (syncTime.timeFromSync.IsNullOrEmpty())
+                if (syncTime.timeFromSync.IEnumerableIsNullOrEmpty())
                 {
                     query = @"select C.acId, C.anCatWeight, C.acCatPassportNum, C.anQId from tVT_AnimalsCats C
                                 inner join tVT_Animals A on C.acId=A.acId

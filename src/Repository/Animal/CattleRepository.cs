@@ -6,7 +6,6 @@ using VetWebApi.Attributes;
 using VetWebApi.Models;
 using VetWebApi.Models.Animals;
 using Dapper;
-using Common;
 
 
 namespace VetWebApi.Repository.Animal
@@ -84,7 +83,7 @@ namespace VetWebApi.Repository.Animal
 
                 // With no start time, only cattle whose animal has acStatus '1' are returned; with
                 // a start time, every change in the window is returned without the join.
-                if (syncTime.timeFromSync.IsNullOrEmpty())
+                if (syncTime.timeFromSync.IEnumerableIsNullOrEmpty())
                 {
                     getQuery = @"select D.* from tVT_AnimalsCattle D
                                     inner join  tVT_Animals A on D.acId=A.acId

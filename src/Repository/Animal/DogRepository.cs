@@ -192,7 +192,7 @@ namespace VetWebApi.Repository.Animal
                                     where D.adTimeChg BETWEEN @timeFromSync AND @timeToSync";
                 // With no start time, only animals whose acStatus is 1 are returned; with a start
                 // time, rows of every status come back.
-                if (syncTime.timeFromSync.IsNullOrEmpty())
+                if (syncTime.timeFromSync.IEnumerableIsNullOrEmpty())
                 {
                     query = @"select D.* from tVT_AnimalsDogs D
                                     inner join tVT_Animals A on D.acId=A.acId

@@ -121,7 +121,7 @@ namespace VetWebApi.Repository.Animal
                                  where H.adTimeChg BETWEEN @timeFromSync AND @timeToSync";
 
                 // With no start time, only animals with acStatus 1 are returned.
-                if (syncTime.timeFromSync.IsNullOrEmpty())
+                if (syncTime.timeFromSync.IEnumerableIsNullOrEmpty())
                 {
                     getQuery = @"select H.* from tVT_AnimalsHoofed H
                                  inner join  tVT_Animals A on H.acId=A.acId

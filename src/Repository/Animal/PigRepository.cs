@@ -6,7 +6,6 @@ using VetWebApi.Attributes;
 using VetWebApi.Models;
 using VetWebApi.Models.Animals;
 using Dapper;
-using Common;
 
 namespace VetWebApi.Repository.Animal
 {
@@ -88,7 +87,7 @@ namespace VetWebApi.Repository.Animal
                                     where  D.adTimeChg BETWEEN @timeFromSync AND @timeToSync";
 
                 // A missing start time filters to animals with acStatus '1'.
-                if (syncTime.timeFromSync.IsNullOrEmpty())
+                if (syncTime.timeFromSync.IEnumerableIsNullOrEmpty())
                 {
                     getQuery = @"select D.* from tVT_AnimalsPigs D
                                     inner join  tVT_Animals A on D.acId=A.acId

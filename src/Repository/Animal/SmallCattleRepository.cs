@@ -6,7 +6,6 @@ using VetWebApi.Attributes;
 using VetWebApi.Models;
 using VetWebApi.Models.Animals;
 using Dapper;
-using Common;
 
 namespace VetWebApi.Repository.Animal
 {
@@ -87,7 +86,7 @@ namespace VetWebApi.Repository.Animal
                                     inner join  tVT_Animals A on D.acId=A.acId
                                     where  D.adTimeChg BETWEEN @timeFromSync AND @timeToSync";
 
-                if (syncTime.timeFromSync.IsNullOrEmpty())
+                if (syncTime.timeFromSync.IEnumerableIsNullOrEmpty())
                 {
                     getQuery = @"select D.* from tVT_AnimalsSmallCattle D
                                     inner join  tVT_Animals A on D.acId=A.acId

@@ -1,8 +1,6 @@
 using Dapper;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using VetWebApi.Models.Invoice;
-using VetWebApi.Models.Support;
 using VetWebApi.Models.GDPR;
 
 

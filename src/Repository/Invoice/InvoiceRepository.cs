@@ -1,3 +1,4 @@
+using Dapper;
 namespace VetWebApi.Repository.Invoice
 {
     using System;
@@ -9,10 +10,8 @@ namespace VetWebApi.Repository.Invoice
     using VetWebApi.Models.Bill;
     using VetWebApi.Repository;
     using Dapper;
-    using VetWebApi.Models.Works;
     using VetWebApi.Models.Treatment.New;
     using VetWebApi.Models.Treatment;
-    using VetWebApi.Controllers.Logins;
     using VetWebApi.Models.PeopleAndSubject;
     using VetWebApi.Models.Bill.New;
     using VetWebApi.Models;
@@ -285,12 +284,12 @@ namespace VetWebApi.Repository.Invoice
                                 // The treatment header comes from FirstOrDefault and is null when
                                 // the treatment row is missing. In that case the animals are still
                                 // read.
-                                consolData.treatmentHeadRoom = conn.Query<TreatmentHead>(treatmentHeadRoomQuery, new { acKey = key }).FirstOrDefault();
-                                IEnumerable<TreatmentAnimal> animals = conn.Query<TreatmentAnimal>(treatmentAnimalQuery, new { acKey = key });
+                                consolData.treatmentHeadRoom = conn.Query<Models.Treatment.New.TreatmentHead>(treatmentHeadRoomQuery, new { acKey = key }).FirstOrDefault();
+                                IEnumerable<Models.Treatment.New.TreatmentAnimal> animals = conn.Query<Models.Treatment.New.TreatmentAnimal>(treatmentAnimalQuery, new { acKey = key });
 
                                 consolData.animals = new List<TreatmentAnimalWrapper>();
 
-                                foreach (TreatmentAnimal single_animal in animals)
+                                foreach (Models.Treatment.New.TreatmentAnimal single_animal in animals)
                                 {
                                     TreatmentAnimalWrapper singleAnimalWrapper = new TreatmentAnimalWrapper();
                                     singleAnimalWrapper.treatmentAnimalRoom = single_animal;
@@ -373,13 +372,13 @@ namespace VetWebApi.Repository.Invoice
                         // This uses acTreatment from the invoice row, so with consolidated
                         // treatments it loads only the treatment that the invoice row happened to
                         // carry.
-                        treatmentData.treatmentHeadRoom = conn.Query<TreatmentHead>(treatmentHeadQuery, new { acKey = moveWrapper.move.acTreatment }).FirstOrDefault();
-                        IEnumerable<TreatmentAnimal> treatmentAnimals = conn.Query<TreatmentAnimal>(treatmentAnimalQuery2, new { acKey = moveWrapper.move.acTreatment });
+                        treatmentData.treatmentHeadRoom = conn.Query<Models.Treatment.New.TreatmentHead>(treatmentHeadQuery, new { acKey = moveWrapper.move.acTreatment }).FirstOrDefault();
+                        IEnumerable<Models.Treatment.New.TreatmentAnimal> treatmentAnimals = conn.Query<Models.Treatment.New.TreatmentAnimal>(treatmentAnimalQuery2, new { acKey = moveWrapper.move.acTreatment });
 
                         treatmentData.animals = new List<TreatmentAnimalWrapper>();
 
 
-                        foreach (TreatmentAnimal single_animal in treatmentAnimals)
+                        foreach (Models.Treatment.New.TreatmentAnimal single_animal in treatmentAnimals)
                         {
                             TreatmentAnimalWrapper singleAnimalWrapper = new TreatmentAnimalWrapper();
                             singleAnimalWrapper.treatmentAnimalRoom = single_animal;
