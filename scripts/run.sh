@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
-# VetWebApi: install what is missing, build, and start the site (fastcgi-mono-server4 behind nginx on
-# 127.0.0.1:8080) on a fresh run folder.
+# VetWebApi: install what is missing, build, and start the SQL Server stand-in (127.0.0.1:1433) and
+# the site (fastcgi-mono-server4 behind nginx on 127.0.0.1:8080) on a fresh run folder, with the
+# vet's login and ERP database made from the settings below (see README).
 #   scripts/run.sh start   keep it running for a person until Ctrl-C
 #   scripts/run.sh test    run the tests against it, then stop everything
 set -euo pipefail
@@ -9,6 +10,9 @@ MODE=${1:-start}
 RUN=${RUN_DIR:-$ROOT/.run}
 SITE_PORT=8080
 FCGI_PORT=9000
+SQL_PORT=1433   # as in src/Web.config
+export VET_USER=${VET_USER:-vet} VET_PASSWORD=${VET_PASSWORD:-vet} VET_DATABASE=${VET_DATABASE:-VetErp}
+export SQL_SA_PASSWORD=${SQL_SA_PASSWORD:-stand-in-sa}
 export MONO_IOMAP=all MONO_REGISTRY_PATH="$RUN/registry" MONO_TRACE_LISTENER=Console.Error
 
 log() { echo "[run.sh] $*" >&2; }
@@ -24,6 +28,35 @@ install_missing() {
 build() {
     log "building"
     dotnet build "$ROOT/src/VetWebApi.csproj" -nologo -v q
+    dotnet build "$ROOT/stubs/SqlServer/SqlServer.csproj" -nologo -v q -o "$ROOT/stubs/SqlServer/bin/run"
+}
+
+STAND_IN="$ROOT/stubs/SqlServer/bin/run/SqlServer.dll"
+sql() { dotnet "$STAND_IN" "$1" --data "$RUN/data" "${@:2}"; }
+
+# The SQL password the site sends for an app password (src/Helpers/SecurityUtil.cs).
+sql_password() {
+    APP_PASSWORD="$1" csharp -r:"$ROOT/src/bin/VetWebApi.dll" \
+        -e 'print(new VetWebApi.Helpers.SecurityUtil().EncryptSQLPassword("Data" + System.Environment.GetEnvironmentVariable("APP_PASSWORD") + "Lab"));'
+}
+
+# One ERP database the vet's login may open, with the tables from stubs/SqlServer/Schema/erp.sql.
+erp_database() {
+    sql database "$1" && sql sql "$1" "$ROOT/stubs/SqlServer/Schema/erp.sql" && sql grant "$VET_USER" "$1"
+}
+
+start_sql() {
+    sql login sa "$SQL_SA_PASSWORD" --sysadmin
+    sql login hermes hermes
+    sql login "$VET_USER" "$(sql_password "$VET_PASSWORD")"
+    sql database Hermes && sql sql Hermes "$ROOT/stubs/SqlServer/Schema/hermes.sql" && sql grant hermes Hermes
+    erp_database "$VET_DATABASE"
+    dotnet "$STAND_IN" serve --data "$RUN/data" --port $SQL_PORT >"$RUN/sql.log" 2>&1 &
+    PIDS+=($!)
+    for _ in $(seq 60); do grep -q "listening" "$RUN/sql.log" && break; sleep 0.5; done
+    grep -q "listening" "$RUN/sql.log" || { log "the SQL Server stand-in did not start"; cat "$RUN/sql.log"; return 1; }
+    csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\VetWebApi\", \"DataSource\", \"127.0.0.1,$SQL_PORT\");"
+    log "SQL Server stand-in on 127.0.0.1:$SQL_PORT (data: $RUN/data)"
 }
 
 PIDS=()
@@ -76,8 +109,10 @@ run_tests() {
     dotnet build "$ROOT/tests/VetWebApi.Tests.csproj" -nologo -v q
     local runner
     runner=$(ls "$HOME"/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+    erp_database "${VET_DATABASE}2"
     set +e
-    VET_SITE="http://127.0.0.1:$SITE_PORT/" SITE_LOG="$RUN/site.log" \
+    VET_SITE="http://127.0.0.1:$SITE_PORT/" SITE_LOG="$RUN/site.log" VET_DATABASE2="${VET_DATABASE}2" \
+        SQL_SA="Data Source=127.0.0.1,$SQL_PORT;User ID=sa;Password=$SQL_SA_PASSWORD;Pooling=false" \
         mono "$runner" "$ROOT/tests/bin/VetWebApi.Tests.dll" -noappdomain -xml "$RUN/tests.xml" | tee "$RUN/tests.out"
     local rc=${PIPESTATUS[0]}
     set -e
@@ -93,9 +128,14 @@ rm -rf "$RUN"; mkdir -p "$RUN"
 install_missing
 build
 trap stop_all EXIT
+start_sql
 start_site
 case "$MODE" in
     test) run_tests ;;
-    start) log "running; Ctrl-C stops"; wait ;;
+    start) sql sql "$VET_DATABASE" "$ROOT/stubs/SqlServer/Schema/sample.sql"
+           printf "INSERT INTO _Host_Databases (ID, acDatabase, anHostServerID) VALUES (1, '%s', 1);\nINSERT INTO _Host_Db_Users (acUserId, DatabaseId, acFF, acFV, acFH, acFM, acFO) VALUES ('%s', 1, 'F', 'T', 'F', 'F', 'F');\n" \
+               "$VET_DATABASE" "$VET_USER" >"$RUN/hermes-sample.sql"
+           sql sql Hermes "$RUN/hermes-sample.sql"
+           log "running; try: curl -u $VET_USER:$VET_PASSWORD http://127.0.0.1:$SITE_PORT/api/database; Ctrl-C stops"; wait ;;
     *) echo "usage: $0 start|test" >&2; exit 2 ;;
 esac
