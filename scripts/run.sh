@@ -18,11 +18,11 @@ export MONO_IOMAP=all MONO_REGISTRY_PATH="$RUN/registry" MONO_TRACE_LISTENER=Con
 log() { echo "[run.sh] $*" >&2; }
 
 install_missing() {
-    if command -v mono >/dev/null && command -v fastcgi-mono-server4 >/dev/null && command -v nginx >/dev/null \
-        && [ -f /usr/lib/mono/4.5/System.Web.Mvc.dll ]; then return; fi
-    log "installing mono-complete, mono-fastcgi-server4, nginx-light"
+    if command -v mono >/dev/null && command -v csharp >/dev/null && command -v fastcgi-mono-server4 >/dev/null \
+        && command -v nginx >/dev/null && command -v curl >/dev/null && [ -f /usr/lib/mono/4.5/System.Web.Mvc.dll ]; then return; fi
+    log "installing mono-complete, mono-fastcgi-server4, nginx-light, curl"
     apt-get update -qq
-    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete mono-fastcgi-server4 nginx-light >/dev/null
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete mono-fastcgi-server4 nginx-light curl >/dev/null
 }
 
 build() {

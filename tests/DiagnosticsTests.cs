@@ -61,7 +61,8 @@ namespace VetWebApi.Tests
             var log = System.Environment.GetEnvironmentVariable("SITE_LOG");
             using (var reader = new StreamReader(new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
-                Assert.Contains("System.NotImplementedException", reader.ReadToEnd());
+                // The exception logger's entries start with their ISO time, unlike the trace writer's.
+                Assert.Matches(@"\[\d{4}-\d\d-\d\dT[\d:.]+Z\] System\.NotImplementedException", reader.ReadToEnd());
             }
         }
 
