@@ -1,5 +1,5 @@
-// Stand-in for Microsoft SQL Server: catalog views (sys.sysdatabases, sys.databases, sys.objects, sys.tables, sys.columns)
-// and built-in functions (OBJECT_ID, HAS_DBACCESS, QUOTENAME, DB_NAME, ...), computed from the stand-in's own state.
+// Stand-in for Microsoft SQL Server: catalog views (sys.sysdatabases, sys.columns)
+// and built-in functions (OBJECT_ID, HAS_DBACCESS, QUOTENAME, CHARINDEX), computed from the stand-in's own state.
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn;
@@ -20,9 +20,6 @@ public static class Catalog
     static readonly Dictionary<string, (string Ddl, Func<Engine, IEnumerable<object[]>> Rows)> Views = new(StringComparer.OrdinalIgnoreCase)
     {
         ["sysdatabases"] = ("name nvarchar(128) COLLATE CI, dbid smallint", e => Admin.Databases(e.Dir).Select(d => new object[] { d.Name, d.Id })),
-        ["databases"] = ("name nvarchar(128) COLLATE CI, database_id int", e => Admin.Databases(e.Dir).Select(d => new object[] { d.Name, d.Id })),
-        ["objects"] = ("object_id int, name nvarchar(128) COLLATE CI, type char(2) COLLATE CI, type_desc nvarchar(60)", Objects),
-        ["tables"] = ("object_id int, name nvarchar(128) COLLATE CI, type char(2) COLLATE CI, type_desc nvarchar(60)", e => Objects(e).Where(o => (string)o[2] == "U")),
         ["columns"] = ("object_id int, name nvarchar(128) COLLATE CI, column_id int, system_type_id tinyint, user_type_id int, max_length smallint, " +
                        "precision tinyint, scale tinyint, is_nullable bit, is_identity bit", Columns),
     };
@@ -129,11 +126,6 @@ public static class Catalog
         c.CreateFunction<string, object>("has_dbaccess", n => n == null || Admin.Find(e.Dir, n) == null ? null : Admin.CanOpen(e.Dir, e.Login, n) ? 1 : 0, false);
         c.CreateFunction<string, string>("quotename", s => Quote(s, "["), true);
         c.CreateFunction<string, string, string>("quotename", (s, q) => Quote(s, q), true);
-        c.CreateFunction("db_name", () => e.Db, false);
-        c.CreateFunction("suser_sname", () => e.Login ?? "sa", false);
-        c.CreateFunction("app_name", () => e.App, false);
-        c.CreateFunction("newid", () => Guid.NewGuid().ToString("D").ToUpperInvariant(), false);
-        c.CreateFunction<string, object>("len", s => s == null ? null : (long)s.TrimEnd(' ').Length, true);
         c.CreateFunction<string, string, object>("charindex", (n, h) => n == null || h == null ? null : (long)(h.IndexOf(n, StringComparison.OrdinalIgnoreCase) + 1), true);
     }
 }

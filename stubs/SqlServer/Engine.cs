@@ -1,5 +1,5 @@
 // Stand-in for Microsoft SQL Server: the query engine of one session - a SQLite connection on the current database,
-// T-SQL batch execution (IF/ELSE, BEGIN..END, DECLARE/SET variables, USE, transactions), result typing and error mapping.
+// T-SQL batch execution (IF/ELSE, BEGIN..END), result typing and error mapping.
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
@@ -16,9 +16,8 @@ public sealed class Result
 public sealed class Engine : IDisposable
 {
     public readonly string Dir, Login;   // Login null = local admin tool (may open every database)
-    public string Db, App = "";
+    public string Db;
     public SqliteConnection Conn;
-    public readonly Dictionary<string, object> Vars = new(StringComparer.OrdinalIgnoreCase); // DECLAREd variables
     readonly HashSet<string> attached = new(StringComparer.OrdinalIgnoreCase);
     sqlite3 H => Conn.Handle;
 
@@ -40,26 +39,19 @@ public sealed class Engine : IDisposable
 
     public void Exec(string sql) { if (raw.sqlite3_exec(H, sql) != 0) throw Error(); }
 
-    /// <summary>Pooled-connection reset: roll back, drop #temp tables, back to the login's database.</summary>
-    public void Reset(string initialDb)
+    /// <summary>Pooled-connection reset: roll back and drop #temp tables.</summary>
+    public void Reset()
     {
         if (InTran) Exec("ROLLBACK");
-        if (!string.Equals(Db, initialDb, StringComparison.OrdinalIgnoreCase)) { Open(initialDb); return; }
         foreach (var r in Query("SELECT name FROM temp.sqlite_master WHERE type='table'")) Exec($"DROP TABLE temp.\"{r[0]}\"");
     }
 
     /// <summary>Runs a T-SQL batch; results are appended as they complete (an SqlError leaves the earlier ones there).</summary>
     public void Run(string tsql, IDictionary<string, object> args, List<Result> results)
     {
-        if (nesting++ == 0) Vars.Clear(); // variables live for one batch
-        try
-        {
-            var segs = Lexer.Split(Lexer.Lex(tsql));
-            for (int i = 0; i < segs.Count;) Exec(Node(segs, ref i), args, results);
-        }
-        finally { nesting--; }
+        var segs = Lexer.Split(Lexer.Lex(tsql));
+        for (int i = 0; i < segs.Count;) Exec(Node(segs, ref i), args, results);
     }
-    int nesting;
 
     /// <summary>Rows of a SQLite (not T-SQL) query on this connection; args bind as @0, @1, ...</summary>
     public List<object[]> Query(string sql, params object[] args) =>
@@ -113,31 +105,7 @@ public sealed class Engine : IDisposable
     {
         var g = Lexer.Sig(toks);
         var w = g[0];
-        if (w.Is("declare") || (w.Is("set") && g.Count > 2 && g[1].K == K.Var && g[2].IsOp("=")))
-        {
-            foreach (var part in SplitTop(toks.SkipWhile(x => x != w).Skip(1).ToList()))
-            {
-                var pg = Lexer.Sig(part);
-                if (pg.Count > 1 && pg[1].Is("table")) throw new SqlError(50000, "Table variables are not supported by this SQL Server stand-in.");
-                int eq = part.FindIndex(x => x.IsOp("="));
-                var val = eq < 0 ? null : Statement([.. Lexer.Lex("SELECT "), .. part.Skip(eq + 1)], args, null);
-                Vars[pg[0].T] = val;
-            }
-            return null;
-        }
         if (w.Is("set", "print", "return")) return null; // SET NOCOUNT/ANSI options: nothing to do
-        if (w.Is("use"))
-        {
-            var db = Admin.Find(Dir, g[1].Name);
-            if (db == null) throw new SqlError(911, $"Database '{g[1].Name}' does not exist. Make sure that the name is entered correctly.");
-            if (!Admin.CanOpen(Dir, Login, db)) throw NoAccess(db);
-            if (InTran) throw new SqlError(50000, "USE inside a transaction is not supported by this SQL Server stand-in.");
-            Open(db); return null;
-        }
-        if ((w.Is("begin") && g.Count > 1 && g[1].Is("tran", "transaction")) || w.Is("commit", "rollback"))
-        {
-            Exec(w.Is("begin") ? "BEGIN" : w.Is("commit") ? "COMMIT" : "ROLLBACK"); return null;
-        }
         var st = Translator.Translate(toks, Db);
         foreach (var db in st.Attach) Attach(db);
         foreach (var v in st.Views) Catalog.Fill(this, v);
@@ -182,7 +150,7 @@ public sealed class Engine : IDisposable
             for (int i = 1; i <= raw.sqlite3_bind_parameter_count(stmt); i++)
             {
                 var name = raw.sqlite3_bind_parameter_name(stmt, i).utf8_to_string();
-                if (!args.TryGetValue(name, out var v) && !Vars.TryGetValue(name, out v))
+                if (!args.TryGetValue(name, out var v))
                     throw new SqlError(137, $"Must declare the scalar variable \"{name}\".", 15);
                 var x = SqlType.ToSqlite(v);
                 int rc = x switch

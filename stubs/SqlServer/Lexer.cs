@@ -95,7 +95,7 @@ public static class Lexer
                 else if (t.Is("insert", "update", "delete")) start = !prev.Is("on", "for", "after", "of", "then", "instead") && !prev.IsOp(",");
                 else if (t.Is("set")) start = !first.Is("update") && !prev.Is("delete", "update");
                 else if (t.Is("drop")) start = !first.Is("alter");
-                else start = t.Is("create", "alter", "truncate", "declare", "use", "exec", "execute", "print", "return", "if", "else", "begin", "commit", "rollback", "end");
+                else start = t.Is("create", "alter", "truncate", "declare", "exec", "execute", "print", "return", "if", "else", "begin", "commit", "rollback", "end");
             }
             if (start && first.Is("with") && prev.IsOp(")")) start = false; // WITH cte AS (...) SELECT/INSERT/...
             if (start) Flush();

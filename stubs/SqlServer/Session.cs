@@ -9,7 +9,6 @@ public sealed class Session(TcpClient client, string dir)
 {
     readonly Packets io = new(client.GetStream());
     Engine eng;
-    string initialDb;
     long tranId;
     bool closing;
     int pendingSize;
@@ -27,7 +26,7 @@ public sealed class Session(TcpClient client, string dir)
                 else if (eng == null) break;
                 else
                 {
-                    if ((status & 0x18) != 0) { eng.Reset(initialDb); w.EnvChange(18, [], []); }
+                    if ((status & 0x18) != 0) { eng.Reset(); w.EnvChange(18, [], []); }
                     var r = new R(data);
                     if (type is 0x01 or 0x03 or 0x0E) r.SkipAllHeaders();
                     if (type == 0x01) Batch(w, r.Rest());
@@ -58,7 +57,7 @@ public sealed class Session(TcpClient client, string dir)
     {
         string Field(int at) { int o = BitConverter.ToUInt16(d, at), n = BitConverter.ToUInt16(d, at + 2); return Encoding.Unicode.GetString(d, o, n * 2); }
         int packetSize = BitConverter.ToInt32(d, 8);
-        string user = Field(40), app = Field(48), catalog = Field(68);
+        string user = Field(40), catalog = Field(68);
         int po = BitConverter.ToUInt16(d, 44), pn = BitConverter.ToUInt16(d, 46);
         var pw = new byte[pn * 2];
         for (int i = 0; i < pw.Length; i++) { int b = d[po + i] ^ 0xA5; pw[i] = (byte)(((b << 4) | (b >> 4)) & 0xFF); }
@@ -75,7 +74,7 @@ public sealed class Session(TcpClient client, string dir)
         }
         if (err != null) { w.Error(err).Done(0xFD, W.DoneError, 0, 0); closing = true; return; }
 
-        eng = new Engine(dir, user, db) { App = app }; initialDb = db;
+        eng = new Engine(dir, user, db);
         int size = packetSize <= 0 ? 4096 : Math.Clamp(packetSize, 512, 32767);
         w.EnvChange(1, db, "master")
          .Message(0xAB, 5701, 0, $"Changed database context to '{db}'.")

@@ -174,7 +174,7 @@ public static class Translator
     // ---- string concatenation with + ----
     static readonly HashSet<string> StringFns = new(StringComparer.OrdinalIgnoreCase)
     { "quotename", "ltrim", "rtrim", "trim", "upper", "lower", "left", "right", "substring", "replace", "concat", "char", "nchar",
-      "str", "space", "replicate", "reverse", "stuff", "format", "newid", "db_name", "suser_sname", "group_concat" };
+      "str", "space", "replicate", "reverse", "stuff", "format", "group_concat" };
 
     static void Concat(Stmt s)
     {
