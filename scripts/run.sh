@@ -40,9 +40,10 @@ sql_password() {
         -e 'print(new VetWebApi.Helpers.SecurityUtil().EncryptSQLPassword("Data" + System.Environment.GetEnvironmentVariable("APP_PASSWORD") + "Lab"));'
 }
 
-# One ERP database the vet's login may open, with the tables from stubs/SqlServer/Schema/erp.sql.
+# One ERP database the vet's login may open, with the objects from stubs/SqlServer/Schema/erp*.sql.
 erp_database() {
-    sql database "$1" && sql sql "$1" "$ROOT/stubs/SqlServer/Schema/erp.sql" && sql grant "$VET_USER" "$1"
+    sql database "$1" && sql grant "$VET_USER" "$1"
+    for f in "$ROOT"/stubs/SqlServer/Schema/erp*.sql; do sql sql "$1" "$f"; done
 }
 
 start_sql() {
@@ -132,7 +133,7 @@ start_sql
 start_site
 case "$MODE" in
     test) run_tests ;;
-    start) sql sql "$VET_DATABASE" "$ROOT/stubs/SqlServer/Schema/sample.sql"
+    start) for f in "$ROOT"/stubs/SqlServer/Schema/sample*.sql; do sql sql "$VET_DATABASE" "$f"; done
            printf "INSERT INTO _Host_Databases (ID, acDatabase, anHostServerID) VALUES (1, '%s', 1);\nINSERT INTO _Host_Db_Users (acUserId, DatabaseId, acFF, acFV, acFH, acFM, acFO) VALUES ('%s', 1, 'F', 'T', 'F', 'F', 'F');\n" \
                "$VET_DATABASE" "$VET_USER" >"$RUN/hermes-sample.sql"
            sql sql Hermes "$RUN/hermes-sample.sql"

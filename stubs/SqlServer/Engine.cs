@@ -1,5 +1,5 @@
 // Stand-in for Microsoft SQL Server: the query engine of one session - a SQLite connection on the current database,
-// T-SQL batch execution (IF/ELSE, BEGIN..END), result typing and error mapping.
+// T-SQL batch execution (IF/ELSE, BEGIN..END, CREATE FUNCTION), result typing and error mapping.
 using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 using SQLitePCL;
@@ -32,6 +32,7 @@ public sealed class Engine : IDisposable
         Exec("PRAGMA busy_timeout=10000");
         if (!Admin.IsMaster(db)) Exec("PRAGMA journal_mode=WAL");
         Catalog.Register(this);
+        Conn.CreateFunction("suser_sname", () => Login);
     }
 
     public void Dispose() => Conn?.Dispose();
@@ -49,7 +50,9 @@ public sealed class Engine : IDisposable
     /// <summary>Runs a T-SQL batch; results are appended as they complete (an SqlError leaves the earlier ones there).</summary>
     public void Run(string tsql, IDictionary<string, object> args, List<Result> results)
     {
-        var segs = Lexer.Split(Lexer.Lex(tsql));
+        var toks = Lexer.Lex(tsql); var g = Lexer.Sig(toks);
+        if (g.Count > 2 && g[0].Is("create") && g[1].Is("function")) { CreateFunction(g); return; }
+        var segs = Lexer.Split(toks);
         for (int i = 0; i < segs.Count;) Exec(Node(segs, ref i), args, results);
     }
 
@@ -106,7 +109,7 @@ public sealed class Engine : IDisposable
         var g = Lexer.Sig(toks);
         var w = g[0];
         if (w.Is("set", "print", "return")) return null; // SET NOCOUNT/ANSI options: nothing to do
-        var st = Translator.Translate(toks, Db);
+        var st = Translator.Translate(toks, Db, Function);
         foreach (var db in st.Attach) Attach(db);
         foreach (var v in st.Views) Catalog.Fill(this, v);
         var r = Step(st.Sql, args, st.Items);
@@ -115,6 +118,33 @@ public sealed class Engine : IDisposable
         if (r.Types == null && r.Cmd == 0) r.Count = -1;
         results.Add(r);
         return null;
+    }
+
+    // ---- user functions: CREATE FUNCTION f(@a t, ...) RETURNS TABLE AS RETURN (query) | RETURNS t AS BEGIN RETURN expr END ----
+    /// <summary>Stores the definition in the database's _functions table; calls are expanded inline by the Translator.</summary>
+    void CreateFunction(List<Tok> g)
+    {
+        int n = 2; while (n + 2 < g.Count && g[n + 1].IsOp(".")) n += 2;
+        string name = g[n].Name;
+        int o = n + 1, c = Lexer.Close(g, o);
+        var ps = g.Skip(o + 1).Take(c - o - 1).Where(x => x.K == K.Var).Select(x => x.T.ToLowerInvariant());
+        int r = g.FindIndex(c, x => x.Is("return"));
+        if (r < 0) throw new SqlError(50000, $"Function '{name}': only a single RETURN is supported by this SQL Server stand-in.");
+        var body = g.Skip(r + 1).ToList();
+        if (body.Count > 0 && body[^1].Is("end")) body.RemoveAt(body.Count - 1);
+        Exec("CREATE TABLE IF NOT EXISTS _functions (name TEXT PRIMARY KEY COLLATE NOCASE, params TEXT, body TEXT)");
+        Query("INSERT OR REPLACE INTO _functions VALUES (@0, @1, @2)", name, string.Join(",", ps), string.Join(" ", body.Select(x => x.T)));
+        functions = null;
+    }
+
+    Dictionary<string, (string[] Params, string Body)> functions;
+    /// <summary>The definition of a user function of the current database, or null.</summary>
+    public (string[] Params, string Body)? Function(string name)
+    {
+        functions ??= Query("SELECT name FROM sqlite_master WHERE name = '_functions'").Count == 0 ? new() :
+            Query("SELECT name, params, body FROM _functions").ToDictionary(r => (string)r[0],
+                r => (((string)r[1]).Split(',', StringSplitOptions.RemoveEmptyEntries), (string)r[2]), StringComparer.OrdinalIgnoreCase);
+        return functions.TryGetValue(name, out var f) ? f : null;
     }
 
     static IEnumerable<List<Tok>> SplitTop(List<Tok> t)

@@ -9,6 +9,7 @@ public sealed class Stmt
     public readonly HashSet<string> Attach = new(StringComparer.OrdinalIgnoreCase); // other databases named by three-part names
     public readonly HashSet<string> Views = new(StringComparer.OrdinalIgnoreCase);  // sys.* catalog views used
     public List<Item> Items = new();                                           // top-level select list (for result typing)
+    public Func<string, (string[] Params, string Body)?> Fn = _ => null;       // user functions of the current database
     public string Sql => Lexer.Text(T);
 }
 
@@ -23,6 +24,7 @@ public static class Translator
     /// <summary>The rewrite rules, in order. Add new constructs here.</summary>
     public static readonly (string Name, Action<Stmt> Apply)[] Rules =
     [
+        ("user functions: [dbo.]f(args) -> (body of f with its @parameters replaced by (arg))", UserFunctions),
         ("names: dbo.x -> x, Db.dbo.x / Db..x -> attached Db.x, #t -> temp.\"#t\", sys.v -> computed catalog table", Names),
         ("functions: isnull -> ifnull, getdate() -> local time text, scope_identity()/@@identity -> last_insert_rowid()", Functions),
         ("CAST(x AS t) / CONVERT(t, x) -> SQLite storage form of t", Casts),
@@ -32,9 +34,9 @@ public static class Translator
         ("TRUNCATE TABLE x -> DELETE FROM x", s => { var g = Lexer.Sig(s.T); if (g.Count > 1 && g[0].Is("truncate") && g[1].Is("table")) { g[0].T = "DELETE"; g[1].T = "FROM"; } }),
     ];
 
-    public static Stmt Translate(List<Tok> toks, string db)
+    public static Stmt Translate(List<Tok> toks, string db, Func<string, (string[] Params, string Body)?> fn = null)
     {
-        var s = new Stmt { T = toks.Select(x => new Tok(x.K, x.T)).ToList(), Db = db, Items = SelectItems(toks) };
+        var s = new Stmt { T = toks.Select(x => new Tok(x.K, x.T)).ToList(), Db = db, Items = SelectItems(toks), Fn = fn ?? (_ => null) };
         foreach (var r in Rules) r.Apply(s);
         return s;
     }
@@ -44,6 +46,34 @@ public static class Translator
     static int Prev(List<Tok> t, int i) { do i--; while (i >= 0 && t[i].K == K.Ws); return i; }
     static int Open(List<Tok> t, int close) { for (int d = 0, i = close; i >= 0; i--) { if (t[i].IsOp(")")) d++; else if (t[i].IsOp("(") && --d == 0) return i; } return 0; }
     static bool IsCall(List<Tok> t, int i) => t[i].K == K.Word && Next(t, i) < t.Count && t[Next(t, i)].IsOp("(");
+
+    // ---- user functions (inline expansion; nested calls are expanded in turn) ----
+    static void UserFunctions(Stmt s)
+    {
+        var t = s.T;
+        for (int i = 0, expanded = 0; i < t.Count; i++)
+        {
+            if (!t[i].IsIdent || (i > 0 && t[i - 1].IsOp(".")) || t[i].K == K.Temp) continue;
+            int j = i;
+            if (j + 2 < t.Count && t[i].Name.Equals("dbo", StringComparison.OrdinalIgnoreCase) && t[j + 1].IsOp(".") && t[j + 2].IsIdent) j += 2;
+            if (!IsCall(t, j) || s.Fn(t[j].Name) is not var (ps, body)) continue;
+            if (++expanded > 1000) throw new SqlError(217, "Maximum stored procedure, function, trigger, or view nesting level exceeded (limit 32).");
+            int o = Next(t, j), c = Lexer.Close(t, o);
+            var args = new List<List<Tok>> { new() };
+            for (int k = o + 1, d = 0; k < c; k++)
+            {
+                if (t[k].IsOp("(")) d++; else if (t[k].IsOp(")")) d--;
+                if (d == 0 && t[k].IsOp(",")) args.Add(new()); else args[^1].Add(t[k]);
+            }
+            var b = Lexer.Lex(body);
+            for (int k = b.Count - 1; k >= 0; k--)
+                if (b[k].K == K.Var && Array.IndexOf(ps, b[k].T.ToLowerInvariant()) is var a and >= 0)
+                { b.RemoveAt(k); b.InsertRange(k, [new Tok(K.Op, "("), .. a < args.Count ? args[a].Select(x => new Tok(x.K, x.T)) : [new Tok(K.Word, "NULL")], new Tok(K.Op, ")")]); }
+            t.RemoveRange(i, c - i + 1);
+            t.InsertRange(i, [new Tok(K.Op, "("), .. b, new Tok(K.Op, ")")]);
+            i--;
+        }
+    }
 
     // ---- names ----
     static void Names(Stmt s)
