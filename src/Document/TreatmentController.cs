@@ -47,8 +47,8 @@ namespace VetWebApi.Document
                 // thrown.
                 string errorMsg = "";
                 NewTreatmentRepository validations = new NewTreatmentRepository(GetSqlConnectionStringFromUser());
-                // Calls Insert, not InsertOrUpdateWithTempTables, so this route follows a
-                // different write path from api/treatment/insert.
+                // Calls Insert, the older name of the insert that api/treatment/insert makes
+                // through InsertOrUpdateWithTempTables.
                 var success = validations.Insert(treatment, out errorMsg);
                 rc.success = success;
                 rc.error = errorMsg;

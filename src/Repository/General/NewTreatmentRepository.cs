@@ -174,22 +174,22 @@ namespace VetWebApi.Repository.General
                 {
                     serialNo.anSubNo = billing.anSubNo;
                 }
-                Insert(conn, trans, "tVT_TreatmentAnimalBillingSerialNo", SerialNoColumns, line.serialNoByAnNo, acKey, anNo);
+                InsertParts(conn, trans, "tVT_TreatmentAnimalBillingSerialNo", SerialNoColumns, line.serialNoByAnNo, acKey, anNo);
             }
 
-            Insert(conn, trans, "tVT_TreatmentAnimalBillingSerialNo", SerialNoColumns, animal.serialNo, acKey, anNo);
-            Insert(conn, trans, "tVT_TreatmentAnimalState", StateColumns, animal.animalState, acKey, anNo);
-            Insert(conn, trans, "tVT_TreatmentAnimalInsemination", InseminationColumns, animal.insemination, acKey, anNo);
-            Insert(conn, trans, "tVT_TreatmentAnimalRptInsemination", RptInseminationColumns, animal.inseminationRpt, acKey, anNo);
-            Insert(conn, trans, "tVT_TreatmentAnimalVaccination", VaccinationColumns, animal.vaccination, acKey, anNo);
-            Insert(conn, trans, "tVT_TreatmentInsurance", InsuranceColumns, animal.insurance, acKey, anNo);
-            Insert(conn, trans, "tVT_TreatmentAnimalParasitExam", ParasitExamColumns, animal.parasitologicalExamination, acKey, anNo);
+            InsertParts(conn, trans, "tVT_TreatmentAnimalBillingSerialNo", SerialNoColumns, animal.serialNo, acKey, anNo);
+            InsertParts(conn, trans, "tVT_TreatmentAnimalState", StateColumns, animal.animalState, acKey, anNo);
+            InsertParts(conn, trans, "tVT_TreatmentAnimalInsemination", InseminationColumns, animal.insemination, acKey, anNo);
+            InsertParts(conn, trans, "tVT_TreatmentAnimalRptInsemination", RptInseminationColumns, animal.inseminationRpt, acKey, anNo);
+            InsertParts(conn, trans, "tVT_TreatmentAnimalVaccination", VaccinationColumns, animal.vaccination, acKey, anNo);
+            InsertParts(conn, trans, "tVT_TreatmentInsurance", InsuranceColumns, animal.insurance, acKey, anNo);
+            InsertParts(conn, trans, "tVT_TreatmentAnimalParasitExam", ParasitExamColumns, animal.parasitologicalExamination, acKey, anNo);
         }
 
         /// <summary>
         /// One row per part, under the treatment's acKey and the animal's anNo.
         /// </summary>
-        private static void Insert<T>(SqlConnection conn, SqlTransaction trans, string table, string columns, IEnumerable<T> parts, string acKey, int anNo)
+        private static void InsertParts<T>(SqlConnection conn, SqlTransaction trans, string table, string columns, IEnumerable<T> parts, string acKey, int anNo)
         {
             foreach (T part in parts ?? Enumerable.Empty<T>())
             {
