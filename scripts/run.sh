@@ -44,6 +44,7 @@ sql_password() {
 erp_database() {
     sql database "$1" && sql grant "$VET_USER" "$1"
     for f in "$ROOT"/stubs/SqlServer/Schema/erp*.sql; do sql sql "$1" "$f"; done
+    printf "INSERT INTO tPA_User (acUserId, acWorker) VALUES ('%s', '%s');\n" "$VET_USER" "$VET_USER" >"$RUN/user.sql" && sql sql "$1" "$RUN/user.sql"
 }
 
 start_sql() {
