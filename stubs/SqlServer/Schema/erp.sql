@@ -21,6 +21,7 @@ CREATE TABLE [dbo].[tVT_Log] (
     [adFieldDA] [datetime] NULL DEFAULT (getdate()),
     [acFieldSA] [varchar](255) NULL,
     [anFieldNA] [bigint] NULL,
+    [acFieldSB] [varchar](50) NULL,
     [acFieldSC] [varchar](max) NULL,
     [acFieldSD] [varchar](10) NULL
 )
