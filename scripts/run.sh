@@ -60,6 +60,14 @@ start_sql() {
     log "SQL Server stand-in on 127.0.0.1:$SQL_PORT (data: $RUN/data)"
 }
 
+# Swagger UI files (npm swagger-ui-dist) in the run folder; the site serves them at swagger/ui/ from SWAGGER_UI_DIST.
+install_swagger_ui() {
+    command -v npm >/dev/null || DEBIAN_FRONTEND=noninteractive apt-get install -y -qq npm >/dev/null
+    npm install --prefix "$RUN/swagger-ui" --prefer-offline --no-save --no-audit --no-fund --silent swagger-ui-dist@5.35.0 \
+        || log "swagger-ui-dist was not installed: swagger/ui/index answers 404"
+    export SWAGGER_UI_DIST="$RUN/swagger-ui/node_modules/swagger-ui-dist"
+}
+
 PIDS=()
 stop_all() {
     [ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null || true
@@ -130,6 +138,7 @@ install_missing
 build
 trap stop_all EXIT
 start_sql
+install_swagger_ui
 start_site
 case "$MODE" in
     test) run_tests ;;
