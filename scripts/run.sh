@@ -51,6 +51,7 @@ start_sql() {
     sql login hermes hermes
     sql login "$VET_USER" "$(sql_password "$VET_PASSWORD")"
     sql database Hermes && sql sql Hermes "$ROOT/stubs/SqlServer/Schema/hermes.sql" && sql grant hermes Hermes
+    weblogins_database
     erp_database "$VET_DATABASE"
     dotnet "$STAND_IN" serve --data "$RUN/data" --port $SQL_PORT >"$RUN/sql.log" 2>&1 &
     PIDS+=($!)
@@ -58,6 +59,20 @@ start_sql() {
     grep -q "listening" "$RUN/sql.log" || { log "the SQL Server stand-in did not start"; cat "$RUN/sql.log"; return 1; }
     csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\VetWebApi\", \"DataSource\", \"127.0.0.1,$SQL_PORT\");"
     log "SQL Server stand-in on 127.0.0.1:$SQL_PORT (data: $RUN/data)"
+}
+
+# The weblogins database (remote support), which the dbNeuromancer login (hermes) reaches by three-part names.
+weblogins_database() {
+    sql database weblogins && sql sql weblogins "$ROOT/stubs/SqlServer/Schema/weblogins.sql" && sql grant hermes weblogins
+}
+
+# The PAAS stand-in (stubs/Paas) on 127.0.0.1:8091, where src/Web.config's WFApiUrl points; it keeps what it is sent in $RUN/paas.
+start_paas() {
+    python3 "$ROOT/stubs/Paas/paas.py" "$RUN/paas" 8091 >"$RUN/paas.log" 2>&1 &
+    PIDS+=($!)
+    for _ in $(seq 20); do grep -q "listening" "$RUN/paas.log" && break; sleep 0.5; done
+    grep -q "listening" "$RUN/paas.log" || { log "the PAAS stand-in did not start"; cat "$RUN/paas.log"; return 1; }
+    log "PAAS stand-in on 127.0.0.1:8091 (data: $RUN/paas)"
 }
 
 # Swagger UI files (npm swagger-ui-dist) in the run folder; the site serves them at swagger/ui/ from SWAGGER_UI_DIST.
@@ -138,6 +153,7 @@ install_missing
 build
 trap stop_all EXIT
 start_sql
+start_paas
 install_swagger_ui
 start_site
 case "$MODE" in

@@ -46,6 +46,10 @@ public static class Admin
         Q(dir, "INSERT OR IGNORE INTO grants VALUES($0,$1)", login, Find(dir, db) ?? throw new ArgumentException($"no database '{db}'"));
     }
 
+    /// <summary>The databases the login is mapped to (none for the local admin tool).</summary>
+    public static List<string> Granted(string dir, string login) =>
+        login == null ? [] : Q(dir, "SELECT db FROM grants WHERE login=$0", login).Select(r => (string)r[0]).ToList();
+
     /// <summary>All databases with dbid, master (1) first.</summary>
     public static List<(string Name, int Id)> Databases(string dir) =>
         [("master", 1), .. Q(dir, "SELECT name, dbid FROM databases ORDER BY dbid").Select(r => ((string)r[0], (int)(long)r[1]))];

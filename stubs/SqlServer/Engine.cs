@@ -40,6 +40,14 @@ public sealed class Engine : IDisposable
 
     public void Exec(string sql) { if (raw.sqlite3_exec(H, sql) != 0) throw Error(); }
 
+    /// <summary>BEGIN TRANSACTION. SQLite cannot ATTACH inside a transaction, so the other databases the login is
+    /// granted are attached first, for the three-part names used in it.</summary>
+    public void Begin()
+    {
+        foreach (var db in Admin.Granted(Dir, Login)) Attach(db);
+        Exec("BEGIN");
+    }
+
     /// <summary>Pooled-connection reset: roll back and drop #temp tables.</summary>
     public void Reset()
     {

@@ -148,14 +148,14 @@ public sealed class Session(TcpClient client, string dir)
         byte[] Desc() => BitConverter.GetBytes(tranId);
         var err = Guard(() =>
         {
-            if (type == 5) { r.U8(); eng.Exec("BEGIN"); tranId++; w.EnvChange(8, Desc(), []); return; }
+            if (type == 5) { r.U8(); eng.Begin(); tranId++; w.EnvChange(8, Desc(), []); return; }
             if (type is not (7 or 8 or 9)) throw new SqlError(50000, $"Transaction manager request {type} is not supported by this SQL Server stand-in.");
             var name = r.BVar();
             if (type == 9) { eng.Exec($"SAVEPOINT \"{name}\""); return; }
             if (type == 8 && name.Length > 0) { eng.Exec($"ROLLBACK TO \"{name}\""); return; }
             if (eng.InTran) eng.Exec(type == 7 ? "COMMIT" : "ROLLBACK");
             w.EnvChange((byte)(type == 7 ? 9 : 10), [], Desc());
-            if (r.More && (r.U8() & 1) != 0) { eng.Exec("BEGIN"); tranId++; w.EnvChange(8, Desc(), []); }
+            if (r.More && (r.U8() & 1) != 0) { eng.Begin(); tranId++; w.EnvChange(8, Desc(), []); }
         });
         if (err != null) w.Error(err).Done(0xFD, W.DoneError, 0, 0); else w.Done(0xFD, 0, 0, 0);
     }

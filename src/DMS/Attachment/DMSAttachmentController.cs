@@ -19,7 +19,7 @@ namespace VetWebApi.DMS.Attachment
         [ResponseType(typeof(Certificate))]
         [IncludeInApiExplorer]
         [Route("api/dms/attachment")]
-        public async Task<IHttpActionResult> CreateAttachment([FromBody] CreateAttachmentRequest car)
+        public async Task<IHttpActionResult> CreateAttachment([FromUri] CreateAttachmentRequest car)
         {
             var rc = new ReturnClass();
             try

@@ -101,10 +101,8 @@ namespace VetWebApi.Repository.RemoteHelp
                         if (string.IsNullOrEmpty(acError))
                         {
                             trans.Commit();
-                            // The output value is read after the commit. A failure in this read
-                            // throws out of the method even though the session was already
-                            // committed.
-                            islSession.anuserid = parameters.Get<string>("iInt_id");
+                            // The output value is read after the commit, as the Int64 it is declared.
+                            islSession.anuserid = parameters.Get<long>("iInt_id").ToString();
                             return islSession;
                         }
                     }

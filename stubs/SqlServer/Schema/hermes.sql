@@ -15,3 +15,9 @@ CREATE TABLE [dbo].[_Host_Db_Users] (
     [acFO] [char](1) NULL
 )
 GO
+-- Hosting users with their numeric ids (remote support starts sessions for anUserId).
+CREATE TABLE [dbo].[_Host_Users] (
+    [acUserId] [varchar](50) NOT NULL,
+    [anUserId] [int] NOT NULL
+)
+GO

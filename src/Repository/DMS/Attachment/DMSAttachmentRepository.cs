@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -14,6 +15,7 @@ namespace VetWebApi.Repository.DMS.Attachment
         public DMSAttachmentRepository(string sqlConnectionString)
             : base(sqlConnectionString)
         {
+            setApiUrl(ConfigurationManager.AppSettings["WFApiUrl"]);
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data.SqlClient;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -15,6 +16,7 @@ namespace VetWebApi.Repository.DMS.Document
         public DMSDocumentRepository(string sqlConnectionString)
             : base(sqlConnectionString)
         {
+            setApiUrl(ConfigurationManager.AppSettings["WFApiUrl"]);
         }
 
         /// <summary>

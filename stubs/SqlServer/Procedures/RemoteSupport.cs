@@ -1,0 +1,15 @@
+// Stand-in for Microsoft SQL Server: the procedure of the weblogins database (remote support, ISL).
+namespace SqlServerStandIn;
+
+public static partial class Procedures
+{
+    /// <summary>[weblogins].[dbo].[ISL_StartSession] @iUser_id, @cDescription, @iInt_id bigint OUTPUT: starts a session
+    /// (an ISL_LOG row) for the user and returns its id.</summary>
+    static void ISL_StartSession(Engine e, IReadOnlyDictionary<string, Param> a, List<Result> r)
+    {
+        var rows = new List<Result>();
+        e.Run("INSERT INTO [weblogins].[dbo].[ISL_LOG] ([USER_ID], [DESCRIPTION]) VALUES (@user, @description); SELECT SCOPE_IDENTITY()",
+            new Dictionary<string, object> { ["@user"] = a["@iuser_id"].Value, ["@description"] = a["@cdescription"].Value }, rows);
+        a["@iint_id"].Value = SqlType.ToLong(rows[^1].Rows[0][0]);
+    }
+}
