@@ -1,5 +1,6 @@
 // Stand-in for Microsoft SQL Server: catalog views (sys.sysdatabases, sys.columns)
-// and built-in functions (OBJECT_ID, HAS_DBACCESS, QUOTENAME, CHARINDEX), computed from the stand-in's own state.
+// and built-in functions (OBJECT_ID, HAS_DBACCESS, QUOTENAME, CHARINDEX, STUFF, DATEADD, DATEDIFF), computed from the stand-in's own state.
+using System.Globalization;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn;
@@ -127,5 +128,50 @@ public static class Catalog
         c.CreateFunction<string, string>("quotename", s => Quote(s, "["), true);
         c.CreateFunction<string, string, string>("quotename", (s, q) => Quote(s, q), true);
         c.CreateFunction<string, string, object>("charindex", (n, h) => n == null || h == null ? null : (long)(h.IndexOf(n, StringComparison.OrdinalIgnoreCase) + 1), true);
+        c.CreateFunction<string, long?, long?, string, string>("stuff", Stuff, true);
+        c.CreateFunction<string, long?, object, object>("dateadd", DateAdd, true);
+        c.CreateFunction<string, object, object, object>("datediff", DateDiff, true);
+    }
+
+    /// <summary>STUFF(s, start, length, replacement): NULL for a start outside s or a negative length.</summary>
+    static string Stuff(string s, long? start, long? length, string repl)
+    {
+        if (s == null || start is not long a || length is not long n || a < 1 || a > s.Length || n < 0) return null;
+        return s[..(int)(a - 1)] + repl + s[(int)(a - 1 + Math.Min(n, s.Length - a + 1))..];
+    }
+
+    static string DatePart(string p) => p.ToLowerInvariant() switch
+    {
+        "year" or "yy" or "yyyy" => "year", "quarter" or "qq" or "q" => "quarter", "month" or "mm" or "m" => "month",
+        "dayofyear" or "dy" or "y" or "day" or "dd" or "d" or "weekday" or "dw" or "w" => "day", "week" or "wk" or "ww" => "week",
+        "hour" or "hh" => "hour", "minute" or "mi" or "n" => "minute", "second" or "ss" or "s" => "second", "millisecond" or "ms" => "millisecond",
+        _ => throw new SqlError(155, $"'{p}' is not a recognized datepart option."),
+    };
+
+    /// <summary>DATEADD: a date ('yyyy-MM-dd') stays a date; months keep the day or clamp it to the month's end, as SQL Server does.</summary>
+    static object DateAdd(string p, long? n, object d)
+    {
+        if (n is not long k || SqlType.ToDateTime(d) is not DateTime x) return null;
+        var r = DatePart(p) switch
+        {
+            "year" => x.AddYears((int)k), "quarter" => x.AddMonths(3 * (int)k), "month" => x.AddMonths((int)k), "week" => x.AddDays(7 * k),
+            "day" => x.AddDays(k), "hour" => x.AddHours(k), "minute" => x.AddMinutes(k), "second" => x.AddSeconds(k), _ => x.AddMilliseconds(k),
+        };
+        return d is string s && s.Trim().Length == 10 && r.TimeOfDay == TimeSpan.Zero ? r.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : r.ToString(SqlType.DateTimeFormat, CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>DATEDIFF: the number of date-part boundaries crossed from a to b (weeks start on Sunday).</summary>
+    static object DateDiff(string p, object a, object b)
+    {
+        if (SqlType.ToDateTime(a) is not DateTime x || SqlType.ToDateTime(b) is not DateTime y) return null;
+        long U(DateTime d, long unit) => d.Ticks / unit;
+        return DatePart(p) switch
+        {
+            "year" => y.Year - x.Year, "quarter" => y.Year * 4 + (y.Month - 1) / 3 - (x.Year * 4 + (x.Month - 1) / 3), "month" => y.Year * 12 + y.Month - (x.Year * 12 + x.Month),
+            "week" => (U(y, TimeSpan.TicksPerDay) - (int)y.DayOfWeek - U(x, TimeSpan.TicksPerDay) + (int)x.DayOfWeek) / 7,
+            "day" => U(y, TimeSpan.TicksPerDay) - U(x, TimeSpan.TicksPerDay), "hour" => U(y, TimeSpan.TicksPerHour) - U(x, TimeSpan.TicksPerHour),
+            "minute" => U(y, TimeSpan.TicksPerMinute) - U(x, TimeSpan.TicksPerMinute), "second" => U(y, TimeSpan.TicksPerSecond) - U(x, TimeSpan.TicksPerSecond),
+            _ => U(y, TimeSpan.TicksPerMillisecond) - U(x, TimeSpan.TicksPerMillisecond),
+        };
     }
 }

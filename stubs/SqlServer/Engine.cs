@@ -53,8 +53,11 @@ public sealed class Engine : IDisposable
         var toks = Lexer.Lex(tsql); var g = Lexer.Sig(toks);
         if (g.Count > 2 && g[0].Is("create") && g[1].Is("function")) { CreateFunction(g); return; }
         var segs = Lexer.Split(toks);
-        for (int i = 0; i < segs.Count;) Exec(Node(segs, ref i), args, results);
+        try { for (int i = 0; i < segs.Count;) Exec(Node(segs, ref i), args, results); }
+        finally { foreach (var v in tableVars) raw.sqlite3_exec(H, $"DROP TABLE IF EXISTS temp.\"{v}\""); tableVars.Clear(); }
     }
+
+    readonly HashSet<string> tableVars = new(StringComparer.OrdinalIgnoreCase); // DECLARE @t TABLE of the running batch
 
     /// <summary>Rows of a SQLite (not T-SQL) query on this connection; args bind as @0, @1, ...</summary>
     public List<object[]> Query(string sql, params object[] args) =>
@@ -109,10 +112,11 @@ public sealed class Engine : IDisposable
         var g = Lexer.Sig(toks);
         var w = g[0];
         if (w.Is("set", "print", "return")) return null; // SET NOCOUNT/ANSI options: nothing to do
-        var st = Translator.Translate(toks, Db, Function);
+        var st = Translator.Translate(toks, Db, Function, tableVars);
         foreach (var db in st.Attach) Attach(db);
         foreach (var v in st.Views) Catalog.Fill(this, v);
-        var r = Step(st.Sql, args, st.Items);
+        var r = Step(st.Sql, args, st.Items, st.Probe);
+        if (st.OutputInto != null && r?.Types != null) { foreach (var row in r.Rows) Query(st.OutputInto, row); r = new Result { Count = r.Rows.Count }; }
         if (results == null || r == null) return r?.Rows.FirstOrDefault()?.FirstOrDefault();
         r.Cmd = w.Is("select") ? 0xC1 : w.Is("insert") ? 0xC3 : w.Is("delete") ? 0xC4 : w.Is("update") ? 0xC5 : 0;
         if (r.Types == null && r.Cmd == 0) r.Count = -1;
@@ -171,7 +175,7 @@ public sealed class Engine : IDisposable
     SqlError NoAccess(string db) => new(916, $"The server principal \"{Login}\" is not able to access the database \"{db}\" under the current security context.", 14);
 
     // ---- SQLite execution ----
-    Result Step(string sql, IDictionary<string, object> args, List<Item> items)
+    Result Step(string sql, IDictionary<string, object> args, List<Item> items, string probe = null)
     {
         if (raw.sqlite3_prepare_v2(H, sql, out var stmt, out string _) != 0) throw Error();
         if (stmt == null || stmt.IsInvalid) return null; // nothing to run (comments only)
@@ -206,16 +210,36 @@ public sealed class Engine : IDisposable
             if (step != raw.SQLITE_DONE) throw Error();
             if (n == 0) { res.Count = raw.sqlite3_changes(H); return res; }
             res.Count = res.Rows.Count; res.Names = new string[n]; res.Types = new SqlType[n];
+            string[] argTypes = null;
             for (int c = 0; c < n; c++)
             {
                 var item = ItemFor(items, c, n);
                 res.Names[c] = item == null || item.Named ? raw.sqlite3_column_name(stmt, c).utf8_to_string() : "";
-                res.Types[c] = SqlType.Parse(raw.sqlite3_column_decltype(stmt, c).utf8_to_string()) ?? SqlType.Parse(item?.Hint) ?? SqlType.FromValues(res.Rows, c);
+                res.Types[c] = SqlType.Parse(raw.sqlite3_column_decltype(stmt, c).utf8_to_string())
+                    ?? (item?.Agg != null ? Aggregate(item.Agg, SqlType.Parse((argTypes ??= DeclTypes(probe, n))[c])) : null)
+                    ?? SqlType.Parse(item?.Hint) ?? SqlType.FromValues(res.Rows, c);
             }
             return res;
         }
         finally { raw.sqlite3_finalize(stmt); }
     }
+
+    /// <summary>Declared types of the n result columns of a query that is only prepared (nulls where unknown).</summary>
+    string[] DeclTypes(string sql, int n)
+    {
+        var r = new string[n];
+        if (sql == null || raw.sqlite3_prepare_v2(H, sql, out var stmt, out string _) != 0) return r;
+        using (stmt) for (int c = 0; c < Math.Min(n, raw.sqlite3_column_count(stmt)); c++) r[c] = raw.sqlite3_column_decltype(stmt, c).utf8_to_string();
+        return r;
+    }
+
+    /// <summary>SQL Server's result type of sum/avg/min/max over an argument of type a (null when a is unknown).</summary>
+    static SqlType Aggregate(string agg, SqlType a) => a == null || agg is "min" or "max" ? a : a.K switch
+    {
+        TK.Int or TK.Bit => new(TK.Int, a.Size == 8 ? 8 : 4),
+        TK.Decimal => new(TK.Decimal, 0, 38, agg == "avg" ? Math.Max(a.Scale, (byte)6) : a.Scale),
+        _ => a,
+    };
 
     /// <summary>The select-list item behind result column c (a single star expands to the columns it covers).</summary>
     static Item ItemFor(List<Item> items, int c, int n)

@@ -10,11 +10,15 @@ public sealed class Stmt
     public readonly HashSet<string> Views = new(StringComparer.OrdinalIgnoreCase);  // sys.* catalog views used
     public List<Item> Items = new();                                           // top-level select list (for result typing)
     public Func<string, (string[] Params, string Body)?> Fn = _ => null;       // user functions of the current database
+    public ISet<string> TableVars = new HashSet<string>(StringComparer.OrdinalIgnoreCase); // table variables of the batch (DECLARE @t TABLE)
+    public string OutputInto;                                                  // OUTPUT ... INTO: INSERT for each RETURNING row (values @0, @1, ...)
+    public string Probe;                                                       // the statement with aggregate calls replaced by their argument (result typing)
     public string Sql => Lexer.Text(T);
 }
 
-/// <summary>A select-list item: type hint from its construct (T-SQL type name or null), whether SQL Server names the column, whether it is a star.</summary>
-public record Item(string Hint, bool Named, bool Star);
+/// <summary>A select-list item: type hint from its construct (T-SQL type name or null), whether SQL Server names the column, whether it is a star,
+/// and the aggregate (sum, avg, min, max) whose result type follows its argument's type.</summary>
+public record Item(string Hint, bool Named, bool Star, string Agg = null);
 
 public static class Translator
 {
@@ -26,18 +30,26 @@ public static class Translator
     [
         ("user functions: [dbo.]f(args) -> (body of f with its @parameters replaced by (arg))", UserFunctions),
         ("names: dbo.x -> x, Db.dbo.x / Db..x -> attached Db.x, #t -> temp.\"#t\", sys.v -> computed catalog table", Names),
+        ("table variables: DECLARE @t [AS] TABLE (...) -> CREATE TABLE temp.\"@t\" (dropped after the batch), @t -> temp.\"@t\"", TableVariables),
         ("functions: isnull -> ifnull, getdate() -> local time text, scope_identity()/@@identity -> last_insert_rowid()", Functions),
+        ("APPLY: OUTER APPLY (SELECT TOP 1 ...) a -> a.col becomes a scalar subquery; APPLY of a table -> CROSS JOIN / LEFT JOIN ... ON 1", Apply),
+        ("(SELECT x ... FOR XML PATH('r')) -> (SELECT group_concat(<r>x</r>) FROM (SELECT ...)); STUFF is a function", ForXmlPath),
+        ("DATEADD(part, n, d) / DATEDIFF(part, a, b) -> dateadd('part', n, d) / datediff('part', a, b)", DateParts),
         ("CAST(x AS t) / CONVERT(t, x) -> SQLite storage form of t", Casts),
         ("TOP n / TOP (n) -> LIMIT n at the end of that SELECT", Top),
         ("string + string -> ||", Concat),
+        ("UPDATE a SET ... FROM t a [, x | JOIN x ON c] WHERE w -> UPDATE t AS a SET ... [FROM x] WHERE [c AND] w", UpdateFrom),
+        ("OUTPUT inserted.c|deleted.c [INTO t (cols)] -> RETURNING c (and the rows inserted into t)", Output),
         ("CREATE TABLE with SQL Server types: IDENTITY, (max), collation CI on text columns, DEFAULT f()", CreateTable),
         ("TRUNCATE TABLE x -> DELETE FROM x", s => { var g = Lexer.Sig(s.T); if (g.Count > 1 && g[0].Is("truncate") && g[1].Is("table")) { g[0].T = "DELETE"; g[1].T = "FROM"; } }),
     ];
 
-    public static Stmt Translate(List<Tok> toks, string db, Func<string, (string[] Params, string Body)?> fn = null)
+    public static Stmt Translate(List<Tok> toks, string db, Func<string, (string[] Params, string Body)?> fn = null, ISet<string> tableVars = null, bool probe = true)
     {
         var s = new Stmt { T = toks.Select(x => new Tok(x.K, x.T)).ToList(), Db = db, Items = SelectItems(toks), Fn = fn ?? (_ => null) };
+        if (tableVars != null) s.TableVars = tableVars;
         foreach (var r in Rules) r.Apply(s);
+        if (probe && s.Items.Any(x => x.Agg != null)) s.Probe = Translate(AggregateArguments(toks), db, fn, s.TableVars, false).Sql;
         return s;
     }
 
@@ -301,6 +313,232 @@ public static class Translator
         return string.Join(" ", outp);
     }
 
+    // ---- table variables ----
+    static void TableVariables(Stmt s)
+    {
+        var t = s.T; var g = Lexer.Sig(t);
+        if (g.Count > 3 && g[0].Is("declare") && g[1].K == K.Var && (g[2].Is("table") || (g[2].Is("as") && g[3].Is("table"))))
+        {
+            s.TableVars.Add(g[1].T);
+            Splice(t, 0, t.FindIndex(x => x.IsOp("(")) - 1, $"CREATE TABLE temp.\"{g[1].T}\" ");
+        }
+        for (int i = 0; i < t.Count; i++)
+            if (t[i].K == K.Var && s.TableVars.Contains(t[i].T)) Splice(t, i, i, $"temp.\"{t[i].T}\"");
+    }
+
+    // ---- APPLY ----
+    static readonly string[] AfterSource = ["where", "group", "order", "having", "outer", "cross", "join", "inner", "left", "right", "full", "union", "except", "intersect", "option", "on", "for"];
+
+    static void Apply(Stmt s)
+    {
+        var t = s.T;
+        for (int i = 0; i < t.Count; i++)
+        {
+            int kind = Prev(t, i);
+            if (!t[i].Is("apply") || kind < 0 || !t[kind].Is("outer", "cross")) continue;
+            int src = Next(t, i), end = src;
+            if (t[src].IsOp("(")) end = Lexer.Close(t, src);
+            else { while (end + 2 < t.Count && t[end + 1].IsOp(".")) end += 2; if (IsCall(t, end)) end = Lexer.Close(t, Next(t, end)); }
+            int alias = Next(t, end);
+            if (alias < t.Count && t[alias].Is("as")) alias = Next(t, alias);
+            bool named = alias < t.Count && t[alias].IsIdent && !t[alias].Is(AfterSource);
+            int last = named ? alias : end, sel = Next(t, src);
+            if (t[kind].Is("outer") && named && t[src].IsOp("(") && t[sel].Is("select") && TopOne(t, sel))
+            {
+                // at most one row, NULLs when none: each alias.col is the subquery selecting that column
+                var (items, from) = SelectList(t, sel);
+                string head = Lexer.Text(t.GetRange(sel, items[0].A - sel)), rest = Lexer.Text(t.GetRange(from, end - from)), name = t[alias].Name;
+                var cols = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                foreach (var (a, b, n) in items.Select(x => Named(t, x.A, x.B))) if (n != null) cols.TryAdd(n, Lexer.Text(t.GetRange(a, b - a + 1)));
+                t.RemoveRange(kind, last - kind + 1);
+                for (int k = 0; k + 2 < t.Count; k++)
+                    if (t[k].IsIdent && Eq(t[k].Name, name) && (k == 0 || !t[k - 1].IsOp(".")) && t[k + 1].IsOp(".") && cols.TryGetValue(t[k + 2].Name, out var e))
+                    { var sub = Lexer.Lex($"({head} {e} {rest})"); t.RemoveRange(k, 3); t.InsertRange(k, sub); k += sub.Count - 1; }
+                i = kind - 1;
+            }
+            else
+            {
+                // a table, table variable or uncorrelated query: a join
+                if (t[kind].Is("outer")) t.InsertRange(last + 1, Lexer.Lex(" ON 1"));
+                t[kind].T = t[kind].Is("outer") ? "LEFT" : "CROSS"; t[i].T = "JOIN";
+            }
+        }
+    }
+
+    static bool TopOne(List<Tok> t, int sel)
+    {
+        int k = Next(t, sel);
+        if (k < t.Count && t[k].Is("distinct", "all")) k = Next(t, k);
+        if (k >= t.Count || !t[k].Is("top")) return false;
+        k = Next(t, k); if (k < t.Count && t[k].IsOp("(")) k = Next(t, k);
+        return k < t.Count && t[k].T == "1";
+    }
+
+    // ---- FOR XML PATH ----
+    static void ForXmlPath(Stmt s)
+    {
+        var t = s.T;
+        for (int i = 0; i < t.Count; i++)
+        {
+            if (!t[i].Is("for") || Next(t, i) >= t.Count || !t[Next(t, i)].Is("xml")) continue;
+            int o = i;
+            for (int d = 0; o >= 0; o--) { if (t[o].IsOp(")")) d++; else if (t[o].IsOp("(") && d-- == 0) break; }
+            int sel = Next(t, o), p = Next(t, Next(t, i)), c = o < 0 ? t.Count : Lexer.Close(t, o);
+            if (o < 0 || !t[sel].Is("select") || !t[p].Is("path")) throw new SqlError(50000, "Only a subquery with FOR XML PATH is supported by this SQL Server stand-in.");
+            string row = "row"; int q = Next(t, p);
+            if (q < c && t[q].IsOp("(")) row = t[Next(t, q)].T[1..^1].Replace("''", "'");
+            var (items, from) = SelectList(t, sel);
+            var cols = items.Select(x => Named(t, x.A, x.B)).Select(x =>
+            {
+                var e = $"replace(replace(replace({Lexer.Text(t.GetRange(x.A, x.B - x.A + 1))}, '&', '&amp;'), '<', '&lt;'), '>', '&gt;')";
+                return $"ifnull({(x.Name == null ? e : $"'<{x.Name}>' || {e} || '</{x.Name}>'")}, '')";
+            });
+            var v = string.Join(" || ", cols);
+            if (row != "") v = $"'<{row}>' || {v} || '</{row}>'";
+            Splice(t, sel, c - 1, $"SELECT group_concat(v, '') FROM (SELECT {v} AS v {Lexer.Text(t.GetRange(from, i - from))})");
+            i = o;
+        }
+    }
+
+    // ---- DATEADD / DATEDIFF: the date part becomes a string argument of the functions registered in Catalog ----
+    static void DateParts(Stmt s)
+    {
+        var t = s.T;
+        for (int i = 0; i < t.Count; i++)
+            if (t[i].Is("dateadd", "datediff") && IsCall(t, i) && Next(t, Next(t, i)) is var a && a < t.Count && t[a].K == K.Word)
+                t[a] = new Tok(K.Str, $"'{t[a].T}'");
+    }
+
+    // ---- UPDATE ... FROM ----
+    static void UpdateFrom(Stmt s)
+    {
+        var t = s.T;
+        int u = t.FindIndex(x => x.K != K.Ws), target = u < 0 ? 0 : Next(t, u), set = Next(t, target);
+        if (u < 0 || !t[u].Is("update") || set >= t.Count || !t[set].Is("set")) return;
+        int from = -1, where = -1, end = t.Count;
+        for (int k = set, d = 0; k < t.Count; k++)
+        {
+            if (t[k].IsOp("(")) d++; else if (t[k].IsOp(")")) d--;
+            else if (d == 0 && t[k].Is("from") && from < 0) from = k;
+            else if (d == 0 && t[k].Is("where") && where < 0) where = k;
+            else if (d == 0 && t[k].Is("option")) { end = k; break; }
+        }
+        if (from < 0) return;
+        int n = Next(t, from), ne = n;
+        while (ne + 2 < t.Count && t[ne + 1].IsOp(".")) ne += 2;
+        int al = Next(t, ne);
+        if (al < t.Count && t[al].Is("as")) al = Next(t, al);
+        bool named = al < t.Count && t[al].IsIdent && !t[al].Is(AfterSource);
+        if (!Eq(t[named ? al : ne].Name, t[target].Name)) return; // the target is not a source of FROM: SQLite's own UPDATE ... FROM
+        int fromEnd = where >= 0 ? where : end, r = Next(t, named ? al : ne);
+        string cond = null, fromText = "", updated = $"{Lexer.Text(t.GetRange(n, ne - n + 1))} AS {t[named ? al : ne].T}";
+        if (r < fromEnd && t[r].IsOp(",")) fromText = "FROM " + Lexer.Text(t.GetRange(r + 1, fromEnd - r - 1));
+        else if (r < fromEnd)
+        {
+            int j = t[r].Is("inner") ? Next(t, r) : r, on = -1, ce = fromEnd;
+            if (!t[j].Is("join")) throw new SqlError(50000, "UPDATE ... FROM: only inner joins to the updated table are supported by this SQL Server stand-in.");
+            for (int k = j, d = 0; k < fromEnd; k++)
+            {
+                if (t[k].IsOp("(")) d++; else if (t[k].IsOp(")")) d--;
+                else if (d == 0 && on < 0 && t[k].Is("on")) on = k;
+                else if (d == 0 && on >= 0 && t[k].Is("join", "inner", "left", "right", "full", "cross")) { ce = k; break; }
+            }
+            cond = Lexer.Text(t.GetRange(on + 1, ce - on - 1));
+            fromText = "FROM " + Lexer.Text(t.GetRange(Next(t, j), on - Next(t, j))) + " " + Lexer.Text(t.GetRange(ce, fromEnd - ce));
+        }
+        if (cond != null && where >= 0) { t.Insert(end, new Tok(K.Op, ")")); Splice(t, where, where, $"WHERE ({cond}) AND ("); }
+        else if (cond != null) t.InsertRange(fromEnd, Lexer.Lex($" WHERE {cond} "));
+        Splice(t, from, fromEnd - 1, fromText + " ");
+        for (int k = Next(t, set), d = 0, item = k; k < from; k++) // SET a.col = ... -> SET col = ...
+        {
+            if (t[k].IsOp("(")) d++; else if (t[k].IsOp(")")) d--;
+            else if (d == 0 && t[k].IsOp(",")) item = Next(t, k);
+            else if (k == item && k + 2 < from && t[k].IsIdent && t[k + 1].IsOp(".") && t[k + 2].IsIdent && t[Next(t, k + 2)].IsOp("=")) { t.RemoveRange(k, 2); from -= 2; }
+        }
+        Splice(t, target, target, updated);
+    }
+
+    // ---- OUTPUT [INTO] ----
+    static void Output(Stmt s)
+    {
+        var t = s.T; var g = Lexer.Sig(t);
+        if (g.Count == 0 || !g[0].Is("insert", "update", "delete")) return;
+        int o = -1, into = -1, stop = t.Count;
+        for (int k = 0, d = 0; k < t.Count && o < 0; k++) { if (t[k].IsOp("(")) d++; else if (t[k].IsOp(")")) d--; else if (d == 0 && t[k].Is("output")) o = k; }
+        if (o < 0) return;
+        for (int k = o + 1, d = 0; k < t.Count; k++)
+        {
+            if (t[k].IsOp("(")) d++; else if (t[k].IsOp(")")) d--;
+            else if (d == 0 && into < 0 && t[k].Is("into")) into = k;
+            else if (d == 0 && t[k].Is("values", "select", "default", "from", "where", "exec", "execute", "option")) { stop = k; break; }
+        }
+        var cols = t.GetRange(o + 1, (into < 0 ? stop : into) - o - 1);
+        for (int k = cols.Count - 2; k >= 0; k--)
+            if (cols[k].Is("inserted", "deleted") && cols[k + 1].IsOp("."))
+            {
+                if (cols[k].Is("deleted") && g[0].Is("update")) throw new SqlError(50000, "OUTPUT deleted.* of an UPDATE is not supported by this SQL Server stand-in.");
+                cols.RemoveRange(k, 2);
+            }
+        if (into >= 0)
+            s.OutputInto = $"INSERT INTO {Lexer.Text(t.GetRange(into + 1, stop - into - 1))} VALUES ({string.Join(", ", Enumerable.Range(0, 1 + cols.Count(x => x.IsOp(","))).Select(k => "@" + k))})";
+        var returning = " RETURNING " + Lexer.Text(cols);
+        Splice(t, o, stop - 1, " ");
+        t.AddRange(Lexer.Lex(returning));
+    }
+
+    /// <summary>The select list of the SELECT at t[i]: each item's token range, and the index where the list ends.</summary>
+    static (List<(int A, int B)> Items, int End) SelectList(List<Tok> t, int i)
+    {
+        int k = Next(t, i);
+        if (k < t.Count && t[k].Is("distinct", "all")) k = Next(t, k);
+        if (k < t.Count && t[k].Is("top"))
+        {
+            k = Next(t, k); if (k < t.Count && t[k].IsOp("(")) k = Lexer.Close(t, k);
+            k = Next(t, k); if (k < t.Count && t[k].Is("percent")) k = Next(t, k);
+        }
+        var items = new List<(int, int)>(); int a = k;
+        for (int d = 0; k < t.Count; k++)
+        {
+            if (t[k].IsOp("(")) d++;
+            else if (t[k].IsOp(")")) { if (d-- == 0) break; }
+            else if (d == 0 && (t[k].Is("from", "into", "where", "group", "order", "having", "union", "except", "intersect", "option", "for") || t[k].IsOp(";"))) break;
+            else if (d == 0 && t[k].IsOp(",")) { items.Add((a, k - 1)); a = k + 1; }
+        }
+        items.Add((a, k - 1));
+        return (items, k);
+    }
+
+    /// <summary>A select item's expression (token range, alias cut off) and the column name SQL Server gives it (null when unnamed).</summary>
+    static (int A, int B, string Name) Named(List<Tok> t, int a, int b)
+    {
+        while (b > a && t[b].K == K.Ws) b--;
+        while (a < b && t[a].K == K.Ws) a++;
+        int q = Prev(t, b);
+        if (q > a && t[b].IsIdent && t[q].Is("as")) return (a, Prev(t, q), t[b].Name);
+        if (q >= a && t[b].IsIdent && !t[b].Is("end", "null") && (t[q].IsIdent || t[q].IsOp(")") || t[q].K is K.Str or K.Num or K.Var)) return (a, q, t[b].Name);
+        var g = Lexer.Sig(t.GetRange(a, b - a + 1));
+        bool column = g.Count % 2 == 1 && !t[b].Is("null") && g.Select((x, k) => k % 2 == 0 ? x.IsIdent : x.IsOp(".")).All(z => z);
+        return (a, b, column ? t[b].Name : null);
+    }
+
+    /// <summary>The statement with each aggregate item sum/avg/min/max(x) of its select list replaced by x (to learn x's declared type).</summary>
+    static List<Tok> AggregateArguments(List<Tok> toks)
+    {
+        var t = toks.Select(x => new Tok(x.K, x.T)).ToList();
+        int i = 0;
+        for (int d = 0; i < t.Count; i++) { if (t[i].IsOp("(")) d++; else if (t[i].IsOp(")")) d--; else if (d == 0 && t[i].Is("select")) break; }
+        var (items, _) = SelectList(t, i);
+        for (int n = items.Count - 1; n >= 0; n--)
+        {
+            var (a, b, _) = Named(t, items[n].A, items[n].B);
+            if (!(t[a].Is("sum", "avg", "min", "max") && IsCall(t, a) && Lexer.Close(t, Next(t, a)) == b)) continue;
+            int arg = Next(t, Next(t, a));
+            if (t[arg].Is("distinct", "all")) arg = Next(t, arg);
+            t.RemoveAt(b); t.RemoveRange(a, arg - a);
+        }
+        return t;
+    }
+
     // ---- select list (for result column types and names) ----
     static List<Item> SelectItems(List<Tok> toks)
     {
@@ -341,7 +579,8 @@ public static class Translator
             hint = f switch
             {
                 "getdate" or "sysdatetime" or "getutcdate" => "datetime",
-                "count" => "int",
+                "count" or "datediff" => "int",
+                "dateadd" => "datetime",
                 "count_big" => "bigint",
                 "scope_identity" => "decimal(38,0)",
                 "cast" when TopLevel(inner, x => x.Is("as"), true) is var a and >= 0 => Lexer.Text(inner.Skip(a + 1)),
@@ -350,6 +589,7 @@ public static class Translator
             };
         }
         else if (e.Count == 1 && e[0].Is("current_timestamp")) hint = "datetime";
-        return new Item(hint, alias || column || star, star);
+        string agg = e.Count >= 3 && e[0].Is("sum", "avg", "min", "max") && e[1].IsOp("(") && Lexer.Close(e, 1) == e.Count - 1 ? e[0].T.ToLowerInvariant() : null;
+        return new Item(hint, alias || column || star, star, agg);
     }
 }
