@@ -1,5 +1,5 @@
 // Stand-in for Microsoft SQL Server: catalog views (sys.sysdatabases, sys.columns)
-// and built-in functions (OBJECT_ID, HAS_DBACCESS, QUOTENAME, CHARINDEX, STUFF, DATEADD, DATEDIFF), computed from the stand-in's own state.
+// and built-in functions (OBJECT_ID, HAS_DBACCESS, QUOTENAME, CHARINDEX, STUFF, DATEADD, DATEDIFF, FOR XML text), computed from the stand-in's own state.
 using System.Globalization;
 using Microsoft.Data.Sqlite;
 
@@ -129,6 +129,11 @@ public static class Catalog
         c.CreateFunction<string, string, string>("quotename", (s, q) => Quote(s, q), true);
         c.CreateFunction<string, string, object>("charindex", (n, h) => n == null || h == null ? null : (long)(h.IndexOf(n, StringComparison.OrdinalIgnoreCase) + 1), true);
         c.CreateFunction<string, long?, long?, string, string>("stuff", Stuff, true);
+        c.CreateFunction<object, string>("xml_text", v => v switch // a value in FOR XML PATH output
+        {
+            null or DBNull => null, byte[] b => Convert.ToBase64String(b),
+            _ => SqlType.ToText(v).Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;"),
+        }, true);
         c.CreateFunction<string, long?, object, object>("dateadd", DateAdd, true);
         c.CreateFunction<string, object, object, object>("datediff", DateDiff, true);
     }

@@ -33,7 +33,7 @@ public static class Translator
         ("table variables: DECLARE @t [AS] TABLE (...) -> CREATE TABLE temp.\"@t\" (dropped after the batch), @t -> temp.\"@t\"", TableVariables),
         ("functions: isnull -> ifnull, getdate() -> local time text, scope_identity()/@@identity -> last_insert_rowid()", Functions),
         ("APPLY: OUTER APPLY (SELECT TOP 1 ...) a -> a.col becomes a scalar subquery; APPLY of a table -> CROSS JOIN / LEFT JOIN ... ON 1", Apply),
-        ("(SELECT x ... FOR XML PATH('r')) -> (SELECT group_concat(<r>x</r>) FROM (SELECT ...)); STUFF is a function", ForXmlPath),
+        ("(SELECT x ... FOR XML PATH('r')) -> (SELECT group_concat(<r>x</r>) FROM (SELECT ...)), values as XML text (binary as base64); STUFF is a function", ForXmlPath),
         ("DATEADD(part, n, d) / DATEDIFF(part, a, b) -> dateadd('part', n, d) / datediff('part', a, b)", DateParts),
         ("CAST(x AS t) / CONVERT(t, x) -> SQLite storage form of t", Casts),
         ("TOP n / TOP (n) -> LIMIT n at the end of that SELECT", Top),
@@ -68,7 +68,7 @@ public static class Translator
             if (!t[i].IsIdent || (i > 0 && t[i - 1].IsOp(".")) || t[i].K == K.Temp) continue;
             int j = i;
             if (j + 2 < t.Count && t[i].Name.Equals("dbo", StringComparison.OrdinalIgnoreCase) && t[j + 1].IsOp(".") && t[j + 2].IsIdent) j += 2;
-            if (!IsCall(t, j) || s.Fn(t[j].Name) is not var (ps, body)) continue;
+            if (Next(t, j) >= t.Count || !t[Next(t, j)].IsOp("(") || s.Fn(t[j].Name) is not var (ps, body)) continue;
             if (++expanded > 1000) throw new SqlError(217, "Maximum stored procedure, function, trigger, or view nesting level exceeded (limit 32).");
             int o = Next(t, j), c = Lexer.Close(t, o);
             var args = new List<List<Tok>> { new() };
@@ -390,11 +390,11 @@ public static class Translator
             var (items, from) = SelectList(t, sel);
             var cols = items.Select(x => Named(t, x.A, x.B)).Select(x =>
             {
-                var e = $"replace(replace(replace({Lexer.Text(t.GetRange(x.A, x.B - x.A + 1))}, '&', '&amp;'), '<', '&lt;'), '>', '&gt;')";
-                return $"ifnull({(x.Name == null ? e : $"'<{x.Name}>' || {e} || '</{x.Name}>'")}, '')";
+                var e = $"xml_text({Lexer.Text(t.GetRange(x.A, x.B - x.A + 1))})";
+                return x.Name == null ? e : $"'<{x.Name}>' || {e} || '</{x.Name}>'";
             });
-            var v = string.Join(" || ", cols);
-            if (row != "") v = $"'<{row}>' || {v} || '</{row}>'";
+            var v = $"concat({string.Join(", ", cols)})";
+            v = row == "" ? $"nullif({v}, '')" : $"'<{row}>' || {v} || '</{row}>'";
             Splice(t, sel, c - 1, $"SELECT group_concat(v, '') FROM (SELECT {v} AS v {Lexer.Text(t.GetRange(from, i - from))})");
             i = o;
         }
