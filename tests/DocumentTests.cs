@@ -1,0 +1,50 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace VetWebApi.Tests
+{
+    public class DocumentTests
+    {
+        private readonly string id = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        private static JToken Call(HttpMethod method, string path, object body = null)
+        {
+            return Site.Json(Site.Send(method, path, Db.User, Db.Password, json: body == null ? null : JToken.FromObject(body).ToString()));
+        }
+
+        [Fact]
+        public void InseminationReferenceDataSyncsRowsChangedInTheRange()
+        {
+            Db.Execute(Db.Erp, "insert into vVT_BullName (acName, acIdent, adTimeChg) values (@bull, @bull, getdate()), (@old, @old, '2001-01-01')", new { bull = "B-" + id, old = "O-" + id });
+            Db.Execute(Db.Erp, "insert into vVT_PigName (acName, acIdent, acBullBreed) values (@pig, @pig, 'Landrace')", new { pig = "P-" + id });
+            Db.Execute(Db.Erp, "insert into tVT_BullSemenSerialno (acIdent, acBullSemSerNo) values (@semen, 'S1'), (@semen, 'S2')", new { semen = "S-" + id });
+            var range = new { timeFromSync = "2020-01-01 00:00:00.000" };
+
+            var bulls = ((JArray)Call(HttpMethod.Post, "api/insemination/bulls/offline", range)["results"]).Select(b => (string)b["acName"]).ToList();
+            Assert.Contains("B-" + id, bulls);
+            Assert.DoesNotContain("O-" + id, bulls);
+            var pig = ((JArray)Call(HttpMethod.Post, "api/insemination/pigs/offline", range)["results"]).Single(p => (string)p["acIdent"] == "P-" + id);
+            Assert.Equal("Landrace", (string)pig["acBullBreed"]);
+            var semen = ((JArray)Call(HttpMethod.Post, "api/insemination/bulls/semenserial/offline", range)["results"]).Where(s => (string)s["acIdent"] == "S-" + id);
+            Assert.Equal(new[] { "S2", "S1" }, semen.Select(s => (string)s["acBullSemSerNo"]));
+        }
+
+        [Fact]
+        public void CertificatesOfGroup102ComeAsBase64AndDocumentTextsByList()
+        {
+            Db.Execute(Db.Erp, "insert into tPA_Certificates (anGroupSub, acLabel, acCertificate) values (102, @label, @bytes), (101, @other, @bytes)",
+                new { label = "C-" + id, other = "X-" + id, bytes = new byte[] { 1, 2, 250 } });
+            var certificates = (JArray)Call(HttpMethod.Get, "api/document/certificate")["results"];
+            Assert.Equal(Convert.ToBase64String(new byte[] { 1, 2, 250 }), (string)certificates.Single(c => (string)c["acLabel"] == "C-" + id)["acCertificate"]);
+            Assert.DoesNotContain("X-" + id, certificates.Select(c => (string)c["acLabel"]));
+
+            var anQId = Db.Query<int>(Db.Erp, "insert into tHE_SetDocText (acName, acStatement, acActive, anUserIns) values (@name, 'Thanks', 'T', 6); select cast(scope_identity() as int)", new { name = "T-" + id }).Single();
+            Assert.Contains("T-" + id, ((JArray)Call(HttpMethod.Get, "api/set-doc-text")["results"]).Select(t => (string)t["acName"]));
+            var text = Call(HttpMethod.Get, "api/set-doc-text/" + anQId)["results"];
+            Assert.Equal(new object[] { "T-" + id, "Thanks", 6 }, new object[] { (string)text["acName"], (string)text["acStatement"], (int)text["anUserIns"] });
+        }
+    }
+}
