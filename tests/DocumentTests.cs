@@ -46,5 +46,35 @@ namespace VetWebApi.Tests
             var text = Call(HttpMethod.Get, "api/set-doc-text/" + anQId)["results"];
             Assert.Equal(new object[] { "T-" + id, "Thanks", 6 }, new object[] { (string)text["acName"], (string)text["acStatement"], (int)text["anUserIns"] });
         }
+
+        [Fact]
+        public void DocumentTypeListsLeaveOutTypesLinkedToADevice()
+        {
+            string code = id.Substring(0, 3), free = "T" + code, linked = "U" + code;
+            Db.Execute(Db.Erp, @"insert into tPA_SetDocType (acDocType, acName, acType, acSetOf, acIsInternalMovmnt, acIsDoc) values
+                (@free, 'free', 'V', 'T', 'F', 'T'), (@linked, 'linked', 'V', 'T', 'F', 'T'), (@invoice, 'invoice', 'M', 'F', 'F', 'T'),
+                (@issue, 'issue', 'I', 'F', 'T', 'F'), (@cash, 'cash', 'P', 'B', 'F', 'T')", new { free, linked, invoice = "M" + code, issue = "I" + code, cash = "P" + code });
+            OwnersTests.RegisterDevice(linked);
+
+            Func<string, string[]> types = kind => ((JArray)Call(HttpMethod.Get, "api/document/type/" + kind)["results"]).Select(t => (string)t["acDocType"]).ToArray();
+            var treatment = types("treatment");
+            Assert.Contains(free, treatment);
+            Assert.DoesNotContain(linked, treatment);
+            Assert.DoesNotContain("M" + code, treatment);
+            Assert.Contains("M" + code, types("invoice"));
+            Assert.Contains("I" + code, types("issue"));
+            Assert.Contains("P" + code, types("cashreg"));
+        }
+
+        [Fact]
+        public void GdprAccessLogRowsCarryTheVetsErpUser()
+        {
+            var logs = new[] { "1,2", "3" }.Select(q => new { acParameters = "owner", adTime = new DateTime(2024, 3, 4, 5, 6, 7), acObjectName = "G-" + id, acType = "R", acQIds = q, acHostName = "tablet" });
+            Assert.True((bool)Call(HttpMethod.Put, "api/GDPRS", logs)["success"]);
+            var rows = Db.Query<dynamic>(Db.Erp, "select l.acQIds, l.adTime, u.acUserId from tPA_ReportLog l join tPA_User u on u.anUserId = l.anUserId where l.acObjectName = @name order by l.acQIds", new { name = "G-" + id });
+            Assert.Equal(new[] { "1,2", "3" }, rows.Select(r => (string)r.acQIds));
+            Assert.All(rows, r => Assert.Equal(Db.User, (string)r.acUserId));
+            Assert.Equal(new DateTime(2024, 3, 4, 5, 6, 7), (DateTime)rows[0].adTime);
+        }
     }
 }
