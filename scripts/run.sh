@@ -36,7 +36,7 @@ sql() { dotnet "$STAND_IN" "$1" --data "$RUN/data" "${@:2}"; }
 
 # The SQL password the site sends for an app password (src/Helpers/SecurityUtil.cs).
 sql_password() {
-    APP_PASSWORD="$1" csharp -r:"$ROOT/src/bin/VetWebApi.dll" \
+    APP_PASSWORD="$1" csharp -r:"$ROOT/src/bin/System.Web.Http.dll" -r:"$ROOT/src/bin/VetWebApi.dll" \
         -e 'print(new VetWebApi.Helpers.SecurityUtil().EncryptSQLPassword("Data" + System.Environment.GetEnvironmentVariable("APP_PASSWORD") + "Lab"));'
 }
 
