@@ -36,7 +36,7 @@ namespace VetWebApi.Tests
             Assert.Equal("I7W1", (string)Row("api/offline/ident/pricelist/I7W2", "acIdent", "I7-MED")["acWarehouse"]);
             var serial = Row("api/offline/serials/offline/I7W1", "acSerialNo", "I7-LOT");
             Assert.Equal("I7-MED:T:1:2030-05-31", serial["acIdent"] + ":" + serial["acFree"] + ":" + serial["anSeqNo"] + ":" + ((System.DateTime)serial["adDateDue"]).ToString("yyyy-MM-dd"));
-            Assert.Empty(CodebookTests.Post("api/offline/serials/offline/I7W2")["results"].Where(r => (string)r["acSerialNo"] == "I7-LOT"));
+            Assert.DoesNotContain(CodebookTests.Post("api/offline/serials/offline/I7W2")["results"], r => (string)r["acSerialNo"] == "I7-LOT");
             Assert.Equal("I7 medicines", (string)Row("api/ident/setitemtype", "acSetOfItem", "I71")["acName"]);
             Assert.Equal(2.0, (double)Row("api/offline/prodst", "acIdent", "I7-KIT")["anQty"]);
             Assert.Equal(21, (int)Row("api/offline/setItemVet", "anItemQId", (string)item["anQId"])["anWaitingMeatDays"]);
