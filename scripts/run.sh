@@ -44,6 +44,7 @@ sql_password() {
 erp_database() {
     sql database "$1" && sql grant "$VET_USER" "$1"
     for f in "$ROOT"/stubs/SqlServer/Schema/erp*.sql; do sql sql "$1" "$f"; done
+    printf "INSERT INTO tPA_User (acUserId, acWorker) VALUES ('%s', '%s');\n" "$VET_USER" "$VET_USER" >"$RUN/user.sql" && sql sql "$1" "$RUN/user.sql"
 }
 
 start_sql() {
@@ -51,6 +52,7 @@ start_sql() {
     sql login hermes hermes
     sql login "$VET_USER" "$(sql_password "$VET_PASSWORD")"
     sql database Hermes && sql sql Hermes "$ROOT/stubs/SqlServer/Schema/hermes.sql" && sql grant hermes Hermes
+    weblogins_database
     erp_database "$VET_DATABASE"
     dotnet "$STAND_IN" serve --data "$RUN/data" --port $SQL_PORT >"$RUN/sql.log" 2>&1 &
     PIDS+=($!)
@@ -58,6 +60,28 @@ start_sql() {
     grep -q "listening" "$RUN/sql.log" || { log "the SQL Server stand-in did not start"; cat "$RUN/sql.log"; return 1; }
     csharp -e "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\VetWebApi\", \"DataSource\", \"127.0.0.1,$SQL_PORT\");"
     log "SQL Server stand-in on 127.0.0.1:$SQL_PORT (data: $RUN/data)"
+}
+
+# The weblogins database (remote support), which the dbNeuromancer login (hermes) reaches by three-part names.
+weblogins_database() {
+    sql database weblogins && sql sql weblogins "$ROOT/stubs/SqlServer/Schema/weblogins.sql" && sql grant hermes weblogins
+}
+
+# The PAAS stand-in (stubs/Paas) on 127.0.0.1:8091, where src/Web.config's WFApiUrl points; it keeps what it is sent in $RUN/paas.
+start_paas() {
+    python3 "$ROOT/stubs/Paas/paas.py" "$RUN/paas" 8091 >"$RUN/paas.log" 2>&1 &
+    PIDS+=($!)
+    for _ in $(seq 20); do grep -q "listening" "$RUN/paas.log" && break; sleep 0.5; done
+    grep -q "listening" "$RUN/paas.log" || { log "the PAAS stand-in did not start"; cat "$RUN/paas.log"; return 1; }
+    log "PAAS stand-in on 127.0.0.1:8091 (data: $RUN/paas)"
+}
+
+# Swagger UI files (npm swagger-ui-dist) in the run folder; the site serves them at swagger/ui/ from SWAGGER_UI_DIST.
+install_swagger_ui() {
+    command -v npm >/dev/null || DEBIAN_FRONTEND=noninteractive apt-get install -y -qq npm >/dev/null
+    npm install --prefix "$RUN/swagger-ui" --prefer-offline --no-save --no-audit --no-fund --silent swagger-ui-dist@5.35.0 \
+        || log "swagger-ui-dist was not installed: swagger/ui/index answers 404"
+    export SWAGGER_UI_DIST="$RUN/swagger-ui/node_modules/swagger-ui-dist"
 }
 
 PIDS=()
@@ -130,6 +154,8 @@ install_missing
 build
 trap stop_all EXIT
 start_sql
+start_paas
+install_swagger_ui
 start_site
 case "$MODE" in
     test) run_tests ;;
