@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
@@ -42,6 +43,26 @@ namespace VetWebApi.Tests
             Assert.Equal(21, (int)Row("api/offline/setItemVet", "anItemQId", (string)item["anQId"])["anWaitingMeatDays"]);
             Assert.Equal(7m, (decimal)Row("api/offline/contractPrices", "acSubject", "I7-FARM")["anPrice"]);
             Assert.Equal(3, (int)Row("api/ident/linktovet/offline", "acClassif", "I7-CLS")["anUserIns"]);
+        }
+
+        [Fact]
+        public void FormulaPricesTheItemForTheVetsDeviceFromTheValidContractOrThePriceList()
+        {
+            Db.Execute(Db.Erp, "update tPA_User set acDept = 'I7-DEPT', acMobileInvWarehouse = 'I7W9' where acUserId = @user", new { user = Db.User });
+            Db.Execute(Db.Erp, @"insert into tHE_SetItem (acIdent, anSalePrice, anDiscount) values ('I7-LIST', 10, 10), ('I7-DEAL', 10, 0);
+                insert into tHE_ContractPrice (acSubject, acIdent, adDateStart, adDateEnd, anPrice, anRebate, anRebate2) values
+                    ('I7-DEPT', 'I7-DEAL', '2020-01-01', null, 8, 25, 50), ('I7-DEPT', 'I7-DEAL', '2019-01-01', '2019-12-31', 1, 0, 0),
+                    ('I7-OTHER', 'I7-LIST', '2020-01-01', null, 1, 0, 0)");
+            var uuid = OwnersTests.RegisterDevice();
+            Func<string, double, JToken> price = (ident, qty) => Site.Json(Site.Send(HttpMethod.Post, "api/ident/formula", Db.User, Db.Password,
+                json: $"{{\"acIdent\":\"{ident}\",\"anQty\":{qty},\"vetUuid\":\"{uuid}\"}}"));
+            // No contract of the vet's department: the sale price less the 10 % discount, for 3 pieces.
+            Assert.Equal(27.0, (double)price("I7-LIST", 3)["results"]["anCalculatedPrice"], 6);
+            // The department's contract valid today: 8 less 25 % and then 50 %, for 2 pieces.
+            Assert.Equal(6.0, (double)price("I7-DEAL", 2)["results"]["anCalculatedPrice"], 6);
+            var unknown = price("I7-NONE", 1);
+            Assert.False((bool)unknown["success"]);
+            Assert.Contains("no elements", (string)unknown["error"]);
         }
     }
 }
