@@ -73,14 +73,14 @@ namespace VetWebApi.Repository.WarehouseTransfer
                                 return true;
                             }
 
+                            trans.Rollback();
                             logResult = false;
                             return false;
                         }
                         catch (Exception ex)
                         {
-                            // Rollback is done only on an exception. When the procedure returns an
-                            // error text without throwing, the transaction is never committed and
-                            // is rolled back when it is disposed.
+                            // An exception rolls back here; an error text from the procedure is
+                            // rolled back above, so the log below never runs in a pending transaction.
                             trans.Rollback();
                             cError = ex.Message;
                             logText = ex.Message;
