@@ -23,7 +23,7 @@ public static partial class Procedures
         var p = Values(a);
         long id = SqlType.ToLong(p["@nQid"]) ?? 0;
         const string set = "adDate = @dDate, adDateStart = @dDateStart, adDateEnd = @dDateEnd, acNote = @cNote, acStatus = @nStatus, acTitle = @cTitle, anTaskTemplateQId = @nTaskTemplateQId";
-        if (id != 0) Write(e, $"UPDATE tPA_Calendar SET {set} WHERE anQId = {id}", p);
+        if (id != 0) Write(e, $"UPDATE tPA_Calendar SET {set} WHERE anQId = @nQid", p);
         else
         {
             p["@nQid"] = id = Write(e, "INSERT INTO tPA_Calendar (adDate, adDateStart, adDateEnd, acNote, acStatus, acTitle, anTaskTemplateQId) " +

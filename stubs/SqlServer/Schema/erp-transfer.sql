@@ -1,6 +1,6 @@
 -- Stand-in for Microsoft SQL Server: the ERP document tables a warehouse transfer (pVT_CreateTransferMobile) writes.
--- The invoices area owns them: each is made here, with only the columns the transfer writes, when no schema file
--- before this one (in name order) has made it.
+-- The invoices area owns them: each is made here, with only the columns the transfer writes (and tHE_Move.anForPay,
+-- which the owner's debt reads), when no schema file before this one (in name order) has made it.
 IF OBJECT_ID('tHE_Move') IS NULL
 CREATE TABLE [dbo].[tHE_Move] (
     [anQId] [int] IDENTITY(1,1) NOT NULL,
@@ -11,7 +11,8 @@ CREATE TABLE [dbo].[tHE_Move] (
     [acReceiver] [char](30) NULL,
     [acDept] [varchar](30) NULL,
     [anClerk] [int] NULL,
-    [anValue] [money] NULL
+    [anValue] [money] NULL,
+    [anForPay] [money] NULL
 )
 GO
 IF OBJECT_ID('tHE_MoveItem') IS NULL
