@@ -22,7 +22,9 @@ namespace VetWebApi.Tests
             var uuid = Device.Register("calendar-view");
             int vet = Device.UserOf(uuid);
             Db.Execute(Db.Erp, "insert into tPA_CalendarTaskTemplate (acName, anTime, abUrgentTask) values ('zz calendar B', 30, 0), ('zz calendar A', 60, 1)");
-            long fifth = Entry("2031-03-05", "Fifth", vet), alsoFifth = Entry("2031-03-05", "Also fifth", vet), twentieth = Entry("2031-03-20", "Twentieth", vet);
+            long fifth = Entry("2031-03-05", "Fifth", vet);
+            Entry("2031-03-05", "Also fifth", vet);
+            Entry("2031-03-20", "Twentieth", vet);
             Entry("2031-03-06", "Someone else's", vet + 1000);
             Entry("2031-04-01", "Next month", vet);
             Db.Execute(Db.Erp, "insert into tPA_LinkCalendarAnimals values (@fifth, 81, getdate(), 1, getdate(), 1)", new { fifth });
