@@ -52,7 +52,7 @@ public sealed class Engine : IDisposable
     public void Reset()
     {
         if (InTran) Exec("ROLLBACK");
-        foreach (var r in Query("SELECT name FROM temp.sqlite_master WHERE type='table'")) Exec($"DROP TABLE temp.\"{r[0]}\"");
+        foreach (var r in Query("SELECT name FROM temp.sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite%'")) Exec($"DROP TABLE temp.\"{r[0]}\"");
     }
 
     /// <summary>Runs a T-SQL batch; results are appended as they complete (an SqlError leaves the earlier ones there).</summary>

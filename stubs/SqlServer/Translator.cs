@@ -42,6 +42,8 @@ public static class Translator
         ("OUTPUT inserted.c|deleted.c [INTO t (cols)] -> RETURNING c (and the rows inserted into t)", Output),
         ("CREATE TABLE with SQL Server types: IDENTITY, (max), collation CI on text columns, DEFAULT f()", CreateTable),
         ("TRUNCATE TABLE x -> DELETE FROM x", s => { var g = Lexer.Sig(s.T); if (g.Count > 1 && g[0].Is("truncate") && g[1].Is("table")) { g[0].T = "DELETE"; g[1].T = "FROM"; } }),
+        ("col = '' in a condition -> also true for a number 0 (SQL Server converts '' to 0 for a number)", EmptyString),
+        ("ORDER BY col naming a select-list item t.col -> ORDER BY t.col (SQL Server looks in the select list first)", OrderBySelected),
     ];
 
     public static Stmt Translate(List<Tok> toks, string db, Func<string, (string[] Params, string Body)?> fn = null, ISet<string> tableVars = null, bool probe = true)
@@ -591,5 +593,53 @@ public static class Translator
         else if (e.Count == 1 && e[0].Is("current_timestamp")) hint = "datetime";
         string agg = e.Count >= 3 && e[0].Is("sum", "avg", "min", "max") && e[1].IsOp("(") && Lexer.Close(e, 1) == e.Count - 1 ? e[0].T.ToLowerInvariant() : null;
         return new Item(hint, alias || column || star, star, agg);
+    }
+
+    // ---- col = '' ----
+    static void EmptyString(Stmt s)
+    {
+        var t = s.T;
+        for (int i = 0; i < t.Count; i++)
+        {
+            int p = Prev(t, i), n = Next(t, i);
+            if (!t[i].IsOp("=") || p < 0 || n >= t.Count || t[n].T != "''" || !t[p].IsIdent) continue;
+            int a = OperandStart(t, p), b = Prev(t, a);
+            if (b < 0 || !(t[b].Is("when", "where", "and", "or", "on", "not", "having") || t[b].IsOp("("))) continue; // not SET col = ''
+            var x = Lexer.Text(t.GetRange(a, p - a + 1));
+            var e = Lexer.Lex($"({x} = '' OR typeof({x}) IN ('integer', 'real') AND {x} = 0)");
+            t.RemoveRange(a, n - a + 1); t.InsertRange(a, e); i = a + e.Count - 1;
+        }
+    }
+
+    // ---- ORDER BY a select-list column ----
+    static void OrderBySelected(Stmt s)
+    {
+        var t = s.T;
+        for (int i = 0; i < t.Count; i++)
+        {
+            if (!t[i].Is("select")) continue;
+            var (items, end) = SelectList(t, i);
+            var cols = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var (a, b) in items)
+            {
+                var x = Lexer.Sig(t.GetRange(a, b - a + 1));
+                if (x.Count == 3 && x[0].IsIdent && x[1].IsOp(".") && x[2].IsIdent) cols.TryAdd(x[2].Name, Lexer.Text(x));
+            }
+            int k = end;
+            for (int d = 0; k < t.Count; k++)
+            {
+                if (t[k].IsOp("(")) d++; else if (t[k].IsOp(")") && d-- == 0) break;
+                else if (d == 0 && (t[k].Is("union", "except", "intersect") || t[k].IsOp(";"))) break;
+                else if (d == 0 && t[k].Is("order")) break;
+            }
+            if (k >= t.Count || !t[k].Is("order")) continue;
+            for (int d = 0, n = Next(t, Next(t, k)); n < t.Count; n = Next(t, n))
+            {
+                if (t[n].IsOp("(")) d++; else if (t[n].IsOp(")") && d-- == 0) break;
+                else if (d == 0 && (t[n].Is("limit", "offset", "for", "option") || t[n].IsOp(";"))) break;
+                else if (d == 0 && t[n].IsIdent && !t[n - 1].IsOp(".") && !(n + 1 < t.Count && t[n + 1].IsOp(".")) && cols.TryGetValue(t[n].Name, out var q))
+                { var e = Lexer.Lex(q); t.RemoveAt(n); t.InsertRange(n, e); n += e.Count - 1; }
+            }
+        }
     }
 }

@@ -19,7 +19,7 @@ public static partial class Procedures
 
     /// <summary>An argument sent with or without its '@'.</summary>
     static object Arg(IReadOnlyDictionary<string, Param> a, string name) =>
-        (a.GetValueOrDefault("@" + name) ?? a.GetValueOrDefault(name))?.Value;
+        (a.GetValueOrDefault("@" + name.ToLowerInvariant()) ?? a.GetValueOrDefault(name.ToLowerInvariant()))?.Value;
 
     /// <summary>Posts the invoice in #tHE_Move and its lines, payments, serial numbers, sub-items and treatment links
     /// (#tHE_MoveItem, #tHE_MoveCash, #tHE_MoveItemSerialNo, #tHE_MoveItemSubIdent, #tVT_LnkTreatmentAnimalBillingMoveItem)

@@ -195,9 +195,14 @@ GO
 CREATE VIEW [dbo].[vVT_InsuranceItem] AS
     SELECT DISTINCT acIdent FROM tHE_MoveItem WHERE insuranceItem = 'T'
 GO
--- The company's primary currency: that of the country the database is localised for.
+-- The company's primary currency from a date on (adDateValid), and the function giving the one of a date.
+CREATE TABLE [dbo].[tHE_SetPrimCurrency] (
+    [adDateValid] [datetime] NOT NULL,
+    [acCurrency] [char](3) NOT NULL
+)
+GO
 CREATE FUNCTION [dbo].[fHE_GetPrimCurrency](@dDate datetime) RETURNS char(3) AS
 BEGIN
-    RETURN (SELECT TOP 1 c.acCurrency FROM tHE_SetCountry c JOIN tPA_SysParamSys p ON p.acLocalization = c.acCountry)
+    RETURN (SELECT TOP 1 acCurrency FROM tHE_SetPrimCurrency WHERE adDateValid <= @dDate ORDER BY adDateValid DESC)
 END
 GO
