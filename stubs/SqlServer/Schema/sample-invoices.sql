@@ -15,8 +15,7 @@ INSERT INTO tHE_MoveFiscalisation (acKey, acWorkPlace, anFiscalDevice, anFiscalN
 VALUES ('2630000000001', 'POS1', 1, 1, 'a1b2c3d4e5f60718293a4b5c6d7e8f90', '6f1c2d3e-4a5b-6c7d-8e9f-0a1b2c3d4e5f', '3000', 2026, GETDATE(), '1', 1);
 INSERT INTO tHE_MoveFiscalPrints (acKey, adTime, anUserId) SELECT '2630000000001', GETDATE(), anUserId FROM tPA_User;
 INSERT INTO tHE_FiscalWorkPlace (acWorkPlace, adStartDate, acDesc, anFiscalDevice, acDocType) VALUES ('POS1', '2024-01-01', 'Clinic reception', '1', '3000');
-IF OBJECT_ID('tPA_SetDocType') IS NOT NULL AND NOT EXISTS (SELECT 1 FROM tPA_SetDocType WHERE acDocType = '3000')
-    INSERT INTO tPA_SetDocType (acDocType, acName, acDocTypeCashReg, acWorkPlace) VALUES ('3000', 'Mobile invoice', '3300', 'POS1'), ('3300', 'Cash register receipt', NULL, NULL);
+UPDATE tPA_SetDocType SET acWorkPlace = 'POS1' WHERE acDocType = '3000';
 INSERT INTO tHE_CashReg (acKey, acSubject, acDocType, acType, anValue, anPaid, adDate, acNote, acCurrency, anClerk, acDoc1)
 SELECT '2633000000001', '1001', '3300', 'P', 39.65, 39.65, GETDATE(), 'Paid at the visit', 'EUR', anUserId, '26ZR300000001' FROM tPA_User;
 INSERT INTO tHE_CashRegItem (acKey, acLnkKey, anNo, acName, acPayMethod, anAmount) VALUES ('2633000000001', '2630000000001', 1, 'Cash', 'G', 39.65);
