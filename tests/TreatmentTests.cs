@@ -156,6 +156,10 @@ namespace VetWebApi.Tests
             Assert.Equal(2, Rows("tVT_TreatmentAnimalBillingSerialNo", "T9-LINK"));
             Assert.Equal(new[] { "T9-LINK", "T9-OPEN" }, Get("api/treatment/consolidation/T9-OWNER5")["results"].Select(k => (string)k));
 
+            Db.Execute(Db.Erp, "insert into tHE_MoveItem (acKey, anNo, acIdent) values ('T9-INVOICE', 1, 'T9-DRUG')");
+            var refused = Post("api/treatment/linkedMoveTreatment", new[] { new { acKey = "T9-LINK", anNo = 1, anSubNo = 1, acLnkKey = "T9-INVOICE", anLnkNo = 2 } });
+            Assert.False((bool)refused["success"]);
+            Assert.Equal("Document T9-INVOICE has no line 2 to link to the treatment.", (string)refused["error"]);
             var linked = Post("api/treatment/linkedMoveTreatment", new[] { new { acKey = "T9-LINK", anNo = 1, anSubNo = 1, acLnkKey = "T9-INVOICE", anLnkNo = 1 } });
             Assert.True((bool)linked["success"], (string)linked["error"]);
             Assert.Equal(new[] { "T9-OPEN" }, Get("api/treatment/consolidation/T9-OWNER5")["results"].Select(k => (string)k));

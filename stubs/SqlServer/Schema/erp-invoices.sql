@@ -132,7 +132,8 @@ CREATE TABLE [dbo].[tVT_LnkTreatmentAnimalBillingMoveItem] (
     [anNo] [int] NOT NULL,
     [anSubNo] [int] NOT NULL,
     [acLnkKey] [char](13) NOT NULL,
-    [anLnkNo] [int] NOT NULL
+    [anLnkNo] [int] NOT NULL,
+    [adTimeChg] [datetime] NULL DEFAULT (getdate())
 )
 GO
 -- Cash-register receipts (acType 'P': a payment of invoices); acDoc1 is the Z report that closed the receipt.

@@ -274,7 +274,9 @@ CREATE TABLE [dbo].[tVT_TreatmentAnimalParasitExam] (
     [acExamenedBy] [varchar](100) NULL
 )
 GO
--- The signature a treatment was signed with (the treatment head's acSignature).
+-- The signature a treatment was signed with (the treatment head's acSignature); the invoices area makes the same
+-- tPA_Signature for cash registers, so it is made here only when no schema file before this one has made it.
+IF OBJECT_ID('tPA_Signature') IS NULL
 CREATE TABLE [dbo].[tPA_Signature] (
     [anQId] [int] IDENTITY(1,1) NOT NULL,
     [acSignature] [varbinary](max) NULL
