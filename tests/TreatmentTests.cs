@@ -156,7 +156,7 @@ namespace VetWebApi.Tests
             Assert.Equal(2, Rows("tVT_TreatmentAnimalBillingSerialNo", "T9-LINK"));
             Assert.Equal(new[] { "T9-LINK", "T9-OPEN" }, Get("api/treatment/consolidation/T9-OWNER5")["results"].Select(k => (string)k));
 
-            Db.Execute(Db.Erp, "insert into tHE_MoveItem (acKey, anNo, acIdent) values ('T9-INVOICE', 1, 'T9-DRUG')");
+            Db.Execute(Db.Erp, "insert into tHE_Move (acKey, acDocType) values ('T9-INVOICE', 'T9'); insert into tHE_MoveItem (acKey, anNo, acIdent) values ('T9-INVOICE', 1, 'T9-DRUG')");
             var refused = Post("api/treatment/linkedMoveTreatment", new[] { new { acKey = "T9-LINK", anNo = 1, anSubNo = 1, acLnkKey = "T9-INVOICE", anLnkNo = 2 } });
             Assert.False((bool)refused["success"]);
             Assert.Equal("Document T9-INVOICE has no line 2 to link to the treatment.", (string)refused["error"]);
@@ -164,6 +164,8 @@ namespace VetWebApi.Tests
             Assert.True((bool)linked["success"], (string)linked["error"]);
             Assert.Equal(new[] { "T9-OPEN" }, Get("api/treatment/consolidation/T9-OWNER5")["results"].Select(k => (string)k));
             Assert.Equal("linked", (string)Get("api/treatment/frominvoice/T9-INVOICE")["results"]["acNote"]);
+            var invoice = Get("api/invoice/details/T9-INVOICE")["results"];
+            Assert.Equal(new[] { "LOT-1", "LOT-X" }, invoice["treatmentData"]["animals"][0]["billing"].SelectMany(b => b["serialNoByAnNo"]).Select(n => (string)n["acSerialNo"]).OrderBy(n => n));
         }
 
         [Fact]
