@@ -162,7 +162,7 @@ namespace VetWebApi.Tests
         /// <summary>The cash-register document type the lists use: that of the vet's (first) device's invoice document type.</summary>
         private static string CashDocType()
         {
-            var mobile = Db.Query<string>(Db.Erp, "select top 1 acDocTypeMobileInv from tVT_LinkMobileDevices where anUserIns = @vet and acDocTypeMobileInv is not null", new { vet = VetId }).First();
+            var mobile = Db.Query<string>(Db.Erp, "select top 1 acDocTypeMobileInv from tVT_LinkMobileDevices where anUserIns = @vet", new { vet = VetId }).First();
             Db.Execute(Db.Erp, "insert into tPA_SetDocType (acDocType, acName, acDocTypeCashReg) select @mobile, 'Mobile invoices (tests)', 'ITCR' where not exists (select 1 from tPA_SetDocType where acDocType = @mobile)", new { mobile });
             return Db.Query<string>(Db.Erp, "select acDocTypeCashReg from tPA_SetDocType where acDocType = @mobile", new { mobile }).First();
         }
