@@ -8,18 +8,10 @@ namespace VetWebApi.Tests
 {
     public class CalendarTests
     {
-        public CalendarTests()
-        {
-            // Until the treatments area brings tVT_TreatmentHead: the events left-join it for a treatment's subject
-            // (the owners' tests may have made it with their columns only).
-            Db.Execute(Db.Erp, "IF OBJECT_ID('tVT_TreatmentHead') IS NULL CREATE TABLE tVT_TreatmentHead (anQId int IDENTITY(1,1), acKey char(13), acDocType char(4), adDate datetime, anUserResp int)");
-            Db.Execute(Db.Erp, "IF NOT EXISTS (SELECT 1 FROM sys.columns WHERE object_id = OBJECT_ID('tVT_TreatmentHead') AND name = 'acSubject') ALTER TABLE tVT_TreatmentHead ADD acSubject char(30)");
-        }
-
         [Fact]
         public void EventsOccupancyAndTemplatesShowTheVetsEntries()
         {
-            var uuid = Device.Register("calendar-view");
+            var uuid = Device.Register();
             int vet = Device.UserOf(uuid);
             Db.Execute(Db.Erp, "insert into tPA_CalendarTaskTemplate (acName, anTime, abUrgentTask) values ('zz calendar B', 30, 0), ('zz calendar A', 60, 1)");
             long fifth = Entry("2031-03-05", "Fifth", vet);
@@ -45,7 +37,7 @@ namespace VetWebApi.Tests
         [Fact]
         public void BookedAppointmentAndTaskAreReadBackThroughTheEvents()
         {
-            var uuid = Device.Register("calendar-book");
+            var uuid = Device.Register();
             var appointment = "{\"anQId\":0,\"adDateStart\":\"2031-05-10T09:00:00\",\"adDateEnd\":\"2031-05-10T09:45:00\",\"acSubject\":\"OWNER1\",\"acNote\":\"Lame cow\",\"linkAnimals\":[{\"anAnimalQId\":71},{\"anAnimalQId\":72}]}";
             Assert.Equal("True:", Answer(Book("apointment", uuid, appointment)));
             var task = "{\"anQId\":0,\"adDate\":\"2031-05-11T00:00:00\",\"adDateStart\":\"2031-05-11T08:00:00\",\"adDateEnd\":\"2031-05-11T10:00:00\",\"acTitle\":\"Farm visit\",\"acNote\":\"Herd check\",\"anTaskTemplateQId\":3}";
@@ -72,7 +64,7 @@ namespace VetWebApi.Tests
         [Fact]
         public void AnUnknownBookingTypeAnswersFailureWithoutAnError()
         {
-            var body = Site.Json(Book("meeting", Device.Register("calendar-book"), "{\"anQId\":0,\"acTitle\":\"Lunch\"}"));
+            var body = Site.Json(Book("meeting", Device.Register(), "{\"anQId\":0,\"acTitle\":\"Lunch\"}"));
             Assert.False((bool)body["success"]);
             Assert.Equal("", (string)body["error"]);
         }
@@ -107,15 +99,12 @@ namespace VetWebApi.Tests
     /// </summary>
     public static class Device
     {
-        public static string Register(string name)
+        public static string Register()
         {
             Db.Execute(Db.Erp, "insert into tHE_SetSubj (acSubject) select 'ZZ-CAL-DEPT' where not exists (select 1 from tHE_SetSubj where acSubject = 'ZZ-CAL-DEPT')");
             Db.Execute(Db.Erp, "insert into tHE_SetCostDrv (acCostDrv, acActive) select 'ZZ-CAL', 'T' where not exists (select 1 from tHE_SetCostDrv where acCostDrv = 'ZZ-CAL')");
             Db.Execute(Db.Erp, "update tPA_User set acDept = 'ZZ-CAL-DEPT', acCostDrvVet = 'ZZ-CAL', acVetWarehouseTransfer = 'ZZ-MAIN', acMobileInvWarehouse = 'ZZ-CAR', acVetDocTypeTransfer = '1500' where acUserId = @user", new { user = Db.User });
-            var uuid = name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var body = Site.Json(Site.Send(HttpMethod.Post, "api/device/register", Db.User, Db.Password, json: "{\"acDeviceID\":\"" + uuid + "\",\"acDeviceName\":\"" + name + "\"}"));
-            Assert.True((bool)body["success"], (string)body["error"]);
-            return uuid;
+            return OwnersTests.RegisterDevice();
         }
 
         public static int UserOf(string uuid)

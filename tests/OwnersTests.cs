@@ -13,9 +13,6 @@ namespace VetWebApi.Tests
         static JToken Get(string path) => Site.Json(Site.Get(path, Db.User, Db.Password));
         static int VetId => Db.Query<int>(Db.Erp, "select anUserId from tPA_User where acUserId = @user", new { user = Db.User }).Single();
 
-        /// <summary>Tables of other areas (treatments, invoices) that may not be in the schema yet: made here only when missing.</summary>
-        static void Ensure(string table, string columns) => Db.Execute(Db.Erp, $"IF OBJECT_ID('{table}') IS NULL CREATE TABLE {table} ({columns})");
-
         /// <summary>Registers a device through the site, as the app does, and answers its uuid.</summary>
         public static string RegisterDevice(string docTypeTreatment = "3200")
         {
@@ -55,10 +52,6 @@ namespace VetWebApi.Tests
         [Fact]
         public void InseminationNumbersComeFromTheVetsRangesAndHisTreatments()
         {
-            Ensure("tVT_TreatmentHead", "anQId int IDENTITY(1,1), acKey char(13), acDocType char(4), adDate datetime, anUserResp int");
-            Ensure("tVT_TreatmentAnimal", "anQId int IDENTITY(1,1), acKey char(13), anNo int, acAnimalID varchar(20)");
-            Ensure("tVT_TreatmentAnimalInsemination", "acKey char(13), anNo int, anInsemCertNum int");
-            Ensure("tVT_TreatmentAnimalRptInsemination", "acKey char(13), anNo int, anRptInsemCertNum int, anRptInsemInsemNo int");
             Db.Execute(Db.Erp, "update tPA_User set anVetInsemGONumFrom = 100, anVetInsemGONumTo = 199, anVetRptInsemGONumFrom = 500, anVetRptInsemGONumTo = 599 where anUserId = @vet", new { vet = VetId });
             var go = Get($"api/vet/insemination/gonumbers/{VetId}")["results"];
             Assert.Equal(new[] { 100, 199, 500, 599 }, new[] { "anVetInsemGONumFrom", "anVetInsemGONumTo", "anVetRptInsemGONumFrom", "anVetRptInsemGONumTo" }.Select(n => (int)go[n]));
@@ -126,9 +119,6 @@ namespace VetWebApi.Tests
         [Fact]
         public void DebtIsTheOwnersInvoicesLessWhatWasPaidOnThem()
         {
-            Ensure("tHE_Move", "anQId int IDENTITY(1,1), acKey char(13), acReceiver char(30), anForPay money");
-            Ensure("tHE_MoveCash", "anQId int IDENTITY(1,1), acKey char(13), anNo int, acPayMethod char(3), anAmount money");
-            Ensure("tHE_CashRegItem", "anQId int IDENTITY(1,1), acKey char(13), acLnkKey char(13), anNo int, acPayMethod char(3), anAmount money");
             var tag = Guid.NewGuid().ToString("N").Substring(0, 9);
             string subject = "OWN-DEBT-" + tag, paidAtOnce = "OWA" + tag, paidLater = "OWB" + tag;
             Db.Execute(Db.Erp, "insert into tHE_Move (acKey, acReceiver, anForPay) values (@paidAtOnce, @subject, 100), (@paidLater, @subject, 80.5)", new { paidAtOnce, paidLater, subject });

@@ -14,7 +14,7 @@ namespace VetWebApi.Tests
         [Fact]
         public void TransferPostsADocumentWithItsItemsAndSerialNumbers()
         {
-            var uuid = Device.Register("transfer");
+            var uuid = Device.Register();
             var body = Site.Json(Site.Send(HttpMethod.Post, "api/warehouse/transfer/" + uuid, Db.User, Db.Password, json: Transfer));
             Assert.True((bool)body["success"], (string)body["error"]);
 
@@ -32,7 +32,7 @@ namespace VetWebApi.Tests
         [Fact]
         public void TheProceduresErrorIsAnsweredAndLogged()
         {
-            var body = Site.Json(Site.Send(HttpMethod.Post, "api/warehouse/transfer/" + Device.Register("transfer"), Db.User, Db.Password, json: "{\"idents\":[]}"));
+            var body = Site.Json(Site.Send(HttpMethod.Post, "api/warehouse/transfer/" + Device.Register(), Db.User, Db.Password, json: "{\"idents\":[]}"));
             Assert.False((bool)body["success"]);
             Assert.Equal("There are no items to transfer.", (string)body["error"]);
             Assert.Equal("False", Db.Query<string>(Db.Erp, "select acFieldSD from tVT_Log where acFieldSA = 'Transfer_Ident' and acFieldSC = @error", new { error = (string)body["error"] }).Last());
