@@ -59,8 +59,15 @@ namespace VetWebApi.Tests
         [Fact]
         public void AnInvoiceIsPostedAndReadBackWithItsLinesAndPayment()
         {
-            var key = PostInvoice(Invoice(NewKey("IT28"), "IT28"));
+            var treatment = NewKey("TR28");
+            Assert.True((bool)Post("api/treatment/insert", TreatmentTests.Treatment(treatment, "IT28-OWNER", "billed", 1))["success"]);
+            var invoice = Invoice(NewKey("IT28"), "IT28");
+            invoice["lnkAnimalBillingMoveItems"] = JArray.FromObject(new[] { new { acKey = treatment, anNo = 1, anSubNo = 1, acLnkKey = (string)invoice["move"]["acKey"], anLnkNo = 2 } });
+            var key = PostInvoice(invoice);
             var details = Details(key);
+            Assert.Equal(treatment + " 1 1 2", string.Join(",", details["lnkAnimalBillingMoveItems"].Select(l => l["acKey"] + " " + l["anNo"] + " " + l["anSubNo"] + " " + l["anLnkNo"])));
+            Assert.Equal("billed", (string)details["treatmentData"]["treatmentHeadRoom"]["acNote"]);
+            Assert.Equal("T9-DRUG:LOT-1", string.Join(",", details["treatmentData"]["animals"].Single()["billing"].SelectMany(b => b["serialNoByAnNo"]).Select(n => n["acIdent"] + ":" + n["acSerialNo"])));
             Assert.Equal(30.5m, (decimal)details["move"]["anForPay"]);
             Assert.Equal(Db.User, (string)details["move"]["acClerkName"]);
             Assert.Equal(2, (int)details["move"]["anRoundItem"]);

@@ -35,7 +35,7 @@ namespace VetWebApi.Tests
         /// with a serial number and a package line, a state, a vaccination, an insurance, an
         /// insemination, a repeat insemination and a parasitological examination.
         /// </summary>
-        private static object Treatment(string acKey, string subject, string note, int animals)
+        internal static object Treatment(string acKey, string subject, string note, int animals)
         {
             return new
             {
