@@ -4,10 +4,6 @@ namespace SqlServerStandIn;
 
 public static partial class Procedures
 {
-    /// <summary>The arguments as T-SQL parameters by name (any case); dates as datetimes.</summary>
-    static Dictionary<string, object> ParamValues(IReadOnlyDictionary<string, Param> a) =>
-        a.Values.ToDictionary(p => p.Name, p => p.Value is DateOnly ? SqlType.ToDateTime(p.Value) : p.Value, StringComparer.OrdinalIgnoreCase);
-
     /// <summary>Runs T-SQL with the given parameters; the key of the row it inserted, if any.</summary>
     static long RunForKey(Engine e, string tsql, Dictionary<string, object> p)
     {

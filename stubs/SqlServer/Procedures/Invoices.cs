@@ -6,39 +6,24 @@ namespace SqlServerStandIn;
 
 public static partial class Procedures
 {
-    static Dictionary<string, object> InvoiceArgs(params (string Name, object Value)[] a) =>
-        a.ToDictionary(x => x.Name, x => x.Value, StringComparer.OrdinalIgnoreCase);
-
-    /// <summary>Rows of the last result set of a T-SQL batch run on the session.</summary>
-    static List<object[]> InvoiceRows(Engine e, string tsql, Dictionary<string, object> args = null)
-    {
-        var r = new List<Result>();
-        e.Run(tsql, args ?? InvoiceArgs(), r);
-        return r.LastOrDefault(x => x.Types != null)?.Rows ?? [];
-    }
-
-    /// <summary>An argument sent with or without its '@'.</summary>
-    static object InvoiceArg(IReadOnlyDictionary<string, Param> a, string name) =>
-        (a.GetValueOrDefault("@" + name.ToLowerInvariant()) ?? a.GetValueOrDefault(name.ToLowerInvariant()))?.Value;
-
     /// <summary>Posts the invoice in #tHE_Move and its lines, payments, serial numbers, sub-items and treatment links
     /// (#tHE_MoveItem, #tHE_MoveCash, #tHE_MoveItemSerialNo, #tHE_MoveItemSubIdent, #tVT_LnkTreatmentAnimalBillingMoveItem)
     /// into tHE_Move and its tables, replacing an earlier post of the same key. Sub-items go on an issue document of
     /// @cDocTypeTreatment linked line by line. @cError tells why it refuses, or that the document is fiscalised.</summary>
     static void pVT_TranInvoceFromMobile(Engine e, IReadOnlyDictionary<string, Param> a, List<Result> r)
     {
-        var head = InvoiceRows(e, "SELECT acKey, anForPay, anRoundItem, anRoundHead FROM #tHE_Move");
+        var head = Rows(e, "SELECT acKey, anForPay, anRoundItem, anRoundHead FROM #tHE_Move");
         if (head.Count != 1) { a["@cerror"].Value = "There is no document to post."; return; }
         var key = (string)head[0][0];
-        var k = InvoiceArgs(("@acKey", key), ("@cDocType", InvoiceArg(a, "cDocTypeTreatment")),
-            ("@anRoundItem", RoundingStep(head[0][2])), ("@anRoundValueOC", RoundingStep(head[0][3])));
-        if (InvoiceRows(e, "SELECT 1 FROM tHE_MoveFiscalisation WHERE acKey = @acKey AND acJIR <> ''", k).Count > 0)
+        var k = ParamValues(a);
+        (k["@acKey"], k["@cDocType"], k["@anRoundItem"], k["@anRoundValueOC"]) = (key, k["@cDocTypeTreatment"], RoundingStep(head[0][2]), RoundingStep(head[0][3]));
+        if (Rows(e, "SELECT 1 FROM tHE_MoveFiscalisation WHERE acKey = @acKey AND acJIR <> ''", k).Count > 0)
         { a["@cerror"].Value = $"Document {key} is Fiscalized"; return; }
-        if (InvoiceRows(e, "SELECT 1 FROM #tHE_MoveItem").Count == 0) { a["@cerror"].Value = $"Document {key} has no items."; return; }
-        var cash = InvoiceRows(e, "SELECT count(*), sum(anAmount) FROM #tHE_MoveCash")[0];
+        if (Rows(e, "SELECT 1 FROM #tHE_MoveItem").Count == 0) { a["@cerror"].Value = $"Document {key} has no items."; return; }
+        var cash = Rows(e, "SELECT count(*), sum(anAmount) FROM #tHE_MoveCash")[0];
         if ((long)cash[0] > 0 && Math.Abs(SqlType.ToDecimal(cash[1]).Value - SqlType.ToDecimal(head[0][1]).Value) >= 0.005m)
         { a["@cerror"].Value = $"The payments of document {key} ({cash[1]}) do not add up to its amount for payment ({head[0][1]})."; return; }
-        if (InvoiceRows(e, "SELECT 1 FROM #tHE_MoveItemSubIdent").Count > 0 && string.IsNullOrEmpty(k["@cDocType"] as string))
+        if (Rows(e, "SELECT 1 FROM #tHE_MoveItemSubIdent").Count > 0 && string.IsNullOrEmpty(k["@cDocType"] as string))
         { a["@cerror"].Value = $"Document {key} has sub-items but no document type to issue them."; return; }
 
         e.Run(@"DELETE FROM tHE_MoveItemSerialNo WHERE acKey = @acKey OR acKey IN (SELECT acKey FROM tHE_LinkMoveItemMoveItem WHERE acLnkKey = @acKey)
@@ -65,10 +50,11 @@ public static partial class Procedures
                 SELECT acKey, anNo, acType, acSerialNo, acIdent, anQty, adDateDue FROM #tHE_MoveItemSerialNo WHERE isnull(anPack, 0) = 0
                 INSERT INTO tHE_LinkMoveMove (acKey, acLnkKey, acType) SELECT acKey, acStorno, 'MS' FROM #tHE_Move WHERE isnull(acStorno, '') <> ''", k, r);
 
-        if (InvoiceRows(e, "SELECT 1 FROM #tHE_MoveItemSubIdent").Count > 0)
+        if (Rows(e, "SELECT 1 FROM #tHE_MoveItemSubIdent").Count > 0)
         {
             var prefix = DateTime.Now.ToString("yy", CultureInfo.InvariantCulture) + ((string)k["@cDocType"]).PadRight(4)[..4];
-            k["@issue"] = prefix + (1 + (long)InvoiceRows(e, "SELECT count(*) FROM tHE_Move WHERE acKey LIKE @prefix + '%'", InvoiceArgs(("@prefix", prefix)))[0][0]).ToString("D7");
+            k["@prefix"] = prefix;
+            k["@issue"] = prefix + (1 + (long)Rows(e, "SELECT count(*) FROM tHE_Move WHERE acKey LIKE @prefix + '%'", k)[0][0]).ToString("D7");
             e.Run(@"INSERT INTO tHE_Move (acKey, acDocType, adDate, acReceiver, anClerk, acDept)
                     SELECT @issue, @cDocType, adDate, acReceiver, anClerk, acDept FROM #tHE_Move
                     INSERT INTO tHE_MoveItem (acKey, anNo, acLnkKey, anLnkNo, acIdent, anQty)
@@ -91,12 +77,12 @@ public static partial class Procedures
     /// the error when a row names an invoice line that does not exist.</summary>
     static string ReplaceTreatmentLinks(Engine e, List<Result> r)
     {
-        var missing = InvoiceRows(e, @"SELECT l.acLnkKey, l.anLnkNo FROM #tVT_LnkTreatmentAnimalBillingMoveItem l
+        var missing = Rows(e, @"SELECT l.acLnkKey, l.anLnkNo FROM #tVT_LnkTreatmentAnimalBillingMoveItem l
                                 WHERE NOT EXISTS (SELECT 1 FROM tHE_MoveItem i WHERE i.acKey = l.acLnkKey AND i.anNo = l.anLnkNo)");
         if (missing.Count > 0) return $"Document {missing[0][0]} has no line {missing[0][1]} to link to the treatment.";
         e.Run(@"DELETE FROM tVT_LnkTreatmentAnimalBillingMoveItem WHERE acLnkKey IN (SELECT acLnkKey FROM #tVT_LnkTreatmentAnimalBillingMoveItem)
                 INSERT INTO tVT_LnkTreatmentAnimalBillingMoveItem (acKey, anNo, anSubNo, acLnkKey, anLnkNo)
-                SELECT acKey, anNo, anSubNo, acLnkKey, anLnkNo FROM #tVT_LnkTreatmentAnimalBillingMoveItem", InvoiceArgs(), r);
+                SELECT acKey, anNo, anSubNo, acLnkKey, anLnkNo FROM #tVT_LnkTreatmentAnimalBillingMoveItem", new Dictionary<string, object>(), r);
         return null;
     }
 
@@ -107,8 +93,8 @@ public static partial class Procedures
     /// <summary>Replaces the payments of invoice @cKey with its rows in #lHE_MoveCashEdit.</summary>
     static void pHE_PosMoveCashRestoreFromEdit(Engine e, IReadOnlyDictionary<string, Param> a, List<Result> r)
     {
-        var k = InvoiceArgs(("@cKey", InvoiceArg(a, "cKey")));
-        if (InvoiceRows(e, "SELECT 1 FROM tHE_Move WHERE acKey = @cKey", k).Count == 0) throw new SqlError(50000, $"Document {k["@cKey"]} does not exist.");
+        var k = ParamValues(a);
+        if (Rows(e, "SELECT 1 FROM tHE_Move WHERE acKey = @cKey", k).Count == 0) throw new SqlError(50000, $"Document {k["@cKey"]} does not exist.");
         e.Run(@"DELETE FROM tHE_MoveCash WHERE acKey = @cKey
                 INSERT INTO tHE_MoveCash (acKey, anNo, acPayMethod, anAmount, acCurrency)
                 SELECT acKey, anNo, acPayMethod, anAmount, acCurrency FROM #lHE_MoveCashEdit WHERE acKey = @cKey", k, r);
@@ -117,9 +103,8 @@ public static partial class Procedures
     /// <summary>Registers (or changes) the fiscal business premise @acWorkPlace and makes it the workplace of @acDocType.</summary>
     static void pVT_TranBusinessPremisesFromMobileToPA(Engine e, IReadOnlyDictionary<string, Param> a, List<Result> r)
     {
-        var k = InvoiceArgs(("@acWorkPlace", InvoiceArg(a, "acWorkPlace")), ("@adStartDate", InvoiceArg(a, "adStartDate")), ("@acDesc", InvoiceArg(a, "acDesc")),
-            ("@acDocType", InvoiceArg(a, "acDocType")), ("@anFiscalDevice", InvoiceArg(a, "anFiscalDevice")));
-        if (InvoiceRows(e, "SELECT 1 FROM tPA_SetDocType WHERE acDocType = @acDocType", k).Count == 0)
+        var k = ParamValues(a);
+        if (Rows(e, "SELECT 1 FROM tPA_SetDocType WHERE acDocType = @acDocType", k).Count == 0)
         { a["@cerror"].Value = $"Document type {k["@acDocType"]} does not exist."; return; }
         e.Run(@"DELETE FROM tHE_FiscalWorkPlace WHERE acWorkPlace = @acWorkPlace
                 INSERT INTO tHE_FiscalWorkPlace (acWorkPlace, adStartDate, acDesc, anFiscalDevice, acDocType)
@@ -131,14 +116,14 @@ public static partial class Procedures
     /// stamps the cash-register receipts paying them with it (acDoc1) and returns its key; no key when none is open.</summary>
     static void pHE_PosMoveZReportCreate(Engine e, IReadOnlyDictionary<string, Param> a, List<Result> r)
     {
-        var k = InvoiceArgs(("@cDocType", InvoiceArg(a, "cDocType")), ("@dDateTo", InvoiceArg(a, "dDateTo")), ("@cKeyTo", InvoiceArg(a, "cKeyTo")), ("@iClerk", InvoiceArg(a, "iClerk")));
+        var k = ParamValues(a);
         const string open = @" FROM vHE_POSMoveReceipt m JOIN tHE_Move i ON i.acKey = m.acKey
                                WHERE m.acDocType = @cDocType AND i.anClerk = @iClerk AND m.adDateTimePrint IS NOT NULL
                                  AND (isnull(@cKeyTo, '') = '' OR m.acKey <= @cKeyTo) AND (@dDateTo IS NULL OR m.adDate <= @dDateTo)";
-        if (InvoiceRows(e, "SELECT 1" + open, k).Count == 0) { a["@czreportkey"].Value = ""; return; }
+        if (Rows(e, "SELECT 1" + open, k).Count == 0) { a["@czreportkey"].Value = ""; return; }
         var prefix = DateTime.Now.ToString("yy", CultureInfo.InvariantCulture) + "ZR" + ((string)k["@cDocType"]).PadRight(4)[..4];
-        k["@key"] = prefix + (1 + (long)InvoiceRows(e, "SELECT count(DISTINCT acKey) FROM tHE_LinkMoveMove WHERE acType = 'ZR' AND acKey LIKE @prefix + '%'",
-            InvoiceArgs(("@prefix", prefix)))[0][0]).ToString("D5");
+        k["@prefix"] = prefix;
+        k["@key"] = prefix + (1 + (long)Rows(e, "SELECT count(DISTINCT acKey) FROM tHE_LinkMoveMove WHERE acType = 'ZR' AND acKey LIKE @prefix + '%'", k)[0][0]).ToString("D5");
         e.Run("INSERT INTO tHE_LinkMoveMove (acKey, acLnkKey, acType) SELECT @key, m.acKey, 'ZR'" + open + @"
                UPDATE tHE_CashReg SET acDoc1 = @key WHERE isnull(acDoc1, '') = '' AND acKey IN
                    (SELECT c.acKey FROM tHE_CashRegItem c JOIN tHE_LinkMoveMove z ON z.acLnkKey = c.acLnkKey WHERE z.acKey = @key AND z.acType = 'ZR')", k, r);

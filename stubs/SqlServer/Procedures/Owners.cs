@@ -24,7 +24,7 @@ public static partial class Procedures
         long id = SqlType.ToLong(a.GetValueOrDefault("@p_anid")?.Value) ?? 0;
         v["@p_anID"] = id;
         string subject = SqlType.ToText(v["@p_acSubject"]);
-        long Count(string where) { var x = new List<Result>(); e.Run("SELECT COUNT(*) FROM tHE_SetSubj WHERE " + where, v, x); return SqlType.ToLong(x[0].Rows[0][0]) ?? 0; }
+        long Count(string where) => SqlType.ToLong(Rows(e, "SELECT COUNT(*) FROM tHE_SetSubj WHERE " + where, v)[0][0]) ?? 0;
         string error =
             string.IsNullOrWhiteSpace(subject) ? "The owner has no subject code (acSubject)." :
             id != 0 && Count("anQId = @p_anID") == 0 ? $"There is no owner with anQId {id}." :

@@ -17,6 +17,20 @@ public static partial class Procedures
             .SequenceEqual([typeof(Engine), typeof(IReadOnlyDictionary<string, Param>), typeof(List<Result>)]))
         .ToDictionary(m => m.Name, m => m.CreateDelegate<Procedure>(), StringComparer.OrdinalIgnoreCase);
 
+    /// <summary>The arguments as T-SQL parameters by name with '@' (any case; a client may send a name without it),
+    /// dates as datetimes.</summary>
+    static Dictionary<string, object> ParamValues(IReadOnlyDictionary<string, Param> a) =>
+        a.Values.ToDictionary(p => p.Name.StartsWith('@') ? p.Name : "@" + p.Name, p => p.Value is DateOnly ? SqlType.ToDateTime(p.Value) : p.Value,
+            StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>Rows of the last result set of a T-SQL batch run on the session.</summary>
+    static List<object[]> Rows(Engine e, string tsql, Dictionary<string, object> args = null)
+    {
+        var r = new List<Result>();
+        e.Run(tsql, args ?? new Dictionary<string, object>(), r);
+        return r.LastOrDefault(x => x.Types != null)?.Rows ?? [];
+    }
+
     /// <summary>Handler for an RPC name such as "[Db].[dbo].[p]" or "dbo.p", or null.</summary>
     public static Procedure Find(string name) => Handlers.GetValueOrDefault(Catalog.Parts(name)[^1]);
 }

@@ -7,9 +7,7 @@ public static partial class Procedures
     /// (an ISL_LOG row) for the user and returns its id.</summary>
     static void ISL_StartSession(Engine e, IReadOnlyDictionary<string, Param> a, List<Result> r)
     {
-        var rows = new List<Result>();
-        e.Run("INSERT INTO [weblogins].[dbo].[ISL_LOG] ([USER_ID], [DESCRIPTION]) VALUES (@user, @description); SELECT SCOPE_IDENTITY()",
-            new Dictionary<string, object> { ["@user"] = a["@iuser_id"].Value, ["@description"] = a["@cdescription"].Value }, rows);
-        a["@iint_id"].Value = SqlType.ToLong(rows[^1].Rows[0][0]);
+        a["@iint_id"].Value = SqlType.ToLong(Rows(e, "INSERT INTO [weblogins].[dbo].[ISL_LOG] ([USER_ID], [DESCRIPTION]) VALUES (@iUser_id, @cDescription); SELECT SCOPE_IDENTITY()",
+            ParamValues(a))[0][0]);
     }
 }
