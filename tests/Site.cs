@@ -12,7 +12,8 @@ namespace VetWebApi.Tests
     public static class Site
     {
         public static readonly string Url = Environment.GetEnvironmentVariable("VET_SITE") ?? "http://127.0.0.1:8080/";
-        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AutomaticDecompression = System.Net.DecompressionMethods.None }) { BaseAddress = new Uri(Url) };
+        // No cookies: each request gets its own ASP.NET session, so none waits on another's session lock.
+        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AutomaticDecompression = System.Net.DecompressionMethods.None, UseCookies = false }) { BaseAddress = new Uri(Url) };
 
         public static HttpResponseMessage Send(HttpMethod method, string path, string user = null, string password = null, string databaseId = null, string json = null, Action<HttpRequestMessage> extra = null)
         {
