@@ -7,6 +7,7 @@ using System.Net.Http.Headers;
 using System.Text;
 using Dapper;
 using System.Data.SqlClient;
+using VetWebApi.Models;
 using VetWebApi.Models.DMS.WFAuth;
 
 namespace VetWebApi.Repository
@@ -77,6 +78,17 @@ namespace VetWebApi.Repository
             var cnn = new SqlConnection(SqlConnectionString);
             cnn.Open();
             return cnn;
+        }
+
+        /// <summary>
+        /// The rows of a select (with no WHERE of its own) changed inside the sync window.
+        /// </summary>
+        protected List<T> GetChanged<T>(string select, SyncTime syncTime)
+        {
+            using (SqlConnection conn = GetOpenConnection())
+            {
+                return conn.Query<T>(select + " WHERE adTimeChg BETWEEN @timeFromSync AND @timeToSync", syncTime).ToList();
+            }
         }
 
         protected internal DynamicParameters SetBasicOutputParametersForSqlProcedure(object o=null)

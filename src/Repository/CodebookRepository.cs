@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.Data.SqlClient;
-using System.Linq;
-using Dapper;
 using VetWebApi.Models;
 using VetWebApi.Models.Bill;
 using VetWebApi.Repository.Animal;
@@ -49,14 +46,6 @@ namespace VetWebApi.Repository
         public List<MunicipalityCity> GetAllOfflinePostal(SyncTime syncTime)
         {
             return GetChanged<MunicipalityCity>("SELECT anQId, acPost, acName, acMunicipCode FROM tHE_SetMunicipalityCity", syncTime);
-        }
-
-        private List<T> GetChanged<T>(string select, SyncTime syncTime)
-        {
-            using (SqlConnection conn = GetOpenConnection())
-            {
-                return conn.Query<T>(select + " WHERE adTimeChg BETWEEN @timeFromSync AND @timeToSync", syncTime).ToList();
-            }
         }
     }
 }

@@ -30,9 +30,6 @@ namespace VetWebApi.Repository.General
         // The columns of a billed line, the two prices swapped.
         private const string BillingColumns = "anQId, acKey, anNo, anSubNo, acIdent, acName, anQty, anRebate, acVatCode, anVat, anVatBase, anVatAmount, anForPay, acUm, anValue, anRebateValue, anInsuranceValue, anPack, acCostDrv, acDept, adIdentDateTime, abMedicineIPV, adTimeChg, anSalePrice as anPrice, anPrice as anSalePrice";
 
-        // Rows of one table changed inside the sync window.
-        private const string OfflineQuery = @"select * from {0} where adTimeChg BETWEEN @timeFromSync AND @timeToSync";
-
         public TreatmentRepository(string sqlConnection) : base(sqlConnection)
         {
         }
@@ -263,52 +260,44 @@ namespace VetWebApi.Repository.General
             return animals;
         }
 
-        private List<T> Offline<T>(string table, SyncTime syncTime)
-        {
-            using (SqlConnection conn = GetOpenConnection())
-            {
-                return conn.Query<T>(string.Format(OfflineQuery, table), syncTime).ToList();
-            }
-        }
-
         public List<TreatmentHead> GetAllTreatmentHeadOffline(SyncTime syncTime)
         {
-            return Offline<TreatmentHead>("tVT_TreatmentHead", syncTime);
+            return GetChanged<TreatmentHead>("select * from tVT_TreatmentHead", syncTime);
         }
 
         public List<LinkTreatmentAnimalBillingMoveItem> GetAllTreatmentAnimalBillingMoveItems(SyncTime syncTime)
         {
-            return Offline<LinkTreatmentAnimalBillingMoveItem>("tVT_LnkTreatmentAnimalBillingMoveItem", syncTime);
+            return GetChanged<LinkTreatmentAnimalBillingMoveItem>("select * from tVT_LnkTreatmentAnimalBillingMoveItem", syncTime);
         }
 
         public List<Models.Treatment.New.TreatmentAnimal> GetAllTreatmentAnimal(SyncTime syncTime)
         {
-            return Offline<Models.Treatment.New.TreatmentAnimal>("tVT_TreatmentAnimal", syncTime);
+            return GetChanged<Models.Treatment.New.TreatmentAnimal>("select * from tVT_TreatmentAnimal", syncTime);
         }
 
         public List<TreatmentAnimalBillingSerialNo> GetAllTreatmentAnimalBillingSerialNo(SyncTime syncTime)
         {
-            return Offline<TreatmentAnimalBillingSerialNo>("tVT_TreatmentAnimalBillingSerialNo", syncTime);
+            return GetChanged<TreatmentAnimalBillingSerialNo>("select * from tVT_TreatmentAnimalBillingSerialNo", syncTime);
         }
 
         public List<TreatmentAnimalInsemination> GetAllTreatmentAnimalInsemination(SyncTime syncTime)
         {
-            return Offline<TreatmentAnimalInsemination>("tVT_TreatmentAnimalInsemination", syncTime);
+            return GetChanged<TreatmentAnimalInsemination>("select * from tVT_TreatmentAnimalInsemination", syncTime);
         }
 
         public List<TreatmentAnimalRptInsemination> GetAllTreatmentAnimalRptInsemination(SyncTime syncTime)
         {
-            return Offline<TreatmentAnimalRptInsemination>("tVT_TreatmentAnimalRptInsemination", syncTime);
+            return GetChanged<TreatmentAnimalRptInsemination>("select * from tVT_TreatmentAnimalRptInsemination", syncTime);
         }
 
         public List<TreatmentAnimalState> GetAllTreatmentAnimalState(SyncTime syncTime)
         {
-            return Offline<TreatmentAnimalState>("tVT_TreatmentAnimalState", syncTime);
+            return GetChanged<TreatmentAnimalState>("select * from tVT_TreatmentAnimalState", syncTime);
         }
 
         public List<TreatmentAnimalVaccination> GetAllTreatmentAnimalVaccination(SyncTime syncTime)
         {
-            return Offline<TreatmentAnimalVaccination>("tVT_TreatmentAnimalVaccination", syncTime);
+            return GetChanged<TreatmentAnimalVaccination>("select * from tVT_TreatmentAnimalVaccination", syncTime);
         }
 
         /// <summary>
@@ -328,7 +317,7 @@ namespace VetWebApi.Repository.General
 
         public List<TreatmentAnimalInsurance> GetAllTreatmentAnimalInsurance(SyncTime syncTime)
         {
-            return Offline<TreatmentAnimalInsurance>("tVT_TreatmentInsurance", syncTime);
+            return GetChanged<TreatmentAnimalInsurance>("select * from tVT_TreatmentInsurance", syncTime);
         }
     }
 }
