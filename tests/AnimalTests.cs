@@ -12,13 +12,8 @@ namespace VetWebApi.Tests
     {
         const string FirstSync = "{\"timeFromSync\":\"\"}", Since2010 = "{\"timeFromSync\":\"2010-01-01 00:00:00.000\"}";
 
-        static JToken Call(HttpMethod method, string path, object body)
-        {
-            var json = body as string ?? JToken.FromObject(body).ToString();
-            return Site.Json(Site.Send(method, path, Db.User, Db.Password, json: json));
-        }
 
-        static JArray Results(string path, string sync = FirstSync) => (JArray)Call(HttpMethod.Post, path, sync)["results"];
+        static JArray Results(string path, string sync = FirstSync) => (JArray)Site.Vet(HttpMethod.Post, path, sync)["results"];
 
         static JToken Row(string path, string acId) => Results(path).SingleOrDefault(r => (string)r["acId"] == acId);
 
@@ -29,7 +24,7 @@ namespace VetWebApi.Tests
         {
             Db.Execute(Db.Erp, @"insert into tVT_AnimalSpeciality (acSpecialityName, abIsActive, adTimeChg) values ('T8 old', 1, '2001-01-01'), ('T8 new', 0, getdate());
                 insert into tVT_AnimalTypeOrientation (anDataFormType, acOrientationKey, acOrientation, abIsActive, adTimeChg) values (3, 'T8O', 'T8 old', 1, '2001-01-01'), (3, 'T8N', 'T8 new', 1, getdate())");
-            var body = Call(HttpMethod.Post, "api/animalspeciality/offline", Since2010);
+            var body = Site.Vet(HttpMethod.Post, "api/animalspeciality/offline", Since2010);
             Assert.NotNull(body["syncDateTime"]);
             Assert.Equal(new[] { "T8 new:0" }, ((JArray)body["results"]).Where(s => ((string)s["acSpecialityName"]).StartsWith("T8")).Select(s => s["acSpecialityName"] + ":" + s["abIsActive"]));
             Assert.Equal(2, Results("api/animalspeciality/offline").Count(s => ((string)s["acSpecialityName"]).StartsWith("T8")));
@@ -60,13 +55,13 @@ namespace VetWebApi.Tests
         {
             var acId = "T8" + route.ToUpper();
             var body = new JObject { ["animal"] = new JObject { ["anQId"] = -1, ["acId"] = acId, ["acName"] = "New", ["acStatus"] = "1" }, [part] = new JObject { ["acId"] = acId, [field] = first } };
-            Assert.True((bool)Call(HttpMethod.Put, "api/animals/" + route, body)["success"]);
+            Assert.True((bool)Site.Vet(HttpMethod.Put, "api/animals/" + route, body)["success"]);
             Assert.Equal(first, (string)Row("api/animals/" + route + "/offline", acId)[field]);
 
             body["animal"]["anQId"] = AnQId(acId);
             body["animal"]["acName"] = "Renamed";
             body[part][field] = second;
-            Assert.True((bool)Call(HttpMethod.Put, "api/animals/" + route, body)["success"]);
+            Assert.True((bool)Site.Vet(HttpMethod.Put, "api/animals/" + route, body)["success"]);
             Assert.Equal(second, (string)Row("api/animals/" + route + "/offline", acId)[field]);
             Assert.Equal("Renamed", (string)Row("api/animals/offline", acId)["acName"]);
         }
@@ -75,10 +70,10 @@ namespace VetWebApi.Tests
         public void AnOtherAnimalIsAddedThenUpdatedAndNewIdsFollowTheHighestNumber()
         {
             var animal = new JObject { ["acId"] = "T8OTHER", ["acName"] = "Parrot", ["acStatus"] = "1", ["anAnimalSpeciality1"] = 2 };
-            Assert.True((bool)Call(HttpMethod.Put, "api/animals/add", animal)["success"]);
+            Assert.True((bool)Site.Vet(HttpMethod.Put, "api/animals/add", animal)["success"]);
             animal["anQId"] = AnQId("T8OTHER");
             animal["acName"] = "Polly";
-            Assert.True((bool)Call(HttpMethod.Put, "api/animals/add", animal)["success"]);
+            Assert.True((bool)Site.Vet(HttpMethod.Put, "api/animals/add", animal)["success"]);
             var row = Row("api/animals/offline", "T8OTHER");
             Assert.Equal("Polly:2", row["acName"] + ":" + row["anAnimalSpeciality1"]);
 
@@ -89,9 +84,9 @@ namespace VetWebApi.Tests
         [Fact]
         public void UpdatingAnAnimalWithoutASpeciesRowCreatesIt()
         {
-            Assert.True((bool)Call(HttpMethod.Put, "api/animals/add", new { acId = "T8HORSE", acName = "Horse", acStatus = "1" })["success"]);
+            Assert.True((bool)Site.Vet(HttpMethod.Put, "api/animals/add", new { acId = "T8HORSE", acName = "Horse", acStatus = "1" })["success"]);
             var body = new { animal = new { anQId = AnQId("T8HORSE"), acId = "T8HORSE", acName = "Horse", acStatus = "1" }, hoofed = new { acId = "T8HORSE", acHoofedColor = "bay" } };
-            Assert.True((bool)Call(HttpMethod.Put, "api/animals/hoofed", body)["success"]);
+            Assert.True((bool)Site.Vet(HttpMethod.Put, "api/animals/hoofed", body)["success"]);
             Assert.Equal("bay", (string)Row("api/animals/hoofed/offline", "T8HORSE")["acHoofedColor"]);
         }
 
@@ -101,7 +96,7 @@ namespace VetWebApi.Tests
             // A cat row left without its animal: the new animal's row goes in, then its cat row collides and both roll back.
             Db.Execute(Db.Erp, "insert into tVT_AnimalsCats (acId, acCatPassportNum) values ('T8ORPHAN', 'old')");
             var body = new { animal = new { anQId = -5, acId = "T8ORPHAN", acName = "Kitty", acStatus = "1" }, cat = new { acId = "T8ORPHAN", acCatPassportNum = "new" } };
-            var result = Call(HttpMethod.Put, "api/animals/cats", body);
+            var result = Site.Vet(HttpMethod.Put, "api/animals/cats", body);
             Assert.False((bool)result["success"]);
             Assert.Contains("duplicate key", (string)result["error"]);
             Assert.Empty(Db.Query<int>(Db.Erp, "select anQId from tVT_Animals where acId = 'T8ORPHAN'"));
@@ -113,10 +108,10 @@ namespace VetWebApi.Tests
             var animals = new JArray(
                 new JObject { ["idAnimal"] = "T8VOLOS1", ["DBirth"] = "2021-03-01T00:00:00", ["sex"] = "F", ["animalCategory"] = new JObject { ["anTypeID"] = 1, ["anCategoryID"] = 4, ["anDataFormType"] = 1 } },
                 new JObject { ["idAnimal"] = "T8VOLOS2", ["sex"] = "M", ["anOrientationQId"] = 2 });
-            var result = Call(HttpMethod.Post, "api/animals/addvolosanimal/T8OWNER/T8GMID", animals);
+            var result = Site.Vet(HttpMethod.Post, "api/animals/addvolosanimal/T8OWNER/T8GMID", animals);
             Assert.True((bool)result["success"], (string)result["error"]);
             animals[0]["sex"] = "M";
-            Assert.True((bool)Call(HttpMethod.Post, "api/animals/addvolosanimal/T8OWNER2/T8GMID", new JArray(animals[0]))["success"]);
+            Assert.True((bool)Site.Vet(HttpMethod.Post, "api/animals/addvolosanimal/T8OWNER2/T8GMID", new JArray(animals[0]))["success"]);
             var rows = Db.Query<dynamic>(Db.Erp, "select acId, acSubject, acGmid, acSex, acStatus, anCategoryID, anOrientationQId from tVT_Animals where acId like 'T8VOLOS%' order by acId");
             Assert.Equal(new[] { "T8VOLOS1 T8OWNER2 T8GMID M 1 4 ", "T8VOLOS2 T8OWNER T8GMID M 1  2" },
                 rows.Select(r => (string)string.Join(" ", r.acId, r.acSubject, r.acGmid, r.acSex, r.acStatus, r.anCategoryID, r.anOrientationQId)));

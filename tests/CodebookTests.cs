@@ -16,7 +16,7 @@ namespace VetWebApi.Tests
 
         public static JToken Post(string path, string json = Since2000)
         {
-            var body = Site.Json(Site.Send(HttpMethod.Post, path, Db.User, Db.Password, json: json));
+            var body = Site.Vet(HttpMethod.Post, path, json);
             Assert.True((bool)body["success"], (string)body["error"]);
             return body;
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -24,12 +23,9 @@ namespace VetWebApi.Tests
                                  insert into tHE_SetPrimCurrency (adDateValid, acCurrency) select '2000-01-01', 'EUR' where not exists (select 1 from tHE_SetPrimCurrency)");
         }
 
-        internal static JToken Send(HttpMethod method, string path, object body = null) =>
-            Site.Json(Site.Send(method, path, Db.User, Db.Password, json: body == null ? null : JsonConvert.SerializeObject(body)));
+        internal static JToken Post(string path, object body) => Site.Vet(HttpMethod.Post, path, body);
 
-        internal static JToken Post(string path, object body) => Send(HttpMethod.Post, path, body);
-
-        internal static JToken Get(string path) => Send(HttpMethod.Get, path);
+        internal static JToken Get(string path) => Site.Vet(HttpMethod.Get, path);
 
         /// <summary>A key as the ERP makes them: year, document type and a 7-digit number.</summary>
         internal static string NewKey(string docType) => DateTime.Now.ToString("yy") + docType + Random.Next(1000000, 5000000);
@@ -96,13 +92,13 @@ namespace VetWebApi.Tests
             var key = PostInvoice(Invoice(NewKey("IT29"), "IT29"));
             var fiscal = new { acKey = key, acWorkPlace = "WP29", anFiscalDevice = 1, anFiscalNumber = 0, acZIK = "ZIK-1", acDocType = "IT29", acYearInv = 2024 };
             Assert.True((bool)Post("api/invoice/movefiscal", fiscal)["success"]);
-            var put = Send(HttpMethod.Put, "api/invoice/move/fiscal", new { acKey = key, acWorkPlace = "WP29", anFiscalDevice = 1, anFiscalNumber = 41, acZIK = "ZIK-2", acJIR = "JIR-1", acDocType = "IT29", acYearInv = 2024 });
+            var put = Site.Vet(HttpMethod.Put, "api/invoice/move/fiscal", new { acKey = key, acWorkPlace = "WP29", anFiscalDevice = 1, anFiscalNumber = 41, acZIK = "ZIK-2", acJIR = "JIR-1", acDocType = "IT29", acYearInv = 2024 });
             Assert.True((bool)put["success"], (string)put["error"]);
             var stored = Details(key)["moveFiscalization"].Single();
             Assert.Equal("41 ZIK-1 JIR-1", stored["anFiscalNumber"] + " " + stored["acZIK"] + " " + stored["acJIR"]);
             Assert.Equal(41, (int)Get("api/invoice/maxfiscalnumber/IT29")["results"]);
 
-            Send(HttpMethod.Put, "api/invoice/move/fiscal/request", new { acKey = key, adDateTime = DateTime.Now, acRequest = "<r/>", acResponse = "<ok/>", acStatus = 1 });
+            Site.Vet(HttpMethod.Put, "api/invoice/move/fiscal/request", new { acKey = key, adDateTime = DateTime.Now, acRequest = "<r/>", acResponse = "<ok/>", acStatus = 1 });
             Assert.Equal("4", Db.Query<string>(Db.Erp, "select acFiscStatus from tHE_Move where acKey = @key", new { key }).Single());
             Assert.Equal(new[] { 1 }, Db.Query<int>(Db.Erp, "select acStatus from tHE_MoveFiscalisationRequest where acKey = @key", new { key }));
 
@@ -147,7 +143,7 @@ namespace VetWebApi.Tests
             Assert.Equal(key, keys(Get("api/invoice/IT32")));
             Assert.Equal(string.Join(",", new[] { key, other }.OrderBy(k => k)), keys(Post("api/invoice/getbydoctypes", new[] { "IT32", "IU32" })));
             Assert.Equal(string.Join(",", new[] { key, old }.OrderBy(k => k)), keys(Get("api/invoice/unfiscalized/IT32")));
-            Send(HttpMethod.Put, "api/invoice/move/fiscal/request", new { acKey = key, adDateTime = DateTime.Now, acStatus = 1 });
+            Site.Vet(HttpMethod.Put, "api/invoice/move/fiscal/request", new { acKey = key, adDateTime = DateTime.Now, acStatus = 1 });
             Assert.Equal(old, keys(Get("api/invoice/unfiscalized/IT32")));
         }
 

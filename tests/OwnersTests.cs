@@ -8,9 +8,9 @@ namespace VetWebApi.Tests
 {
     public class OwnersTests
     {
-        static JToken Post(string path, string json = "{}") => Site.Json(Site.Send(HttpMethod.Post, path, Db.User, Db.Password, json: json));
-        static JToken Put(string path, string json) => Site.Json(Site.Send(HttpMethod.Put, path, Db.User, Db.Password, json: json));
-        static JToken Get(string path) => Site.Json(Site.Get(path, Db.User, Db.Password));
+        static JToken Post(string path, string json = "{}") => Site.Vet(HttpMethod.Post, path, json);
+        static JToken Put(string path, string json) => Site.Vet(HttpMethod.Put, path, json);
+        static JToken Get(string path) => Site.Vet(HttpMethod.Get, path);
         static int VetId => Db.Query<int>(Db.Erp, "select anUserId from tPA_User where acUserId = @user", new { user = Db.User }).Single();
 
         /// <summary>Registers a device through the site, as the app does, and answers its uuid.</summary>

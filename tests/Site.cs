@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace VetWebApi.Tests
@@ -26,6 +27,14 @@ namespace VetWebApi.Tests
             if (json != null) { request.Content = new StringContent(json, Encoding.UTF8, "application/json"); }
             extra?.Invoke(request);
             return client.SendAsync(request).Result;
+        }
+
+        /// <summary>
+        /// Sends as the vet (Basic login), with a JSON body given as text or as an object to serialize, and answers the JSON.
+        /// </summary>
+        public static JToken Vet(HttpMethod method, string path, object body = null)
+        {
+            return Json(Send(method, path, Db.User, Db.Password, json: body as string ?? (body == null ? null : JsonConvert.SerializeObject(body))));
         }
 
         public static HttpResponseMessage Get(string path, string user = null, string password = null, string databaseId = null)

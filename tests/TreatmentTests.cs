@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net.Http;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -15,15 +14,9 @@ namespace VetWebApi.Tests
     {
         private static readonly string[] TreatmentTables = { "tVT_TreatmentHead", "tVT_TreatmentAnimal", "tVT_TreatmentAnimalBilling", "tVT_TreatmentAnimalBillingPack", "tVT_TreatmentAnimalBillingSerialNo", "tVT_TreatmentAnimalState", "tVT_TreatmentAnimalVaccination", "tVT_TreatmentInsurance", "tVT_TreatmentAnimalParasitExam" };
 
-        private static JToken Post(string path, object body)
-        {
-            return Site.Json(Site.Send(HttpMethod.Post, path, Db.User, Db.Password, json: JsonConvert.SerializeObject(body)));
-        }
+        private static JToken Post(string path, object body) => Site.Vet(HttpMethod.Post, path, body);
 
-        private static JToken Get(string path)
-        {
-            return Site.Json(Site.Get(path, Db.User, Db.Password));
-        }
+        private static JToken Get(string path) => Site.Vet(HttpMethod.Get, path);
 
         private static int Rows(string table, string acKey)
         {
