@@ -15,7 +15,7 @@ namespace VetWebApi.Tests
 
         static JArray Results(string path, string sync = FirstSync) => (JArray)Site.Vet(HttpMethod.Post, path, sync)["results"];
 
-        static JToken Row(string path, string acId) => Results(path).SingleOrDefault(r => (string)r["acId"] == acId);
+        static JToken Row(string path, string acId, string sync = FirstSync) => Results(path, sync).SingleOrDefault(r => (string)r["acId"] == acId);
 
         static int AnQId(string acId) => Db.Query<int>(Db.Erp, "select anQId from tVT_Animals where acId = @acId", new { acId }).Single();
 
@@ -58,11 +58,12 @@ namespace VetWebApi.Tests
             Assert.True((bool)Site.Vet(HttpMethod.Put, "api/animals/" + route, body)["success"]);
             Assert.Equal(first, (string)Row("api/animals/" + route + "/offline", acId)[field]);
 
+            var between = new JObject { ["timeFromSync"] = Db.Query<System.DateTime>(Db.Erp, "select getdate()").Single().ToString("yyyy-MM-dd HH:mm:ss.fff") }.ToString();
             body["animal"]["anQId"] = AnQId(acId);
             body["animal"]["acName"] = "Renamed";
             body[part][field] = second;
             Assert.True((bool)Site.Vet(HttpMethod.Put, "api/animals/" + route, body)["success"]);
-            Assert.Equal(second, (string)Row("api/animals/" + route + "/offline", acId)[field]);
+            Assert.Equal(second, (string)Row("api/animals/" + route + "/offline", acId, between)[field]);
             Assert.Equal("Renamed", (string)Row("api/animals/offline", acId)["acName"]);
         }
 

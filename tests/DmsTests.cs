@@ -22,14 +22,15 @@ namespace VetWebApi.Tests
         }
 
         [Fact]
-        public void AttachmentStoresTheSentFileUnderTheDocument()
+        public void AttachmentStoresEachSentFileUnderTheDocument()
         {
             var key = CreateDocument("X-ray");
-            var bytes = Enumerable.Range(0, 70000).Select(i => (byte)(i * 7919 % 251)).ToArray();
-            var results = Attach(key, bytes)["results"];
+            var files = new[] { 7919, 104729 }.Select(p => Enumerable.Range(0, 70000).Select(i => (byte)(i * p % 251)).ToArray()).ToArray();
+            var results = Attach(key, files)["results"];
             Assert.NotEqual(Guid.Empty, Guid.Parse((string)results["AttachmentGuid"]));
             Assert.True((int)results["PackageId"] > 0);
-            Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(Paas, key.ToString(), (string)results["AttachmentId"], "scan.png")));
+            var attachments = JObject.Parse(File.ReadAllText(Path.Combine(Paas, key.ToString(), "document.json")))["attachments"];
+            Assert.Equal(files, attachments.Select(a => File.ReadAllBytes(Path.Combine(Paas, key.ToString(), (string)a["AttachmentId"], "scan.png"))));
         }
 
         [Fact]
@@ -50,11 +51,15 @@ namespace VetWebApi.Tests
             return (int)body["results"]["DocumentKey"];
         }
 
-        private static JToken Attach(int documentKey, byte[] bytes)
+        private static JToken Attach(int documentKey, params byte[][] files)
         {
-            var file = new ByteArrayContent(bytes);
-            file.Headers.ContentType = new MediaTypeHeaderValue("image/png");
-            var content = new MultipartFormDataContent { { file, "file", "scan.png" } };
+            var content = new MultipartFormDataContent();
+            foreach (var bytes in files)
+            {
+                var file = new ByteArrayContent(bytes);
+                file.Headers.ContentType = new MediaTypeHeaderValue("image/png");
+                content.Add(file, "file", "scan.png");
+            }
             return Site.Json(Site.Send(HttpMethod.Post, "api/dms/attachment?DocumentKey=" + documentKey + "&attachmentFileName=scan.png", Db.User, Db.Password, extra: r => r.Content = content));
         }
     }

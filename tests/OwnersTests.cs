@@ -122,9 +122,10 @@ namespace VetWebApi.Tests
             var tag = Guid.NewGuid().ToString("N").Substring(0, 9);
             string subject = "OWN-DEBT-" + tag, paidAtOnce = "OWA" + tag, paidLater = "OWB" + tag;
             Db.Execute(Db.Erp, "insert into tHE_Move (acKey, acReceiver, anForPay) values (@paidAtOnce, @subject, 100), (@paidLater, @subject, 80.5)", new { paidAtOnce, paidLater, subject });
-            Db.Execute(Db.Erp, "insert into tHE_MoveCash (acKey, anNo, acPayMethod, anAmount) values (@paidAtOnce, 1, 'G', 100), (@paidLater, 1, 'G', 20)", new { paidAtOnce, paidLater });
-            Db.Execute(Db.Erp, "insert into tHE_CashRegItem (acKey, acLnkKey, anNo, acPayMethod, anAmount) values ('CR' + @tag, @paidLater, 1, 'G', 30)", new { tag, paidLater });
-            Assert.Equal(30.5, (double)Get($"api/owner/debtcheck/{subject}")["results"]["anDebtAmount"], 3);
+            Db.Execute(Db.Erp, "insert into tHE_MoveCash (acKey, anNo, acPayMethod, anAmount) values (@paidAtOnce, 1, 'G', 100)", new { paidAtOnce });
+            // The receipt of the payment at issue records that same payment; a later one pays what was not paid at issue.
+            Db.Execute(Db.Erp, "insert into tHE_CashRegItem (acKey, acLnkKey, anNo, acPayMethod, anAmount) values ('CA' + @tag, @paidAtOnce, 1, 'G', 100), ('CB' + @tag, @paidLater, 1, 'G', 30)", new { tag, paidAtOnce, paidLater });
+            Assert.Equal(50.5, (double)Get($"api/owner/debtcheck/{subject}")["results"]["anDebtAmount"], 3);
             Assert.Equal(0, (double)Get("api/owner/debtcheck/OWN-NO-INVOICES")["results"]["anDebtAmount"]);
         }
     }

@@ -114,17 +114,19 @@ namespace VetWebApi.Repository
         }
 
         /// <summary>
-        /// What the owner still owes: his invoices' amounts for payment less what was paid on them, when issued
-        /// (tHE_MoveCash) and later at the cash register (tHE_CashRegItem linked to the invoice).
+        /// What the owner still owes: his invoices' amounts for payment less what was paid on each. A payment is recorded
+        /// when the invoice is issued (tHE_MoveCash) and by the cash-register receipt linked to the invoice (tHE_CashRegItem),
+        /// often both for the same payment, so each invoice counts the greater of the two.
         /// </summary>
         public DebtCheck checkOwnerDebt(string acSubject)
         {
             using (SqlConnection conn = GetOpenConnection())
             {
-                string query = @"SELECT CAST(ISNULL(SUM(m.anForPay), 0)
-                                      - ISNULL((SELECT SUM(c.anAmount) FROM tHE_MoveCash c JOIN tHE_Move cm ON cm.acKey = c.acKey WHERE cm.acReceiver = @acSubject), 0)
-                                      - ISNULL((SELECT SUM(i.anAmount) FROM tHE_CashRegItem i JOIN tHE_Move im ON im.acKey = i.acLnkKey WHERE im.acReceiver = @acSubject), 0) AS float) AS anDebtAmount
-                                FROM tHE_Move m WHERE m.acReceiver = @acSubject";
+                string query = @"SELECT CAST(ISNULL(SUM(p.anForPay - CASE WHEN p.anCash > p.anReceipts THEN p.anCash ELSE p.anReceipts END), 0) AS float) AS anDebtAmount
+                                FROM (SELECT m.anForPay,
+                                             ISNULL((SELECT SUM(c.anAmount) FROM tHE_MoveCash c WHERE c.acKey = m.acKey), 0) AS anCash,
+                                             ISNULL((SELECT SUM(i.anAmount) FROM tHE_CashRegItem i WHERE i.acLnkKey = m.acKey), 0) AS anReceipts
+                                      FROM tHE_Move m WHERE m.acReceiver = @acSubject) p";
                 return conn.Query<DebtCheck>(query, new { acSubject }).First();
             }
         }

@@ -30,6 +30,8 @@ def next_key(domain, kind):
 
 
 class Paas(BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"  # keeps the connection open for the next call, as the site's HttpClient expects
+
     def answer(self, status, body):
         data = json.dumps(body).encode()
         self.send_response(status)

@@ -124,12 +124,22 @@ public sealed class Engine : IDisposable
         foreach (var db in st.Attach) Attach(db);
         foreach (var v in st.Views) Catalog.Fill(this, v);
         var r = Step(st.Sql, args, st.Items, st.Probe);
+        if (w.Is("create") && g[1].Is("table") && g.Any(x => x.Name.Equals("adTimeChg", StringComparison.OrdinalIgnoreCase))) StampChanges(g[g.FindIndex(x => x.IsOp("(")) - 1].Name);
         if (st.OutputInto != null && r?.Types != null) { foreach (var row in r.Rows) Query(st.OutputInto, row); r = new Result { Count = r.Rows.Count }; }
         if (results == null || r == null) return r?.Rows.FirstOrDefault()?.FirstOrDefault();
         r.Cmd = w.Is("select") ? 0xC1 : w.Is("insert") ? 0xC3 : w.Is("delete") ? 0xC4 : w.Is("update") ? 0xC5 : 0;
         if (r.Types == null && r.Cmd == 0) r.Count = -1;
         results.Add(r);
         return null;
+    }
+
+    /// <summary>The ERP stamps a row's adTimeChg on every change, and the sync routes read it: a trigger does that here
+    /// for an UPDATE that does not set it itself.</summary>
+    void StampChanges(string t)
+    {
+        if (t.StartsWith('#') || t.StartsWith('@')) return;
+        Exec($"CREATE TRIGGER IF NOT EXISTS \"{t}_adTimeChg\" AFTER UPDATE ON \"{t}\" WHEN NEW.adTimeChg IS OLD.adTimeChg " +
+             $"BEGIN UPDATE \"{t}\" SET adTimeChg = {Translator.Now} WHERE rowid = NEW.rowid; END");
     }
 
     // ---- user functions: CREATE FUNCTION f(@a t, ...) RETURNS TABLE AS RETURN (query) | RETURNS t AS BEGIN RETURN expr END ----

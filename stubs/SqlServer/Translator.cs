@@ -22,7 +22,7 @@ public record Item(string Hint, bool Named, bool Star, string Agg = null);
 
 public static class Translator
 {
-    const string Now = "strftime('%Y-%m-%d %H:%M:%f','now','localtime')";
+    internal const string Now = "strftime('%Y-%m-%d %H:%M:%f','now','localtime')";
     static bool Eq(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
     /// <summary>The rewrite rules, in order. Add new constructs here.</summary>

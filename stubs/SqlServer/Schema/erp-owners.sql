@@ -40,7 +40,7 @@ GO
 CREATE FUNCTION [dbo].[fVT_GEtMobileData](@anUserId int, @acDeviceID varchar(100)) RETURNS TABLE AS
 RETURN (
     SELECT u.anUserId, u.acWorker, u.acDept, u.acCostDrvVet, u.acMobileInvWarehouse, u.acVetWarehouseTransfer, u.acVetDocTypeTransfer,
-           u.acEmailBody, d.acDocTypeTreatment, d.acDocTypeMobileInv, d.acDocTypeIssue, d.acCashDocType, d.acIdCode AS acIDCode,
+           u.acEmailBody, u.anVetInsemGONumTo, u.anVetRptInsemGONumTo, d.acDocTypeTreatment, d.acDocTypeMobileInv, d.acDocTypeIssue, d.acCashDocType, d.acIdCode AS acIDCode,
            CASE WHEN d.anUserDeac IS NULL THEN 1 ELSE 0 END AS abIsDeviceActive, 1 AS abDeviceExists
       FROM tPA_User u
       JOIN tVT_LinkMobileDevices d ON d.anUserIns = u.anUserId

@@ -15,8 +15,9 @@ INSERT INTO tVT_Guidelines (anID, acName, acNote) VALUES (1, 'Rest', 'Keep the a
 INSERT INTO tHE_SetItemType (acSetOfItem, acType, acName) VALUES ('100', 'B', 'Medicines'), ('300', 'S', 'Services');
 INSERT INTO tHE_SetItem (acIdent, acName, acSetOfItem, acClassif, acUm, anSalePrice, anDiscount, anRetailPrice, acVatCode) VALUES
     ('MED001', 'Antibiotic 100 ml', '100', 'MED', 'KOS', 12.5, 0, 15.25, 'A'),
-    ('SRV001', 'Clinical examination', '300', 'SRV', 'KOS', 20, 10, 24.4, 'A');
-INSERT INTO tHE_Stock (acWarehouse, acIdent, anStock) VALUES ('CAR01', 'MED001', 8);
+    ('SRV001', 'Clinical examination', '300', 'SRV', 'KOS', 20, 10, 24.4, 'A'),
+    ('VAC-RABIES', 'Rabies vaccine', '100', 'VAC', 'KOS', 20, 0, 24.4, 'A');
+INSERT INTO tHE_Stock (acWarehouse, acIdent, anStock) VALUES ('CAR01', 'MED001', 8), ('CAR01', 'VAC-RABIES', 20);
 INSERT INTO tHE_StockSerialNo (acWarehouse, acIdent, acSerialNo, acFree, anStock, anSeqNo, adDateDue) VALUES ('CAR01', 'MED001', 'LOT-2301', 'T', 8, 1, '2027-06-30');
 INSERT INTO tHE_SetProdSt (acIdent, anNo, acIdentChild, anQty, acUM, acName, acType) VALUES ('SRV001', 1, 'MED001', 1, 'KOS', 'Antibiotic 100 ml', 'B');
 INSERT INTO tVT_SetItemVET (anItemQId, abTransferWaitTime, anWaitingMilkDays, anWaitingMeatDays, anWaitingOrgansDays) VALUES (1, 1, 5, 28, 28);
