@@ -215,14 +215,17 @@ namespace VetWebApi.Tests
             Assert.Equal("Case: DAILY is not supported for cash register invoices.", (string)open("DAILY")["error"]);
             Assert.Equal(first, (string)Get("api/invoice/cashreg/open/" + first)["results"]["acKey"]);
 
-            var receipt = PostReceipt("C35-" + Random.Next(100000), first, second);
+            var receipts = new[] { PostReceipt("C35-" + Random.Next(100000), first), PostReceipt("C35-" + Random.Next(100000), second) };
             var close = new { acDocType = "IT35", adDate = DateTime.Now, acKey = second, acSubject = VetId.ToString() };
             var closed = Post("api/cashregister/close", close);
             Assert.True((bool)closed["success"], (string)closed["error"]);
             Assert.Null(Get("api/invoice/cashreg/open/" + first)["results"]);
-            var closure = Get("api/cashregister/closure/" + VetId)["results"].Single(c => (string)c["cashRegister"]["acKey"] == receipt);
-            Assert.Equal(receipt, (string)closure["subItems"].Single()["cashRegister"]["acKey"]);
-            Assert.Equal("Card (tests):30.5,Cash (tests):30.5", Report(Get("api/cashregister/report/" + receipt)["results"]["reportByPaymentType"]));
+            // The Z report closed both receipts: one closure with their summed value, their count and both receipts' items.
+            var closure = Get("api/cashregister/closure/" + VetId)["results"].Single(c => ((string)c["cashRegister"]["acKey"]).Contains(receipts[0]));
+            Assert.Equal("61:2", (double)closure["cashRegister"]["anValue"] + ":" + closure["cashRegister"]["invoicesQuantity"]);
+            Assert.Equal(receipts.OrderBy(k => k), closure["cashRegItems"].Select(i => (string)i["acKey"]).OrderBy(k => k));
+            Assert.Equal(receipts.OrderBy(k => k), closure["subItems"].Select(r => (string)r["cashRegister"]["acKey"]).OrderBy(k => k));
+            Assert.Equal("Card (tests):30.5", Report(Get("api/cashregister/report/" + receipts[1])["results"]["reportByPaymentType"]));
             Assert.Equal("Q9 - 25%:12.2", Report(Get("api/cashregister/report/bysubjects/" + closure["cashRegister"]["acDoc1"])["results"]["reportByTax"]));
             Assert.False((bool)Post("api/cashregister/close", close)["success"]);
         }

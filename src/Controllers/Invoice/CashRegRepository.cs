@@ -496,10 +496,10 @@ namespace VetWebApi.Controllers.Invoice
 
 
         /// <summary>
-        /// Lists up to 30 of the clerk's closures, newest by adTimeIns. Each groups the receipts
+        /// Lists the clerk's closures (from up to 30 rows), newest by adTimeIns. Each groups the receipts
         /// sharing an acDoc1 with their summed value, count and comma-joined keys. Rows with an
-        /// empty or NULL acDoc1 are excluded. Each acDoc1 must form only one group (the same
-        /// adDate, doc type and adTimeIns), or ToDictionary throws on the duplicate key.
+        /// empty or NULL acDoc1 are excluded. The query gives one row per adDate, doc type and
+        /// adTimeIns, so the rows of one acDoc1 are merged into its newest before ToDictionary.
         /// </summary>
         internal IEnumerable<CashRegWrapper> getAllCashRegisterClosuresForUser(string anClerk)
         {
@@ -525,7 +525,8 @@ namespace VetWebApi.Controllers.Invoice
                     group by acDoc1, adDate, acDocType, adTimeIns
                     order by adTimeIns desc";
                 // Here acKey holds the comma-joined list of receipt keys, not a single key.
-                var cashRegWrapperList = con.Query<CashReg>(cashRegisterQuery, new { anClerk = anClerk }).ToDictionary(a => a.acDoc1, a => new CashRegWrapper(a));
+                var cashRegWrapperList = con.Query<CashReg>(cashRegisterQuery, new { anClerk = anClerk }).GroupBy(a => a.acDoc1)
+                    .ToDictionary(g => g.Key, g => new CashRegWrapper(g.Aggregate((a, b) => { a.anValue += b.anValue; a.invoicesQuantity += b.invoicesQuantity; return a; })));
 
                 var cashregItemQuery = @"SELECT i.acKey, i.anNo, i.acName, i.acPayMethod, i.anAmount, i.anQId FROM dbo.tHE_CashRegItem i JOIN dbo.tHE_CashReg r ON r.acKey = i.acKey WHERE r.acDoc1 IN @acDoc1Array";
                 string acDoc1List = "";

@@ -24,6 +24,10 @@ namespace VetWebApi.Models.Register
         /// Insert time, separate from adDate, which is the document date.
         /// </summary>
         public DateTime adTimeIns { get; set; }
+        /// <summary>
+        /// Number of receipts in a closure (the closure list only).
+        /// </summary>
+        public int invoicesQuantity { get; set; }
 
     }
 
