@@ -140,7 +140,8 @@ namespace VetWebApi.Repository
             _paasApiUrl = apiUrl;
         }
 
-        protected static HttpClient _client = new HttpClient();
+        protected static HttpClientHandler _handler = new HttpClientHandler();
+        protected HttpClient _client = new HttpClient(_handler, false);
 
         protected void SetAuthentication(WFApiData auth)
         {
@@ -148,8 +149,8 @@ namespace VetWebApi.Repository
         }
         protected void SetAuthentication(WFApiData auth, bool bPaas)
         {
-            // The client is static and shared, so these headers apply to every later call from any
-            // repository instance.
+            // Each repository instance has its own client over one shared handler, so these headers
+            // apply only to this instance's calls.
             _client.DefaultRequestHeaders.Clear();
             if (bPaas)
             {
