@@ -168,7 +168,7 @@ namespace VetWebApi.BL
 
             }
             }
-            throw new Exception(listOfDatabases.First().name);
+            return false;
         }
 
         public bool IsSucces
