@@ -56,11 +56,11 @@ namespace VetWebApi.Controllers
                 var d = (int)page - 1;
                 
                 int e = (int)results;
-                returnClass.results = list.Skip(d * e).Take(e);
-                rc.resultsPage = ((IEnumerable<Models.Herd>)rc.results).Count();
+                returnClass.results = ((IEnumerable<object>)list).Skip(d * e).Take(e);
+                rc.resultsPage = ((IEnumerable<object>)rc.results).Count();
                 rc.page = Convert.ToInt32(page);
                 rc.nextPage = rc.page;
-                if ((list.Skip((d + 1) * e).Take(e).Count() > 0))
+                if ((((IEnumerable<object>)list).Skip((d + 1) * e).Take(e).Count() > 0))
                 {
                     rc.nextPage = rc.page+1;
                 }
