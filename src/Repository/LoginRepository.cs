@@ -34,9 +34,8 @@ namespace VetWebApi.Repository
         {
             var query = @"select acHostIP from [dbo]._Host_server where ID=@hostId";
 
-            // First throws when no host has this ID, and the transaction argument is not passed to
-            // this query.
-            var hostIp = conn.Query<string>(query, new { @hostId = hostId }).First();
+            // First throws when no host has this ID.
+            var hostIp = conn.Query<string>(query, new { @hostId = hostId }, trans).First();
             return hostIp;
         }
 

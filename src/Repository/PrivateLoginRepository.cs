@@ -41,7 +41,7 @@ AND OBJECT_ID(QUOTENAME(name) + '.[dbo].[tPA_SysParamSys]', 'U') IS NOT NULL ";
             var query = @"select acHostIP from [Hermes].[dbo]._Host_server 
                             where ID=@hostId";
 
-            var hostIp = conn.Query<string>(query, new { @hostId = hostId }).First();
+            var hostIp = conn.Query<string>(query, new { @hostId = hostId }, trans).First();
             return hostIp;
         }
 
