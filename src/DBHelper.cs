@@ -13,7 +13,7 @@ public class DBHelper
         {
             foreach (DataColumn dc in dt.Columns)
             {
-                if (dc.DataType == typeof(string))
+                if (dc.DataType == typeof(string) && !dr.IsNull(dc))
                 {
                     dr[dc] = dr[dc].ToString().Trim();
                 }

@@ -14,7 +14,7 @@ namespace VetWebApi.Attributes
     {
         public override void OnActionExecuted(HttpActionExecutedContext actionExecutedContext)
         {
-            var returned = actionExecutedContext.Response.Content as ObjectContent;
+            var returned = actionExecutedContext.Response?.Content as ObjectContent;
             if (returned != null)
             {
                 Process(returned.Value);

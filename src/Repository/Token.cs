@@ -43,7 +43,7 @@ namespace VetWebApi.Repository
 
                         sqlCon.Close();
                         sqlCon.Dispose();
-                        throw new Exception(source);
+                        throw new Exception(source, ex);
                     }
                 }
             }
@@ -141,7 +141,7 @@ namespace VetWebApi.Repository
 
                         sqlCon.Close();
                         sqlCon.Dispose();
-                        throw new Exception(source);
+                        throw new Exception(source, ex);
                     }
                 }
             }
