@@ -37,6 +37,7 @@ namespace VetWebApi.Tests
             Db.Execute(Db.Erp, @"insert into tVT_Animals (acId, acName, acStatus) values ('T8SYNC1', 'Alive', '1'), ('T8SYNC0', 'Sold', '0');
                 insert into tVT_AnimalsDeleted (anQId, acId, acName, adTimeChg) values (880001, 'T8SYNCDEL', 'Deleted', getdate()), (880002, 'T8SYNCOLD', 'Old', '2001-01-01')");
             Assert.Equal(new[] { "T8SYNC1" }, Results("api/animals/offline").Select(a => (string)a["acId"]).Where(a => a.StartsWith("T8SYNC")));
+            Assert.Equal(new[] { "T8SYNC1" }, Results("api/animals/offline", "{}").Select(a => (string)a["acId"]).Where(a => a.StartsWith("T8SYNC")));
             Assert.Equal(new[] { "T8SYNC0", "T8SYNC1" }, Results("api/animals/offline", Since2010).Select(a => (string)a["acId"]).Where(a => a.StartsWith("T8SYNC")).OrderBy(a => a));
             Assert.Equal(new[] { "T8SYNCDEL:Deleted" }, Results("api/animals/deleted", Since2010).Where(a => ((string)a["acId"]).StartsWith("T8SYNC")).Select(a => a["acId"] + ":" + a["acName"]));
             var ids = Results("api/animals/deleted/offline", Since2010).Select(i => (int)i).ToList();
@@ -57,6 +58,7 @@ namespace VetWebApi.Tests
             var body = new JObject { ["animal"] = new JObject { ["anQId"] = -1, ["acId"] = acId, ["acName"] = "New", ["acStatus"] = "1" }, [part] = new JObject { ["acId"] = acId, [field] = first } };
             Assert.True((bool)Site.Vet(HttpMethod.Put, "api/animals/" + route, body)["success"]);
             Assert.Equal(first, (string)Row("api/animals/" + route + "/offline", acId)[field]);
+            Assert.Equal(first, (string)Row("api/animals/" + route + "/offline", acId, "{}")[field]);
 
             var between = new JObject { ["timeFromSync"] = Db.Query<System.DateTime>(Db.Erp, "select getdate()").Single().ToString("yyyy-MM-dd HH:mm:ss.fff") }.ToString();
             body["animal"]["anQId"] = AnQId(acId);

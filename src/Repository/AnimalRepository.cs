@@ -37,7 +37,8 @@ namespace VetWebApi.Repository
                 {
                     query += " and acStatus='1'";
                 }
-                return await conn.QueryAsync<Models.Animal>(query, new { syncTime.timeFromSync, syncTime.timeToSync });
+                // A null start time reads as the empty one, which SQL Server takes as its first date.
+                return await conn.QueryAsync<Models.Animal>(query, new { timeFromSync = syncTime.timeFromSync ?? "", syncTime.timeToSync });
             }
         }
 

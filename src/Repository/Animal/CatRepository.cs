@@ -92,7 +92,7 @@ namespace VetWebApi.Repository.Animal
                 {
                     query = @"select C.acId, C.anCatWeight, C.acCatPassportNum, C.anQId from tVT_AnimalsCats C
                                 inner join tVT_Animals A on C.acId=A.acId
-                                where A.acStatus='1' and C.adTimeChg BETWEEN @timeFromSync AND @timeToSync";
+                                where A.acStatus='1' and C.adTimeChg <= @timeToSync";
                 }
                 return conn.Query<Cat>(query, syncTime);
             }

@@ -196,7 +196,7 @@ namespace VetWebApi.Repository.Animal
                 {
                     query = @"select D.* from tVT_AnimalsDogs D
                                     inner join tVT_Animals A on D.acId=A.acId
-                                    where A.acStatus=1 and D.adTimeChg BETWEEN @timeFromSync AND @timeToSync";
+                                    where A.acStatus=1 and D.adTimeChg <= @timeToSync";
                 }
                 return conn.Query<Dog>(query, syncTime);
             }

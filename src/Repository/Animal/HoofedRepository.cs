@@ -125,7 +125,7 @@ namespace VetWebApi.Repository.Animal
                 {
                     getQuery = @"select H.* from tVT_AnimalsHoofed H
                                  inner join  tVT_Animals A on H.acId=A.acId
-                                 where A.acStatus=1 and H.adTimeChg BETWEEN @timeFromSync AND @timeToSync";
+                                 where A.acStatus=1 and H.adTimeChg <= @timeToSync";
                 }
 
 

@@ -90,7 +90,7 @@ namespace VetWebApi.Repository.Animal
                 {
                     getQuery = @"select D.* from tVT_AnimalsSmallCattle D
                                     inner join  tVT_Animals A on D.acId=A.acId
-                                    where A.acStatus='1' and D.adTimeChg BETWEEN @timeFromSync AND @timeToSync";
+                                    where A.acStatus='1' and D.adTimeChg <= @timeToSync";
                 }
 
 
