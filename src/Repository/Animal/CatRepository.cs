@@ -55,15 +55,25 @@ namespace VetWebApi.Repository.Animal
                     }
                     else
                     {
-                        // The update affects no cat row if none exists for this acId, and no row
-                        // is inserted in that case.
+                        // An existing animal may have no cat row yet, so the statement updates it
+                        // when present and inserts it otherwise.
                         UpdateAnimal(animalCat.animal, conn, trans);
                         var updCat = @"
+                            IF EXISTS(select acId from tVT_AnimalsCats where acId=@acId)
                                UPDATE tVT_AnimalsCats
                                  SET [acId] = @acId
                                     ,[anCatWeight] = @anCatWeight
                                     ,[acCatPassportNum] = @acCatPassportNum
-                                WHERE acId=@acId";
+                                WHERE acId=@acId
+                            ELSE
+                                INSERT INTO tVT_AnimalsCats
+                                    ([acId]
+                                    ,[anCatWeight]
+                                    ,[acCatPassportNum])
+                                VALUES
+                                    (@acId
+                                    ,@anCatWeight
+                                    ,@acCatPassportNum)";
 
                         conn.Execute(updCat, animalCat.cat, trans);
 
