@@ -167,14 +167,13 @@ namespace VetWebApi.Repository.Animal
         }
 
         /// <summary>
-        /// Returns rows from tvt_anamnesis whose change time falls inside the sync window, mapped
-        /// onto Dog.
+        /// Returns dog rows whose change time falls inside the sync window.
         /// </summary>
         public IEnumerable<Dog> GetAllDogsOffline(SyncTime syncTime)
         {
             using (var conn = GetOpenConnection())
             {
-                var query = @"select anQId,anId,acNote,acName from tvt_anamnesis where adTimeChg BETWEEN @timeFromSync AND @timeToSync";
+                var query = @"select D.* from tVT_AnimalsDogs D where D.adTimeChg BETWEEN @timeFromSync AND @timeToSync";
                 return conn.Query<Dog>(query, syncTime);
             }
         }
