@@ -48,13 +48,15 @@ namespace VetWebApi.Tests
             Assert.Equal(new[] { 71L, 72L }, booked["linkAnimals"].Select(l => (long)l["anAnimalQId"]).OrderBy(a => a));
             Assert.Equal(new DateTime(2031, 5, 10, 9, 45, 0), (DateTime)booked["adDateEnd"]);
             var visit = events.Single(e => (string)e["acTitle"] == "Farm visit");
-            Assert.Equal("Herd check:3", visit["acNote"] + ":" + visit["anTaskTemplateQId"]);
+            Assert.Equal("Herd check:3:08:00-10:00", visit["acNote"] + ":" + visit["anTaskTemplateQId"] + ":" + ((DateTime)visit["adDateStart"]).ToString("HH:mm") + "-" + ((DateTime)visit["adDateEnd"]).ToString("HH:mm"));
 
             var changed = appointment.Replace("\"anQId\":0", "\"anQId\":" + booked["anQId"]).Replace("OWNER1", "OWNER2").Replace("71", "73");
             Assert.Equal("True:", Answer(Book("apointment", uuid, changed)));
             booked = Events(uuid).Single(e => (long)e["anQId"] == (long)booked["anQId"]);
             Assert.Equal("OWNER2", (string)booked["acSubject"]);
             Assert.Equal(new[] { 72L, 73L }, booked["linkAnimals"].Select(l => (long)l["anAnimalQId"]).OrderBy(a => a));
+            // A change of an appointment the ERP no longer has is refused with the procedure's error.
+            Assert.Equal("False:Appointment 999999999 does not exist.", Answer(Book("apointment", uuid, appointment.Replace("\"anQId\":0", "\"anQId\":999999999"))));
 
             var link = "{\"anCalendarQId\":" + visit["anQId"] + ",\"anTreatmentQId\":4711}";
             Assert.Equal("True:", Answer(Site.Send(HttpMethod.Post, "api/calendar/linktreatment/" + uuid, Db.User, Db.Password, json: link)));

@@ -365,9 +365,8 @@ namespace VetWebApi.Repository
                         conn.Query(sp, param, trans, true, null, CommandType.StoredProcedure);
 
                         // Errors the procedure reports through @cError are different from
-                        // exceptions. When cError is set, the animal links are left untouched, yet
-                        // the transaction still commits and the method returns true. Callers must
-                        // check cError as well as the return value.
+                        // exceptions. When cError is set, the animal links are left untouched and
+                        // the method returns false without a commit, so the save rolls back.
                         cError = param.Get<string>("@cError");
                         if(String.IsNullOrEmpty(cError))
                         {
@@ -454,6 +453,10 @@ namespace VetWebApi.Repository
                                     }, trans);
                                 }
                             }
+                        }
+                        else
+                        {
+                            return false;
                         }
                         // The appointment save and the link changes commit together. Any exception
                         // before this point undoes both.
