@@ -73,6 +73,11 @@ namespace VetWebApi.Tests
             Assert.Equal(new[] { 8m, 8.4m }, lines.Select(i => (decimal)i["anPriceExlVAT"]));
             Assert.Equal(25m, (decimal)lines[0]["anVAT"]);
             Assert.Equal("QG:30.5", string.Join(",", details["moveCashItems"].Select(c => c["acPayMethod"] + ":" + (decimal)c["anAmount"])));
+
+            // An invoice that bills no treatment may come without the link list.
+            var plain = Invoice(NewKey("IT28"), "IT28");
+            plain.Remove("lnkAnimalBillingMoveItems");
+            Assert.Equal(30.5m, (decimal)Details(PostInvoice(plain))["move"]["anForPay"]);
         }
 
         [Fact]

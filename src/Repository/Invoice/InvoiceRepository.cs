@@ -457,7 +457,7 @@ namespace VetWebApi.Repository.Invoice
         /// accepted and any other value throws. Every report is limited to receipts that were
         /// printed by this user.
         /// </summary>
-        public CloseCashRegisterWrapper getInvoicesForCashRegOpen(string acDocType, string nKey, DateTime? dDate, string userName, string type = "overview")
+        public CloseCashRegisterWrapper getInvoicesForCashRegOpen(string acDocType, string nKey, DateTime? dDate, string userName, string type = "OVERVIEW")
         {
 
             using (SqlConnection conn = GetOpenConnection())
@@ -1088,7 +1088,7 @@ namespace VetWebApi.Repository.Invoice
 
         /// <summary>
         /// Static and parameterised only by the connection and transaction, so it needs the temp
-        /// table to already exist in that session. A null list throws in foreach.
+        /// table to already exist in that session. A null list inserts nothing.
         /// </summary>
         public static void insertIntoLinkedTreatmentMoveTempTable(IEnumerable<LinkTreatmentAnimalBillingMoveItem> linkTreatmentAnimalBillingMoveItems, SqlConnection conn, SqlTransaction trans)
         {
@@ -1105,7 +1105,7 @@ namespace VetWebApi.Repository.Invoice
                                                      ,@acLnkKey
                                                      ,@anLnkNo)";
 
-            foreach (LinkTreatmentAnimalBillingMoveItem linkBillingMoveItem in linkTreatmentAnimalBillingMoveItems)
+            foreach (LinkTreatmentAnimalBillingMoveItem linkBillingMoveItem in linkTreatmentAnimalBillingMoveItems ?? Enumerable.Empty<LinkTreatmentAnimalBillingMoveItem>())
             {
                 conn.Execute(lnkSaveMove, linkBillingMoveItem, trans);
             }
