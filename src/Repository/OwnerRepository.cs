@@ -71,18 +71,18 @@ namespace VetWebApi.Repository
 
                 var result = String.IsNullOrEmpty(cError);
 
-                // On failure nothing is committed or rolled back here; the transaction is left
-                // open until the log insert below has run under it.
+                // On failure the transaction is rolled back, so the log row below is kept.
                 if (result)
                     trans.Commit();
+                else
+                    trans.Rollback();
 
                 var logQuery = @"
                             INSERT INTO tVT_Log (adFieldDA, acFieldSA, acFieldSB, acFieldSC, acFieldSD)
                             VALUES (@adFieldDA, @acFieldSA, @acFieldSB, @acFieldSC, @acFieldSD)";
 
-                // The log row is written inside the same transaction. After a commit the
-                // transaction has already completed, so this insert runs against a finished
-                // transaction.
+                // The transaction has already completed here, so this insert runs against a
+                // finished transaction and is kept on its own.
                 conn.Execute(logQuery, new
                 {
                     adFieldDA = DateTime.Now,
