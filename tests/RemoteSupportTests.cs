@@ -46,9 +46,12 @@ namespace VetWebApi.Tests
         [Fact]
         public void SupporterIdAnswersTheCodeOfTheSupporterWhoTookTheSession()
         {
+            SetHostUser(true);
             Db.Execute("weblogins", "delete from ISL_LOG where INT_ID in (9201, 9202)");
-            Db.Execute("weblogins", "insert into ISL_LOG (INT_ID, USER_ID, DESCRIPTION, ISL_USR_CODE) values (9201, 1, 'x', 'sup-7'), (9202, 1, 'y', 'sup-8')");
+            Db.Execute("weblogins", "insert into ISL_LOG (INT_ID, USER_ID, DESCRIPTION, ISL_USR_CODE) values (9201, @HostUserId, 'x', 'sup-7'), (9202, 1, 'y', 'sup-8')", new { HostUserId });
             Assert.Equal("sup-7", (string)Site.Json(Site.Get("api/remotesupport/supporterid?userID=9201", Db.User, Db.Password))["results"]["islUsrCode"]);
+            // Another user's session is not the vet's to read.
+            Assert.False((bool)Site.Json(Site.Get("api/remotesupport/supporterid?userID=9202", Db.User, Db.Password))["success"]);
             // No session row: the controller's GetType() on the missing row throws.
             Assert.False((bool)Site.Json(Site.Get("api/remotesupport/supporterid?userID=9299", Db.User, Db.Password))["success"]);
         }

@@ -84,14 +84,14 @@ namespace VetWebApi.Controllers.RemoteHelp
                     connection.Open();
                     using (var transaction = connection.BeginTransaction())
                     {
-                        // The query is parameterised on @userID, so the value is never placed into
-                        // the SQL text.
-                        string strSql = "SELECT ISL_USR_CODE as islUsrCode FROM [weblogins].[dbo].[ISL_LOG] where INT_ID=@userID";
+                        // The query is parameterised on @userID and the caller's authenticated name, so
+                        // only a session of the logged-in user's host user (_host_users) is found.
+                        string strSql = "SELECT ISL_USR_CODE as islUsrCode FROM [weblogins].[dbo].[ISL_LOG] where INT_ID=@userID and USER_ID=(Select anuserid from _host_users where acuserid=@acUserId)";
 
                         // At most one row is taken. When no row matches, supporterID is null and
                         // the GetType call below throws, which reaches the catch block as an
                         // error.
-                        var supporterID = connection.Query<SupporterID>(strSql, new { userID = userID }, transaction).FirstOrDefault();
+                        var supporterID = connection.Query<SupporterID>(strSql, new { userID = userID, acUserId = User.Identity.Name }, transaction).FirstOrDefault();
                         // The transaction holds only a read, so committing it changes no data.
                         transaction.Commit();
                         CreateResult(supporterID, supporterID.GetType(), ref result);
