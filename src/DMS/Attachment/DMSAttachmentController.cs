@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -26,9 +27,9 @@ namespace VetWebApi.DMS.Attachment
             {
                 var auth = new WFApiData()
                 {
-                    Domain = "PA_VET_DEMO1",
-                    Username = "demo_user",
-                    PlainPassword = "<password>"
+                    Domain = ConfigurationManager.AppSettings["WFDomain"],
+                    Username = ConfigurationManager.AppSettings["WFUsername"],
+                    PlainPassword = ConfigurationManager.AppSettings["WFPassword"]
                 };
                 auth.Password = auth.PlainPassword;
                 auth.isPawWeb = false;

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Description;
@@ -25,9 +26,9 @@ namespace VetWebApi.DMS.Document
             {
                 var authenticationData = new WFApiData()
                 {
-                    Domain = "PA_VET_DEMO1",
-                    Username = "demo_user",
-                    PlainPassword = "<password>",                  
+                    Domain = ConfigurationManager.AppSettings["WFDomain"],
+                    Username = ConfigurationManager.AppSettings["WFUsername"],
+                    PlainPassword = ConfigurationManager.AppSettings["WFPassword"],
                 };
                 authenticationData.Password = authenticationData.PlainPassword;
                 authenticationData.isPawWeb = false;
