@@ -53,7 +53,8 @@ namespace VetWebApi.Tests
 
         private static JToken Attach(int documentKey, params byte[][] files)
         {
-            var content = new MultipartFormDataContent();
+            // An ordinary form field besides the files, which is no attachment.
+            var content = new MultipartFormDataContent { { new StringContent("left hind leg"), "comment" } };
             foreach (var bytes in files)
             {
                 var file = new ByteArrayContent(bytes);

@@ -43,7 +43,8 @@ namespace VetWebApi.DMS.Attachment
 
                 foreach (var content in provider.Contents)
                 {
-                    var fileName = content.Headers.ContentDisposition.FileName.Trim(new char[] { '"' }); // name of the file
+                    var fileName = content.Headers.ContentDisposition?.FileName?.Trim(new char[] { '"' }); // name of the file
+                    if (string.IsNullOrEmpty(fileName)) continue; // an ordinary form field, not a file
                     var fileBytes = await content.ReadAsByteArrayAsync(); // bytes of the file
 
                     var repository = new DMSAttachmentRepository(this.GetSqlConnectionStringFromUser());
