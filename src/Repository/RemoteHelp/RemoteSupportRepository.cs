@@ -63,9 +63,8 @@ namespace VetWebApi.Repository.RemoteHelp
         }
 
         /// <summary>
-        /// Returns null both when acUserId is unknown and when the stored procedure fails, so
-        /// callers cannot tell these cases apart. Procedure errors are swallowed here, not
-        /// rethrown.
+        /// Returns null when acUserId is unknown; when the stored procedure fails, its error is
+        /// thrown with the message kept in acError.
         /// </summary>
         public IslSession getIslSession(string decription, string acUserId)
         {
@@ -105,6 +104,7 @@ namespace VetWebApi.Repository.RemoteHelp
                             islSession.anuserid = parameters.Get<long>("iInt_id").ToString();
                             return islSession;
                         }
+                        throw new Exception(acError);
                     }
                 }
             }

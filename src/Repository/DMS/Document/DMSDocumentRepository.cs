@@ -30,9 +30,9 @@ namespace VetWebApi.Repository.DMS.Document
             PAASErrorResponse err = JsonConvert.DeserializeObject<PAASErrorResponse>(await respons.Content.ReadAsStringAsync());
             // The body is parsed as an error first, so a success status that still carries an
             // error field is treated as a failure.
-            if (!respons.IsSuccessStatusCode || err.error != null)
+            if (!respons.IsSuccessStatusCode || err?.error != null)
             {
-                throw new Exception(err.error);
+                throw new Exception(err?.error ?? respons.ReasonPhrase);
             }
             else
             {
