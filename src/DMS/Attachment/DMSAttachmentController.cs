@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -26,9 +27,9 @@ namespace VetWebApi.DMS.Attachment
             {
                 var auth = new WFApiData()
                 {
-                    Domain = "PA_VET_DEMO1",
-                    Username = "demo_user",
-                    PlainPassword = "<password>"
+                    Domain = ConfigurationManager.AppSettings["WFDomain"],
+                    Username = ConfigurationManager.AppSettings["WFUsername"],
+                    PlainPassword = ConfigurationManager.AppSettings["WFPassword"]
                 };
                 auth.Password = auth.PlainPassword;
                 auth.isPawWeb = false;
@@ -42,7 +43,8 @@ namespace VetWebApi.DMS.Attachment
 
                 foreach (var content in provider.Contents)
                 {
-                    var fileName = content.Headers.ContentDisposition.FileName.Trim(new char[] { '"' }); // name of the file
+                    var fileName = content.Headers.ContentDisposition?.FileName?.Trim(new char[] { '"' }); // name of the file
+                    if (string.IsNullOrEmpty(fileName)) continue; // an ordinary form field, not a file
                     var fileBytes = await content.ReadAsByteArrayAsync(); // bytes of the file
 
                     var repository = new DMSAttachmentRepository(this.GetSqlConnectionStringFromUser());
