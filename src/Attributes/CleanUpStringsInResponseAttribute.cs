@@ -44,18 +44,6 @@ namespace VetWebApi.Attributes
                 }
                 
                
-                if (prop.PropertyType == typeof(string))
-                {
-
-                    var valueFromClient = prop.GetValue(target) as string;
-                    if (valueFromClient != null)
-                    {
-                        var cleanValue = valueFromClient.Trim();
-                        prop.SetValue(target, cleanValue);
-                    }
-
-                }
-
                 if (IsEnumerableType(prop.PropertyType))
                 {
                     var collection = prop.GetValue(target) as IEnumerable;
