@@ -7,12 +7,9 @@ using System.Web.Http.Filters;
 namespace VetWebApi.Attributes
 {
     using System;
-    using System.Linq;
-    using System.Net.Http;
     using System.Security.Cryptography;
     using System.Web;
     using System.Web.Http.Controllers;
-    using System.Web.Http.Filters;
 
     public class VersionAttribute : ActionFilterAttribute
     {
