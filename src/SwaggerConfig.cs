@@ -16,7 +16,6 @@ namespace VetWebApi
                 .EnableSwagger(c =>
                     {
                         var assembly = System.Reflection.Assembly.GetExecutingAssembly();
-                        var assemblyFullName = System.Reflection.Assembly.GetEntryAssembly();
                         var nonInformationalVersion = assembly.GetCustomAttributes(typeof(AssemblyMetadataAttribute), true)
                             .OfType<AssemblyMetadataAttribute>()
                             .ToDictionary(a => a.Key, a => a.Value)["version"];

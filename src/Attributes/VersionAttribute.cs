@@ -20,7 +20,6 @@ namespace VetWebApi.Attributes
         {
             base.OnActionExecuted(actionExecutedContext);
             Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-            var assembly2 = System.Reflection.Assembly.GetEntryAssembly();
             var metadata = assembly
                 .GetCustomAttributes(typeof(AssemblyMetadataAttribute), true)
                 .OfType<AssemblyMetadataAttribute>()
