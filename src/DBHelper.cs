@@ -114,22 +114,22 @@ public class DBHelper
                 else if (entry.Value.GetType() == typeof(System.Int32))
                 {
                     // depends on Json library
-                    original.Parameters.AddWithValue("@" + entry.Key, DBHelper.ToDBNull(((System.Int32)entry.Value)));
+                    original.Parameters.AddWithValue("@" + entry.Key, DBHelper.ToDBNull(entry.Value));
                 }
                 else if (entry.Value.GetType() == typeof(System.Int64))
                 {
                     // depends on Json library
-                    original.Parameters.AddWithValue("@" + entry.Key, DBHelper.ToDBNull(((System.Int64)entry.Value)));
+                    original.Parameters.AddWithValue("@" + entry.Key, DBHelper.ToDBNull(entry.Value));
                 }
                 else if (entry.Value.GetType() == typeof(System.Double))
                 {
                     // depends on Json library
-                    original.Parameters.AddWithValue("@" + entry.Key, DBHelper.ToDBNull(((System.Double)entry.Value)));
+                    original.Parameters.AddWithValue("@" + entry.Key, DBHelper.ToDBNull(entry.Value));
                 }
                 else if (entry.Value.GetType() == typeof(System.Decimal))
                 {
                     // depends on Json library
-                    original.Parameters.AddWithValue("@" + entry.Key, DBHelper.ToDBNull(((System.Decimal)entry.Value)));
+                    original.Parameters.AddWithValue("@" + entry.Key, DBHelper.ToDBNull(entry.Value));
                 }
             }
             catch (Exception)

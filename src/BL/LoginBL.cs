@@ -62,7 +62,7 @@ namespace VetWebApi.BL
                 }
                 else
                 {
-                    database.minMobileVersionCode = VersionHelper.getMinimalMobileVersion(Convert.ToInt32(10000000));
+                    database.minMobileVersionCode = VersionHelper.getMinimalMobileVersion(10000000);
                 }
             }
         }
