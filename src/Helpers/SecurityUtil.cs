@@ -100,7 +100,7 @@ namespace VetWebApi.Helpers
 
             try
             {
-                result = EncryptSQLPassword("Data" + pass + "Lab");
+                result = EncryptSQLPassword(cUserPasswordPrefix + pass + cUserPasswordSufix);
             }
             catch (Exception)
             {
