@@ -19,56 +19,54 @@ namespace VetWebApi.Controllers
 
         public string Validate(string uid)
         {
-            string exc = "";
+            string token = "";
             try
             {
                 if (SessionClass.Current == null || SessionClass.Current.UserId == null)
                 {
                     if (!String.IsNullOrEmpty(uid))
                     {
-                        string exce = "";
-                        DataTable d = Token.getDataFromToken(uid, out exce);
-                        var newToken = Token.setAndGetToken(Crypto.Decrypt(Convert.ToString(d.Rows[0]["acPasword"])), d.Rows[0]["acDBName"].ToString(), d.Rows[0]["acUserId"].ToString(), d.Rows[0]["anHostId"].ToString(), d.Rows[0]["anDatabaseId"].ToString(), out exce);
-                        exc = newToken;
-                        Log.InsertLog("newToken:" + (String.IsNullOrEmpty(newToken) ? "" : "[hidden]") + "; exc=" + exce);
+                        string error = "";
+                        DataTable tokenData = Token.getDataFromToken(uid, out error);
+                        var newToken = Token.setAndGetToken(Crypto.Decrypt(Convert.ToString(tokenData.Rows[0]["acPasword"])), tokenData.Rows[0]["acDBName"].ToString(), tokenData.Rows[0]["acUserId"].ToString(), tokenData.Rows[0]["anHostId"].ToString(), tokenData.Rows[0]["anDatabaseId"].ToString(), out error);
+                        token = newToken;
+                        Log.InsertLog("newToken:" + (String.IsNullOrEmpty(newToken) ? "" : "[hidden]") + "; exc=" + error);
                     }
                 }
                 else
                 {
-                    exc = uid;
+                    token = uid;
                 }
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
             }
-            return exc;
+            return token;
         }
 
         public void CreateResults(dynamic list, System.Type typ, ref ReturnClass rc, int? page = null, int? results = null,string timeToSync = null)
         {
-            var returnClass = rc;
-            returnClass.totalResults = list.Count;
+            rc.totalResults = list.Count;
             rc.syncDateTime = timeToSync; 
             if (page != null && results != null)
             {
                
-                var d = (int)page - 1;
+                var pageIndex = (int)page - 1;
                 
-                int e = (int)results;
-                returnClass.results = ((IEnumerable<object>)list).Skip(d * e).Take(e);
+                int pageSize = (int)results;
+                rc.results = ((IEnumerable<object>)list).Skip(pageIndex * pageSize).Take(pageSize);
                 rc.resultsPage = ((IEnumerable<object>)rc.results).Count();
                 rc.page = Convert.ToInt32(page);
                 rc.nextPage = rc.page;
-                if ((((IEnumerable<object>)list).Skip((d + 1) * e).Take(e).Count() > 0))
+                if ((((IEnumerable<object>)list).Skip((pageIndex + 1) * pageSize).Take(pageSize).Count() > 0))
                 {
                     rc.nextPage = rc.page+1;
                 }
             }
             else
             {
-                var returnClass2 = rc;
-                returnClass2.resultsPage = list.Count;
+                rc.resultsPage = list.Count;
                 rc.results = list;
             }
         }
