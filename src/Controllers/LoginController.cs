@@ -53,12 +53,11 @@ namespace VetWebApi.Controllers
         [Route("api/newlogin")]
         public async Task<IHttpActionResult> GetNewLogin()
         {
-            string exce = "";
+            string error = "";
             if (Request.Headers.Contains("username") && Request.Headers.Contains("password"))
             {
-                string username = Convert.ToString(Request.Headers.GetValues("username").FirstOrDefault());
-                string password = Convert.ToString(Request.Headers.GetValues("password").FirstOrDefault());
-                var result = VetWebApi.Repository.User.getDBUsers(username, out exce);
+                string username = Request.Headers.GetValues("username").FirstOrDefault();
+                var result = VetWebApi.Repository.User.getDBUsers(username, out error);
                 return Ok(result);
             }
 
@@ -113,7 +112,6 @@ namespace VetWebApi.Controllers
             {
 
                 Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
-                Assembly asmx = Assembly.GetEntryAssembly();
                 var metadata = asm.GetCustomAttributes(typeof(AssemblyMetadataAttribute), true).OfType<AssemblyMetadataAttribute>().ToDictionary(a => a.Key, a => a.Value);
 
                 var version = metadata["version"];
