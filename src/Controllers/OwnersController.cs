@@ -75,9 +75,9 @@ namespace VetWebApi.Controllers
             var result = new ReturnClass();
             try
             {
-                var veterinarians = new OwnerRepository(GetSqlConnectionStringFromUser());
-                var Vet = veterinarians.getAllVeterinarian();
-                CreateResults(Vet, Vet.GetType(), ref result);
+                var repo = new OwnerRepository(GetSqlConnectionStringFromUser());
+                var veterinarians = repo.getAllVeterinarian();
+                CreateResults(veterinarians, veterinarians.GetType(), ref result);
             }
             catch (Exception ex)
             {

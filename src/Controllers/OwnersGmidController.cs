@@ -65,13 +65,13 @@ namespace VetWebApi.Controllers
             {
                 // Never assigned. When the insert completes, error is always empty, even when
                 // success is false.
-                string errorString2 = "";
+                string errorString = "";
                 var owGmidRepository = new OwnerGmidRepository(this.GetSqlConnectionStringFromUser());
 
                 // success comes straight from the insert result. Only exceptions fill in error.
                 var success = owGmidRepository.InsertOwnerGmid(owner);
                 returnClass.success = success;
-                returnClass.error = errorString2;
+                returnClass.error = errorString;
             }
             catch (Exception e)
             {

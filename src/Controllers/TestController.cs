@@ -95,8 +95,8 @@ namespace VetWebApi.Controllers
                 var t = DateTime.Now;
                 // The kind is reset to Unspecified so the serializer writes no offset and both
                 // times appear in the same form.
-                var t2 = SetKind(t, DateTimeKind.Unspecified);
-                CreateResult(new { BrowserTime = t2, SqlTime = sqlTime } , t2.GetType(), ref returnClass);
+                var localTime = SetKind(t, DateTimeKind.Unspecified);
+                CreateResult(new { BrowserTime = localTime, SqlTime = sqlTime } , localTime.GetType(), ref returnClass);
             }
             catch (Exception e)
             {

@@ -48,8 +48,8 @@ namespace VetWebApi.DMS.Attachment
                     var fileBytes = await content.ReadAsByteArrayAsync(); // bytes of the file
 
                     var repository = new DMSAttachmentRepository(this.GetSqlConnectionStringFromUser());
-                    CreateAttachmentResponse car1 = await repository.CreateNewAttachment(auth, car, fileBytes);
-                    this.CreateResult(car1, car1.GetType(), ref rc);
+                    CreateAttachmentResponse attachmentResponse = await repository.CreateNewAttachment(auth, car, fileBytes);
+                    this.CreateResult(attachmentResponse, attachmentResponse.GetType(), ref rc);
                 }
 
             }
