@@ -46,10 +46,10 @@ namespace VetWebApi.Document
                 // false result can therefore carry an error text without any exception being
                 // thrown.
                 string errorMsg = "";
-                NewTreatmentRepository validations = new NewTreatmentRepository(GetSqlConnectionStringFromUser());
+                NewTreatmentRepository treatRepo = new NewTreatmentRepository(GetSqlConnectionStringFromUser());
                 // Calls Insert, the older name of the insert that api/treatment/insert makes
                 // through InsertOrUpdateWithTempTables.
-                var success = validations.Insert(treatment, out errorMsg);
+                var success = treatRepo.Insert(treatment, out errorMsg);
                 rc.success = success;
                 rc.error = errorMsg;
             }
@@ -77,11 +77,11 @@ namespace VetWebApi.Document
             try
             {
                 string errorMsg = "";
-                NewTreatmentRepository validations = new NewTreatmentRepository(GetSqlConnectionStringFromUser());
+                NewTreatmentRepository treatRepo = new NewTreatmentRepository(GetSqlConnectionStringFromUser());
                 // The true flag selects insert mode. UpdateTreatment calls the same method with
                 // false, so insert and update share one code path that differs only by this
                 // argument.
-                var success = validations.InsertOrUpdateWithTempTables(treatment, true, out errorMsg);
+                var success = treatRepo.InsertOrUpdateWithTempTables(treatment, true, out errorMsg);
                 rc.success = success;
                 rc.error = errorMsg;
             }
@@ -111,10 +111,10 @@ namespace VetWebApi.Document
             try
             {
                 string errorMsg = "";
-                NewTreatmentRepository validations = new NewTreatmentRepository(GetSqlConnectionStringFromUser());
+                NewTreatmentRepository treatRepo = new NewTreatmentRepository(GetSqlConnectionStringFromUser());
                 // Whether an unknown acKey yields false with a message or counts as success is
                 // decided by DeleteTreatment alone.
-                bool success = validations.DeleteTreatment(acKey, out errorMsg);
+                bool success = treatRepo.DeleteTreatment(acKey, out errorMsg);
                 rc.success = success;
                 rc.error = errorMsg;
             }
@@ -138,11 +138,11 @@ namespace VetWebApi.Document
             try
             {
                 string errorMsg = "";
-                NewTreatmentRepository validations = new NewTreatmentRepository(GetSqlConnectionStringFromUser());
+                NewTreatmentRepository treatRepo = new NewTreatmentRepository(GetSqlConnectionStringFromUser());
 
                 // The false flag selects update mode of the shared insert/update routine used by
                 // InsertTreatment.
-                var success = validations.InsertOrUpdateWithTempTables(treatment, false, out errorMsg);
+                var success = treatRepo.InsertOrUpdateWithTempTables(treatment, false, out errorMsg);
                 rc.success = success;
                 rc.error = errorMsg;
             }
@@ -359,8 +359,7 @@ namespace VetWebApi.Document
         }
 
         /// <summary>
-        /// The variable is named moveItems, but it holds the animals returned by
-        /// GetAnimalsOnTreatment.
+        /// Returns the animals that GetAnimalsOnTreatment finds for the given TreatmentHistoryData.
         /// </summary>
         [HttpPost]
         [ResponseType(typeof(IEnumerable<Models.Treatment.TreatmentAnimal>))]
@@ -373,9 +372,9 @@ namespace VetWebApi.Document
             try
             {
                 TreatmentRepository treatRepo = new TreatmentRepository(GetSqlConnectionStringFromUser());
-                var moveItems = treatRepo.GetAnimalsOnTreatment(historyData);
+                var animals = treatRepo.GetAnimalsOnTreatment(historyData);
 
-                CreateResult(moveItems, moveItems.GetType(), ref rc);
+                CreateResult(animals, animals.GetType(), ref rc);
             }
             catch (Exception e)
             {
@@ -651,11 +650,9 @@ namespace VetWebApi.Document
 
             try
             {
-                // The variable is named validations, but it is a TreatmentRepository used only to
-                // read data.
-                TreatmentRepository validations = new TreatmentRepository(GetSqlConnectionStringFromUser());
-                syncTime.timeToSync = validations.getDBTimeString();
-                IEnumerable<VetWebApi.Models.Treatment.TreatmentHead> treatments = validations.GetAllTreatmentHeadOffline(syncTime);
+                TreatmentRepository treatRepo = new TreatmentRepository(GetSqlConnectionStringFromUser());
+                syncTime.timeToSync = treatRepo.getDBTimeString();
+                IEnumerable<VetWebApi.Models.Treatment.TreatmentHead> treatments = treatRepo.GetAllTreatmentHeadOffline(syncTime);
 
                 CreateResults(treatments, treatments.GetType(), ref rc, null, null , syncTime.timeToSync);
             }
