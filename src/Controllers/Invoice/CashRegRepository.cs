@@ -552,7 +552,6 @@ namespace VetWebApi.Controllers.Invoice
 
                 foreach (var wrapper in cashRegWrapperList.Values)
                 {
-                    List<string> acKeys = wrapper.cashRegister.acKey.Split(',').Select(p => p.Trim()).ToList();
                     // The match is a substring test against the joined key list, not an exact key
                     // comparison.
                     wrapper.cashRegItems = cashRegItems.Where(a => wrapper.cashRegister.acKey.Contains(a.acKey));
