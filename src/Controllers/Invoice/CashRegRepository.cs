@@ -309,7 +309,7 @@ namespace VetWebApi.Controllers.Invoice
                                                 OUTER APPLY (select top 1 mss.acKey from dbo.tHE_LinkMoveMove AS mss where  mss.acLnkKey = m.acKey AND mss.ACTYPE = 'MS') MSS
 												where m.acLnkKey = @acKeys
 												group by pm.acName";
-                    IEnumerable<ReportItem> reportByPaymentType = con.Query<ReportItem>(reportByPaymentTypeQuery, new { acKeys = wrapper.cashRegister.acKey }); ;
+                    IEnumerable<ReportItem> reportByPaymentType = con.Query<ReportItem>(reportByPaymentTypeQuery, new { acKeys = wrapper.cashRegister.acKey });
                     closeWrapper.reportByPaymentType = reportByPaymentType;
 
                     // One row per invoice and payment, not summed, ordered by method name and then
@@ -324,7 +324,7 @@ namespace VetWebApi.Controllers.Invoice
                                                 OUTER APPLY (select top 1 mss.acKey from dbo.tHE_LinkMoveMove AS mss where  mss.acLnkKey = m.acKey AND mss.ACTYPE = 'MS') MSS
 												where m.acLnkKey = @acKeys
                                                 ORDER BY name, acKey";
-                    IEnumerable<ReportItem> reportByPaymentTypeAndInvoice = con.Query<ReportItem>(reportByPaymentTypeAndInvoiceQuery, new { acKeys = wrapper.cashRegister.acKey }); ;
+                    IEnumerable<ReportItem> reportByPaymentTypeAndInvoice = con.Query<ReportItem>(reportByPaymentTypeAndInvoiceQuery, new { acKeys = wrapper.cashRegister.acKey });
                     closeWrapper.reportByPaymentTypeAndInvoice = reportByPaymentTypeAndInvoice;
 
                     // Groups VAT by code and rate, labelling each group as code, rate and a
@@ -339,7 +339,7 @@ namespace VetWebApi.Controllers.Invoice
                                                 OUTER APPLY (select top 1 mss.acKey from dbo.tHE_LinkMoveMove AS mss where  mss.acLnkKey = m.acKey AND mss.ACTYPE = 'MS') MSS
                                                 where m.acLnkKey = @acKeys
                                                 GROUP BY mi.acVATCode, mi.anVAT";
-                    IEnumerable<ReportItem> reportByTax = con.Query<ReportItem>(reportByTaxQuery, new { acKeys = wrapper.cashRegister.acKey }); ;
+                    IEnumerable<ReportItem> reportByTax = con.Query<ReportItem>(reportByTaxQuery, new { acKeys = wrapper.cashRegister.acKey });
                     closeWrapper.reportByTax = reportByTax;
                     wrapper.closeCashRegisterWrapper = closeWrapper;
 
@@ -403,7 +403,7 @@ namespace VetWebApi.Controllers.Invoice
                                                 OUTER APPLY (select top 1 mss.acKey from dbo.tHE_LinkMoveMove AS mss where  mss.acLnkKey = m.acKey AND mss.ACTYPE = 'MS') MSS
 												where m.acLnkKey = @acKeys
 												group by pm.acName";
-                IEnumerable<ReportItem> reportByPaymentType = con.Query<ReportItem>(reportByPaymentTypeQuery, new { acKeys = acKey }); ;
+                IEnumerable<ReportItem> reportByPaymentType = con.Query<ReportItem>(reportByPaymentTypeQuery, new { acKeys = acKey });
                 closeCashRegisterWrapper.reportByPaymentType = reportByPaymentType;
 
                 var reportByPaymentTypeAndInvoiceQuery = @"
@@ -416,7 +416,7 @@ namespace VetWebApi.Controllers.Invoice
                                                 OUTER APPLY (select top 1 mss.acKey from dbo.tHE_LinkMoveMove AS mss where  mss.acLnkKey = m.acKey AND mss.ACTYPE = 'MS') MSS
 												where m.acLnkKey = @acKeys
                                                 ORDER BY name, acKey";
-                IEnumerable<ReportItem> reportByPaymentTypeAndInvoice = con.Query<ReportItem>(reportByPaymentTypeAndInvoiceQuery, new { acKeys = acKey }); ;
+                IEnumerable<ReportItem> reportByPaymentTypeAndInvoice = con.Query<ReportItem>(reportByPaymentTypeAndInvoiceQuery, new { acKeys = acKey });
                 closeCashRegisterWrapper.reportByPaymentTypeAndInvoice = reportByPaymentTypeAndInvoice;
 
                 var reportByTaxQuery = @"	select null, concat(mi.acVATCode,' - ',mi.anVAT,'%') as name, sum(mi.anPVVAT) as anAmount, sum(mi.anPVVATBase) as anBase
@@ -427,7 +427,7 @@ namespace VetWebApi.Controllers.Invoice
                                                 OUTER APPLY (select top 1 mss.acKey from dbo.tHE_LinkMoveMove AS mss where  mss.acLnkKey = m.acKey AND mss.ACTYPE = 'MS') MSS
                                                 where m.acLnkKey = @acKeys
                                                 GROUP BY mi.acVATCode, mi.anVAT";
-                IEnumerable<ReportItem> reportByTax = con.Query<ReportItem>(reportByTaxQuery, new { acKeys = acKey }); ;
+                IEnumerable<ReportItem> reportByTax = con.Query<ReportItem>(reportByTaxQuery, new { acKeys = acKey });
                 closeCashRegisterWrapper.reportByTax = reportByTax;
                 return closeCashRegisterWrapper;
             }
@@ -463,7 +463,7 @@ namespace VetWebApi.Controllers.Invoice
                                                 OUTER APPLY (select top 1 mss.acKey from dbo.tHE_LinkMoveMove AS mss where  mss.acLnkKey = m.acKey AND mss.ACTYPE = 'MS') MSS
 												where m.acLnkKey in @acKeys
 												group by pm.acName";
-                IEnumerable<ReportItem> reportByPaymentType = con.Query<ReportItem>(reportByPaymentTypeQuery, new { acKeys = acKeys }); ;
+                IEnumerable<ReportItem> reportByPaymentType = con.Query<ReportItem>(reportByPaymentTypeQuery, new { acKeys = acKeys });
                 closeCashRegisterWrapper.reportByPaymentType = reportByPaymentType;
 
                 var reportByPaymentTypeAndInvoiceQuery = @"
@@ -476,7 +476,7 @@ namespace VetWebApi.Controllers.Invoice
                                                 OUTER APPLY (select top 1 mss.acKey from dbo.tHE_LinkMoveMove AS mss where  mss.acLnkKey = m.acKey AND mss.ACTYPE = 'MS') MSS
 												where m.acLnkKey in @acKeys
                                                 ORDER BY name, acKey";
-                IEnumerable<ReportItem> reportByPaymentTypeAndInvoice = con.Query<ReportItem>(reportByPaymentTypeAndInvoiceQuery, new { acKeys = acKeys }); ;
+                IEnumerable<ReportItem> reportByPaymentTypeAndInvoice = con.Query<ReportItem>(reportByPaymentTypeAndInvoiceQuery, new { acKeys = acKeys });
                 closeCashRegisterWrapper.reportByPaymentTypeAndInvoice = reportByPaymentTypeAndInvoice;
 
                 var reportByTaxQuery = @"	select null, concat(mi.acVATCode,' - ',mi.anVAT,'%') as name, sum(mi.anPVVAT) as anAmount, sum(mi.anPVVATBase) as anBase
@@ -487,7 +487,7 @@ namespace VetWebApi.Controllers.Invoice
                                                 OUTER APPLY (select top 1 mss.acKey from dbo.tHE_LinkMoveMove AS mss where  mss.acLnkKey = m.acKey AND mss.ACTYPE = 'MS') MSS
                                                 where m.acLnkKey in @acKeys
                                                 GROUP BY mi.acVATCode, mi.anVAT";
-                IEnumerable<ReportItem> reportByTax = con.Query<ReportItem>(reportByTaxQuery, new { acKeys = acKeys }); ;
+                IEnumerable<ReportItem> reportByTax = con.Query<ReportItem>(reportByTaxQuery, new { acKeys = acKeys });
                 closeCashRegisterWrapper.reportByTax = reportByTax;
                 return closeCashRegisterWrapper;
             }
