@@ -411,7 +411,7 @@ namespace VetWebApi.Repository
                                         // Only animals not already linked are inserted. For
                                         // example, if the existing links are {1,2} and the
                                         // incoming list is {2,3}, this inserts 3.
-                                        if (!linkCalendarAnimals.Any(obj => obj.anAnimalQId == linkAnimal.anAnimalQId))
+                                        if (!linkCalendarAnimals.Any(existing => existing.anAnimalQId == linkAnimal.anAnimalQId))
                                         {
                                             conn.Query(sqlInsert, new
                                             {
@@ -429,7 +429,7 @@ namespace VetWebApi.Repository
                                     {
                                         // Existing links missing from the input are removed. In
                                         // the same example, this deletes 1, leaving {2,3}.
-                                        if (!eventData.linkAnimals.Any(obj => obj.anAnimalQId == linkAnimal.anAnimalQId))
+                                        if (!eventData.linkAnimals.Any(incoming => incoming.anAnimalQId == linkAnimal.anAnimalQId))
                                         {
                                             conn.Query(sqlDeleteBulk, new
                                             {
