@@ -85,11 +85,6 @@ namespace VetWebApi.Repository
                     {
                         exception = "Napaka pri setGetToken: " + ex.Message + ex.StackTrace + ";";
 
-                        String source = "";
-
-                        if (ex.InnerException != null)
-                            source = ex.InnerException.ToString();
-
                         sqlCon.Close();
                         sqlCon.Dispose();
                         // Failure does not throw. It returns the literal text "null", so callers
