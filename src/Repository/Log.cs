@@ -18,14 +18,14 @@ namespace VetWebApi.Repository
             cmd.CommandType = System.Data.CommandType.Text;
             cmd.Parameters.AddWithValue("@text", "FA: "+text);
 
-            DataTable dataSet = new DataTable();
+            DataTable table = new DataTable();
             SqlConnection conn = new SqlConnection(ConfigurationManager.ConnectionStrings["dbNeuromancer"].ConnectionString);
             try
             {
 
                 conn.Open();
                 cmd.Connection = conn;
-                dataSet.Load(cmd.ExecuteReader());
+                table.Load(cmd.ExecuteReader());
 
                
             }
@@ -48,7 +48,7 @@ namespace VetWebApi.Repository
                     conn.Close();
             }
 
-            return dataSet;
+            return table;
 
 
         }
