@@ -135,7 +135,7 @@ namespace VetWebApi.Repository.Invoice
                 // finding the first '1' in its text form. For example, 0.01 gives '0.01', where
                 // '1' sits at position 4, so 4 - 2 = 2 decimals, and 0.001 gives 3. When no '1' is
                 // found, items fall back to 6 decimals and the header to 2.
-                var invoiceWrapperDictionary = conn.Query<Move>(@"select distinct top " + 1 + @" m.anQId ,m.acKey,acDocType,adDate,acReceiver,acPayMethod,m.acDept,adDateVAT,anForPay,anVAT,anValue,anClerk,acIssuer,anDiscount,acCurrency,adDateTimePrint,acFiscStatus,l.acKey as  acTreatment,
+                var invoiceWrapperDictionary = conn.Query<Move>(@"select distinct top 1 m.anQId ,m.acKey,acDocType,adDate,acReceiver,acPayMethod,m.acDept,adDateVAT,anForPay,anVAT,anValue,anClerk,acIssuer,anDiscount,acCurrency,adDateTimePrint,acFiscStatus,l.acKey as  acTreatment,
                                                 ms.ACLNKKEY as acStornoFrom, mss.acKey as acStorno,  us.acWorker as acClerkName,
 																case when charindex('1',cast(anRoundItem as varchar)) = 0 then 6 else charindex('1',cast(anRoundItem as varchar))-2  end anRoundItem,
 																case when charindex('1',cast(anRoundValueOC as varchar)) = 0 then 2 else charindex('1',cast(anRoundValueOC as varchar))-2  end anRoundHead
