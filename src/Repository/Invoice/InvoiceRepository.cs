@@ -337,9 +337,9 @@ namespace VetWebApi.Repository.Invoice
                                                 left join tPA_Signature sig on lnk.anSignatureID = sig.anQid
 										where acKey = @acKey";
 
-                        string treatmentAnimalQuery2 = @"select acKey, anNo, anQId,acAnimalID,acName, acBillingType from tvt_treatmentAnimal where acKey = @acKey";
+                        string mainTreatmentAnimalQuery = @"select acKey, anNo, anQId,acAnimalID,acName, acBillingType from tvt_treatmentAnimal where acKey = @acKey";
 
-                        string treatmentAnimalBillingQuery2 = @"select * from (Select acKey, anNo, anSubNo,acIdent,acName,anQty, anRebate,acVatCode,anVat,anVatBase,anVatAmount,anForPay,acUm,anValue,anRebateValue, anInsuranceValue,
+                        string mainTreatmentAnimalBillingQuery = @"select * from (Select acKey, anNo, anSubNo,acIdent,acName,anQty, anRebate,acVatCode,anVat,anVatBase,anVatAmount,anForPay,acUm,anValue,anRebateValue, anInsuranceValue,
                                                             anPack,anSalePrice as anPrice, anPrice as anSalePrice, CAST(1 AS BIT) as isPackage
                                                             from tVT_TreatmentAnimalBillingPack
                                                             UNION ALL
@@ -348,23 +348,23 @@ namespace VetWebApi.Repository.Invoice
                                                             from tVT_TreatmentAnimalBilling ) A 
                                                             where acKey = @acKey and anNo=@anNo";
 
-                        string treatmentAnimalBillingSerialNoQuery2 = @"select acKey, anNo, anSubNo,acIdent,acSerialno,anQty, adDateDue
+                        string mainTreatmentAnimalBillingSerialNoQuery = @"select acKey, anNo, anSubNo,acIdent,acSerialno,anQty, adDateDue
 															from tVT_TreatmentAnimalBillingSerialno where acKey = @acKey and anNo=@anNo and anSubNo=@anSubNo";
 
-                        string treatmentAnimalStateQuery2 = @"select acKey, anNo, anQId,acAnamnesis,acDiagnosis,acGuidelines,anStatusTemperature,acClinicalExaminationNotes,anStatusPulse,anStatusBreath,acStatusNote,anWaitingMilkDays,
+                        string mainTreatmentAnimalStateQuery = @"select acKey, anNo, anQId,acAnamnesis,acDiagnosis,acGuidelines,anStatusTemperature,acClinicalExaminationNotes,anStatusPulse,anStatusBreath,acStatusNote,anWaitingMilkDays,
 															anWaitingMeatDays,anWaitingOrgansDays,adWaitingMilk,adWaitingMeat,acWaitingNote,anStatusWeight,adWaitingOrgans, anWaitingAddDays, anWaitingEggsDays, anWaitingHoneyDays, adWaitingEggs, adWaitingHoney from tVT_TreatmentAnimalState where acKey = @acKey and anNo=@anNo";
 
-                        string treatmentAnimalInsemination2 = @"select acKey, anNo,anInsemCertNum,acInsemGMid,acInsemCowCalf,acInsemIsBullMother,acInsemRepNum,acInsemBullName,acInsemSemSerNo,anInsemInseminatorID,anInsemRutHours,acInsemRutType,acInsemFertDisturb,adInsemCalvingDate,
+                        string mainTreatmentAnimalInsemination = @"select acKey, anNo,anInsemCertNum,acInsemGMid,acInsemCowCalf,acInsemIsBullMother,acInsemRepNum,acInsemBullName,acInsemSemSerNo,anInsemInseminatorID,anInsemRutHours,acInsemRutType,acInsemFertDisturb,adInsemCalvingDate,
 															acInsemCalvingCourse,anInsemCalvNum,acInsemCalvSex,acInsemAbortus,acInsemCalvDestiny,anBillNo,anPack,acInsemBullID,anDataFormType,anInsemCalvMale,anInsemCalvFemale,anInsemCalvUnknown,anInsemCalvWeak,anInsemCalvDead,anInsemCalvNormal,anInsemCalvSpacek from tVT_TreatmentAnimalInsemination 
 															where acKey = @acKey and anNo=@anNo";
 
-                        string treatmentAnimalReportInsemination2 = @"select acKey, anNo, anRptInsemCertNum,anRptInsemInsemNo,anRptInsemCertNumFirst,anRptInsemInseminatorID,acRptInsemGMId,acRptInsemBullName,acRptInsemBullID,acRptInsemRepNum,acRptInsemSemSerNo,acRptInsemPregnancy,acRptInsemFertDisturb,acRptInsemTreatment,anBillNo,anPack,anDataFormType from tVT_TreatmentAnimalRptInsemination 
+                        string mainTreatmentAnimalReportInsemination = @"select acKey, anNo, anRptInsemCertNum,anRptInsemInsemNo,anRptInsemCertNumFirst,anRptInsemInseminatorID,acRptInsemGMId,acRptInsemBullName,acRptInsemBullID,acRptInsemRepNum,acRptInsemSemSerNo,acRptInsemPregnancy,acRptInsemFertDisturb,acRptInsemTreatment,anBillNo,anPack,anDataFormType from tVT_TreatmentAnimalRptInsemination 
 															where acKey = @acKey and anNo=@anNo";
 
-                        string treatmentAnimalVaccination2 = @"select acKey,anNo,adDate,anPeriod,acVacID,acVacIdent,anQty,anBillNo,acPeriodType,anPack from tVT_TreatmentAnimalVaccination 
+                        string mainTreatmentAnimalVaccination = @"select acKey,anNo,adDate,anPeriod,acVacID,acVacIdent,anQty,anBillNo,acPeriodType,anPack from tVT_TreatmentAnimalVaccination 
 															where acKey = @acKey and anNo=@anNo";
 
-                        string treatmentAnimalInsurance2 = @"select acKey,anNo,acInsurance,acInsuranceNo,anParticipationPerc ,acInsuranceIdent ,adValidTo ,adValidFrom,acVatCode, acServiceTypeInsuranceSubject1 from tvt_TreatmentInsurance
+                        string mainTreatmentAnimalInsurance = @"select acKey,anNo,acInsurance,acInsuranceNo,anParticipationPerc ,acInsuranceIdent ,adValidTo ,adValidFrom,acVatCode, acServiceTypeInsuranceSubject1 from tvt_TreatmentInsurance
                                                             join  the_setitem t on t.acIdent=acInsuranceIdent
 															where acKey = @acKey and anNo=@anNo";
 
@@ -373,7 +373,7 @@ namespace VetWebApi.Repository.Invoice
                         // treatments it loads only the treatment that the invoice row happened to
                         // carry.
                         treatmentData.treatmentHeadRoom = conn.Query<Models.Treatment.New.TreatmentHead>(treatmentHeadQuery, new { acKey = moveWrapper.move.acTreatment }).FirstOrDefault();
-                        IEnumerable<Models.Treatment.New.TreatmentAnimal> treatmentAnimals = conn.Query<Models.Treatment.New.TreatmentAnimal>(treatmentAnimalQuery2, new { acKey = moveWrapper.move.acTreatment });
+                        IEnumerable<Models.Treatment.New.TreatmentAnimal> treatmentAnimals = conn.Query<Models.Treatment.New.TreatmentAnimal>(mainTreatmentAnimalQuery, new { acKey = moveWrapper.move.acTreatment });
 
                         treatmentData.animals = new List<TreatmentAnimalWrapper>();
 
@@ -383,15 +383,15 @@ namespace VetWebApi.Repository.Invoice
                             TreatmentAnimalWrapper singleAnimalWrapper = new TreatmentAnimalWrapper();
                             singleAnimalWrapper.treatmentAnimalRoom = single_animal;
 
-                            singleAnimalWrapper.animalState = conn.Query<TreatmentAnimalState>(treatmentAnimalStateQuery2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            singleAnimalWrapper.animalState = conn.Query<TreatmentAnimalState>(mainTreatmentAnimalStateQuery, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
 
-                            IEnumerable<TreatmentAnimalBilling> billings = conn.Query<TreatmentAnimalBilling>(treatmentAnimalBillingQuery2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            IEnumerable<TreatmentAnimalBilling> billings = conn.Query<TreatmentAnimalBilling>(mainTreatmentAnimalBillingQuery, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
 
                             singleAnimalWrapper.billing = new List<TreatmentAnimalBillingWrapper>();
-                            singleAnimalWrapper.insemination = conn.Query<TreatmentAnimalInsemination>(treatmentAnimalInsemination2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
-                            singleAnimalWrapper.inseminationRpt = conn.Query<TreatmentAnimalRptInsemination>(treatmentAnimalReportInsemination2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
-                            singleAnimalWrapper.vaccination = conn.Query<TreatmentAnimalVaccination>(treatmentAnimalVaccination2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
-                            singleAnimalWrapper.insurance = conn.Query<Insurance>(treatmentAnimalInsurance2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            singleAnimalWrapper.insemination = conn.Query<TreatmentAnimalInsemination>(mainTreatmentAnimalInsemination, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            singleAnimalWrapper.inseminationRpt = conn.Query<TreatmentAnimalRptInsemination>(mainTreatmentAnimalReportInsemination, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            singleAnimalWrapper.vaccination = conn.Query<TreatmentAnimalVaccination>(mainTreatmentAnimalVaccination, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            singleAnimalWrapper.insurance = conn.Query<Insurance>(mainTreatmentAnimalInsurance, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
 
                             foreach (TreatmentAnimalBilling single_billing in billings)
                             {
@@ -399,7 +399,7 @@ namespace VetWebApi.Repository.Invoice
 
                                 billingWrapper.billing = single_billing;
 
-                                billingWrapper.serialNoByAnNo = conn.Query<TreatmentAnimalBillingSerialNo>(treatmentAnimalBillingSerialNoQuery2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo, anSubNo = single_billing.anSubNo });
+                                billingWrapper.serialNoByAnNo = conn.Query<TreatmentAnimalBillingSerialNo>(mainTreatmentAnimalBillingSerialNoQuery, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo, anSubNo = single_billing.anSubNo });
 
                                 singleAnimalWrapper.billing = singleAnimalWrapper.billing.Concat(new[] { billingWrapper });
                             }
