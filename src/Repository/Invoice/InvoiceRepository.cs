@@ -614,10 +614,10 @@ namespace VetWebApi.Repository.Invoice
             cError = "";
             using (SqlConnection conn = GetOpenConnection())
             {
-                string sqlApprover = "select * from fVT_GEtMobileData((select dbo.fPA_UserGetCurrentUserId()),@uuid)";
+                string sqlMobileData = "select * from fVT_GEtMobileData((select dbo.fPA_UserGetCurrentUserId()),@uuid)";
                 // First() throws when the mobile data function returns no row for the current user
                 // and uuid. That happens before any transaction is opened.
-                Veterinarian veterinarian = conn.Query<Veterinarian>(sqlApprover, new { uuid }).First();
+                Veterinarian veterinarian = conn.Query<Veterinarian>(sqlMobileData, new { uuid }).First();
 
                 using (var trans = conn.BeginTransaction())
                 {
@@ -784,7 +784,7 @@ namespace VetWebApi.Repository.Invoice
                                 paymentTypes.ElementAt(i).anNo = i + 1;
                                 // The primary currency is read for today's date once per payment
                                 // line. Every line gets the same value within one call.
-                                var lastUsedCurrency = conn.Query<string>("Select dbo.fHE_GetPrimCurrency(getdate())", null, trans).ToList();
+                                var primaryCurrency = conn.Query<string>("Select dbo.fHE_GetPrimCurrency(getdate())", null, trans).ToList();
                                 var acName = conn.Query<string>("Select acName FROM tHE_SetPayMet WHERE acPayMethod=@acPayMethod", new { acPayMethod = paymentTypes.ElementAt(i).acPayMethod }, trans).ToList();
 
                                 var mi = paymentTypes.ElementAt(i);
@@ -796,7 +796,7 @@ namespace VetWebApi.Repository.Invoice
                                         mi.anNo,
                                         mi.acPayMethod,
                                         mi.anAmount,
-                                        acCurrency = lastUsedCurrency,
+                                        acCurrency = primaryCurrency,
                                         anAmountCurr = mi.anAmount,
                                         acName
                                     }, trans);
@@ -1021,10 +1021,10 @@ namespace VetWebApi.Repository.Invoice
                     {
                         fiscStatus = 4;
                     }
-                    var upMoveq = @"update the_move
+                    var updateMoveQuery = @"update the_move
 									  set acFiscStatus=@fiscStatus
 									  where acKey=@acKey and acFiscStatus not in ('4','5','6')";
-                    conn.Execute(upMoveq, new
+                    conn.Execute(updateMoveQuery, new
                     {
                         acKey = request.acKey,
                         fiscStatus = fiscStatus
@@ -1070,7 +1070,7 @@ namespace VetWebApi.Repository.Invoice
 
         private void InsertIntoTempLnkTable(LinkTreatmentAnimalBillingMoveItem linkBillingMoveItem, SqlConnection conn, SqlTransaction trans)
         {
-            string movequery = @"INSERT INTO [#tVT_LnkTreatmentAnimalBillingMoveItem]
+            string lnkInsertQuery = @"INSERT INTO [#tVT_LnkTreatmentAnimalBillingMoveItem]
                                                      ([acKey]
                                                      ,[anNo]
                                                      ,[anSubNo]
@@ -1083,7 +1083,7 @@ namespace VetWebApi.Repository.Invoice
                                                      ,@acLnkKey
                                                      ,@anLnkNo)";
 
-            conn.Execute(movequery, linkBillingMoveItem, trans);
+            conn.Execute(lnkInsertQuery, linkBillingMoveItem, trans);
         }
 
         /// <summary>
@@ -1197,7 +1197,7 @@ namespace VetWebApi.Repository.Invoice
 
             conn.Query(createTempTable, null, trans);
 
-            string movequery = @"INSERT INTO [#tHE_MoveCash]
+            string moveCashQuery = @"INSERT INTO [#tHE_MoveCash]
                                                      ([acKey]
                                                      ,[anNo]
                                                      ,[acPayMethod]
@@ -1318,7 +1318,7 @@ namespace VetWebApi.Repository.Invoice
                     {
                         invoice.moveCashItems.ElementAt(i).acKey = invoice.move.acKey;
                         invoice.moveCashItems.ElementAt(i).anNo = i + 1;
-                        conn.Execute(movequery, invoice.moveCashItems.ElementAt(i), trans);
+                        conn.Execute(moveCashQuery, invoice.moveCashItems.ElementAt(i), trans);
                     }
                 }
 
@@ -1398,9 +1398,9 @@ namespace VetWebApi.Repository.Invoice
         {
             using (SqlConnection conn = GetOpenConnection())
             {
-                string sqlApprover = "select max(anFiscalNumber) from the_MoveFiscalisation  where acDocType=@acDocType ";
+                string sqlMaxFiscalNumber = "select max(anFiscalNumber) from the_MoveFiscalisation  where acDocType=@acDocType ";
 
-                int? maxNumber = conn.Query<int?>(sqlApprover, new { acDocType = acDocType }).FirstOrDefault();
+                int? maxNumber = conn.Query<int?>(sqlMaxFiscalNumber, new { acDocType = acDocType }).FirstOrDefault();
                 return maxNumber;
             }
         }
