@@ -33,7 +33,7 @@ namespace VetWebApi.Repository.WarehouseTransfer
                 try
                 {
                     
-                    Veterinarian owner = conn.Query<Veterinarian>("select * from fVT_GEtMobileData((select dbo.fPA_UserGetCurrentUserId()),@uuid)", new { uuid = uuid }).First();
+                    Veterinarian veterinarian = conn.Query<Veterinarian>("select * from fVT_GEtMobileData((select dbo.fPA_UserGetCurrentUserId()),@uuid)", new { uuid = uuid }).First();
                     // The temp tables, the procedure call and the commit all share this one
                     // transaction and connection; the procedure can see the # tables only because
                     // the connection is the same.
@@ -48,12 +48,12 @@ namespace VetWebApi.Repository.WarehouseTransfer
                            
                             DynamicParameters p = new DynamicParameters();
                             p.Add("@cError", null, DbType.String, ParameterDirection.Output, 4000);
-                            p.Add("@cIssuer", owner.acVetWarehouseTransfer, DbType.String, ParameterDirection.Input, 30);
-                            p.Add("@cReceiver", owner.acMobileInvWarehouse, DbType.String, ParameterDirection.Input, 30);
-                            p.Add("@cTranDocType", owner.acVetDocTypeTransfer, DbType.String, ParameterDirection.Input, 4);
+                            p.Add("@cIssuer", veterinarian.acVetWarehouseTransfer, DbType.String, ParameterDirection.Input, 30);
+                            p.Add("@cReceiver", veterinarian.acMobileInvWarehouse, DbType.String, ParameterDirection.Input, 30);
+                            p.Add("@cTranDocType", veterinarian.acVetDocTypeTransfer, DbType.String, ParameterDirection.Input, 4);
                             p.Add("@dDate", DateTime.Now.Date, DbType.DateTime, ParameterDirection.Input, null);
-                            p.Add("@anUserId", owner.anUserId, DbType.Int32, ParameterDirection.Input, null);
-                            p.Add("@cDept", owner.acDept, DbType.String, ParameterDirection.Input, null);
+                            p.Add("@anUserId", veterinarian.anUserId, DbType.Int32, ParameterDirection.Input, null);
+                            p.Add("@cDept", veterinarian.acDept, DbType.String, ParameterDirection.Input, null);
 
                             // These two selects read the temp tables back, and their results are
                             // thrown away.
@@ -157,8 +157,8 @@ namespace VetWebApi.Repository.WarehouseTransfer
 
                 for (int j = 0; j < transferWrapper.transferItemSerialNo.Count(); j++)
                 {
-                    TransferItemSerialNo ownerIdentSerialNo = transferWrapper.transferItemSerialNo.ElementAt(j);
-                    insertIntoTempTransferItemSerialNo(ownerIdentSerialNo, conn, trans);
+                    TransferItemSerialNo serialNo = transferWrapper.transferItemSerialNo.ElementAt(j);
+                    insertIntoTempTransferItemSerialNo(serialNo, conn, trans);
                 }
             }
 
