@@ -86,7 +86,7 @@ namespace VetWebApi.Repository.RemoteHelp
                         DynamicParameters parameters = new DynamicParameters();
                         try
                         {
-                            parameters.Add("iUser_id", user_id); ;
+                            parameters.Add("iUser_id", user_id);
                             parameters.Add("cDescription", decription);
                             // iInt_id is an output parameter declared as Int64; its value is read
                             // only after the call, and only when the call succeeded.
