@@ -135,7 +135,7 @@ namespace VetWebApi.Repository.Invoice
                 // finding the first '1' in its text form. For example, 0.01 gives '0.01', where
                 // '1' sits at position 4, so 4 - 2 = 2 decimals, and 0.001 gives 3. When no '1' is
                 // found, items fall back to 6 decimals and the header to 2.
-                var invoiceWrapperDictionary = conn.Query<Move>(@"select distinct top " + 1 + @" m.anQId ,m.acKey,acDocType,adDate,acReceiver,acPayMethod,m.acDept,adDateVAT,anForPay,anVAT,anValue,anClerk,acIssuer,anDiscount,acCurrency,adDateTimePrint,acFiscStatus,l.acKey as  acTreatment,
+                var invoiceWrapperDictionary = conn.Query<Move>(@"select distinct top 1 m.anQId ,m.acKey,acDocType,adDate,acReceiver,acPayMethod,m.acDept,adDateVAT,anForPay,anVAT,anValue,anClerk,acIssuer,anDiscount,acCurrency,adDateTimePrint,acFiscStatus,l.acKey as  acTreatment,
                                                 ms.ACLNKKEY as acStornoFrom, mss.acKey as acStorno,  us.acWorker as acClerkName,
 																case when charindex('1',cast(anRoundItem as varchar)) = 0 then 6 else charindex('1',cast(anRoundItem as varchar))-2  end anRoundItem,
 																case when charindex('1',cast(anRoundValueOC as varchar)) = 0 then 2 else charindex('1',cast(anRoundValueOC as varchar))-2  end anRoundHead
@@ -337,9 +337,9 @@ namespace VetWebApi.Repository.Invoice
                                                 left join tPA_Signature sig on lnk.anSignatureID = sig.anQid
 										where acKey = @acKey";
 
-                        string treatmentAnimalQuery2 = @"select acKey, anNo, anQId,acAnimalID,acName, acBillingType from tvt_treatmentAnimal where acKey = @acKey";
+                        string mainTreatmentAnimalQuery = @"select acKey, anNo, anQId,acAnimalID,acName, acBillingType from tvt_treatmentAnimal where acKey = @acKey";
 
-                        string treatmentAnimalBillingQuery2 = @"select * from (Select acKey, anNo, anSubNo,acIdent,acName,anQty, anRebate,acVatCode,anVat,anVatBase,anVatAmount,anForPay,acUm,anValue,anRebateValue, anInsuranceValue,
+                        string mainTreatmentAnimalBillingQuery = @"select * from (Select acKey, anNo, anSubNo,acIdent,acName,anQty, anRebate,acVatCode,anVat,anVatBase,anVatAmount,anForPay,acUm,anValue,anRebateValue, anInsuranceValue,
                                                             anPack,anSalePrice as anPrice, anPrice as anSalePrice, CAST(1 AS BIT) as isPackage
                                                             from tVT_TreatmentAnimalBillingPack
                                                             UNION ALL
@@ -348,23 +348,23 @@ namespace VetWebApi.Repository.Invoice
                                                             from tVT_TreatmentAnimalBilling ) A 
                                                             where acKey = @acKey and anNo=@anNo";
 
-                        string treatmentAnimalBillingSerialNoQuery2 = @"select acKey, anNo, anSubNo,acIdent,acSerialno,anQty, adDateDue
+                        string mainTreatmentAnimalBillingSerialNoQuery = @"select acKey, anNo, anSubNo,acIdent,acSerialno,anQty, adDateDue
 															from tVT_TreatmentAnimalBillingSerialno where acKey = @acKey and anNo=@anNo and anSubNo=@anSubNo";
 
-                        string treatmentAnimalStateQuery2 = @"select acKey, anNo, anQId,acAnamnesis,acDiagnosis,acGuidelines,anStatusTemperature,acClinicalExaminationNotes,anStatusPulse,anStatusBreath,acStatusNote,anWaitingMilkDays,
+                        string mainTreatmentAnimalStateQuery = @"select acKey, anNo, anQId,acAnamnesis,acDiagnosis,acGuidelines,anStatusTemperature,acClinicalExaminationNotes,anStatusPulse,anStatusBreath,acStatusNote,anWaitingMilkDays,
 															anWaitingMeatDays,anWaitingOrgansDays,adWaitingMilk,adWaitingMeat,acWaitingNote,anStatusWeight,adWaitingOrgans, anWaitingAddDays, anWaitingEggsDays, anWaitingHoneyDays, adWaitingEggs, adWaitingHoney from tVT_TreatmentAnimalState where acKey = @acKey and anNo=@anNo";
 
-                        string treatmentAnimalInsemination2 = @"select acKey, anNo,anInsemCertNum,acInsemGMid,acInsemCowCalf,acInsemIsBullMother,acInsemRepNum,acInsemBullName,acInsemSemSerNo,anInsemInseminatorID,anInsemRutHours,acInsemRutType,acInsemFertDisturb,adInsemCalvingDate,
+                        string mainTreatmentAnimalInsemination = @"select acKey, anNo,anInsemCertNum,acInsemGMid,acInsemCowCalf,acInsemIsBullMother,acInsemRepNum,acInsemBullName,acInsemSemSerNo,anInsemInseminatorID,anInsemRutHours,acInsemRutType,acInsemFertDisturb,adInsemCalvingDate,
 															acInsemCalvingCourse,anInsemCalvNum,acInsemCalvSex,acInsemAbortus,acInsemCalvDestiny,anBillNo,anPack,acInsemBullID,anDataFormType,anInsemCalvMale,anInsemCalvFemale,anInsemCalvUnknown,anInsemCalvWeak,anInsemCalvDead,anInsemCalvNormal,anInsemCalvSpacek from tVT_TreatmentAnimalInsemination 
 															where acKey = @acKey and anNo=@anNo";
 
-                        string treatmentAnimalReportInsemination2 = @"select acKey, anNo, anRptInsemCertNum,anRptInsemInsemNo,anRptInsemCertNumFirst,anRptInsemInseminatorID,acRptInsemGMId,acRptInsemBullName,acRptInsemBullID,acRptInsemRepNum,acRptInsemSemSerNo,acRptInsemPregnancy,acRptInsemFertDisturb,acRptInsemTreatment,anBillNo,anPack,anDataFormType from tVT_TreatmentAnimalRptInsemination 
+                        string mainTreatmentAnimalReportInsemination = @"select acKey, anNo, anRptInsemCertNum,anRptInsemInsemNo,anRptInsemCertNumFirst,anRptInsemInseminatorID,acRptInsemGMId,acRptInsemBullName,acRptInsemBullID,acRptInsemRepNum,acRptInsemSemSerNo,acRptInsemPregnancy,acRptInsemFertDisturb,acRptInsemTreatment,anBillNo,anPack,anDataFormType from tVT_TreatmentAnimalRptInsemination 
 															where acKey = @acKey and anNo=@anNo";
 
-                        string treatmentAnimalVaccination2 = @"select acKey,anNo,adDate,anPeriod,acVacID,acVacIdent,anQty,anBillNo,acPeriodType,anPack from tVT_TreatmentAnimalVaccination 
+                        string mainTreatmentAnimalVaccination = @"select acKey,anNo,adDate,anPeriod,acVacID,acVacIdent,anQty,anBillNo,acPeriodType,anPack from tVT_TreatmentAnimalVaccination 
 															where acKey = @acKey and anNo=@anNo";
 
-                        string treatmentAnimalInsurance2 = @"select acKey,anNo,acInsurance,acInsuranceNo,anParticipationPerc ,acInsuranceIdent ,adValidTo ,adValidFrom,acVatCode, acServiceTypeInsuranceSubject1 from tvt_TreatmentInsurance
+                        string mainTreatmentAnimalInsurance = @"select acKey,anNo,acInsurance,acInsuranceNo,anParticipationPerc ,acInsuranceIdent ,adValidTo ,adValidFrom,acVatCode, acServiceTypeInsuranceSubject1 from tvt_TreatmentInsurance
                                                             join  the_setitem t on t.acIdent=acInsuranceIdent
 															where acKey = @acKey and anNo=@anNo";
 
@@ -373,7 +373,7 @@ namespace VetWebApi.Repository.Invoice
                         // treatments it loads only the treatment that the invoice row happened to
                         // carry.
                         treatmentData.treatmentHeadRoom = conn.Query<Models.Treatment.New.TreatmentHead>(treatmentHeadQuery, new { acKey = moveWrapper.move.acTreatment }).FirstOrDefault();
-                        IEnumerable<Models.Treatment.New.TreatmentAnimal> treatmentAnimals = conn.Query<Models.Treatment.New.TreatmentAnimal>(treatmentAnimalQuery2, new { acKey = moveWrapper.move.acTreatment });
+                        IEnumerable<Models.Treatment.New.TreatmentAnimal> treatmentAnimals = conn.Query<Models.Treatment.New.TreatmentAnimal>(mainTreatmentAnimalQuery, new { acKey = moveWrapper.move.acTreatment });
 
                         treatmentData.animals = new List<TreatmentAnimalWrapper>();
 
@@ -383,15 +383,15 @@ namespace VetWebApi.Repository.Invoice
                             TreatmentAnimalWrapper singleAnimalWrapper = new TreatmentAnimalWrapper();
                             singleAnimalWrapper.treatmentAnimalRoom = single_animal;
 
-                            singleAnimalWrapper.animalState = conn.Query<TreatmentAnimalState>(treatmentAnimalStateQuery2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            singleAnimalWrapper.animalState = conn.Query<TreatmentAnimalState>(mainTreatmentAnimalStateQuery, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
 
-                            IEnumerable<TreatmentAnimalBilling> billings = conn.Query<TreatmentAnimalBilling>(treatmentAnimalBillingQuery2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            IEnumerable<TreatmentAnimalBilling> billings = conn.Query<TreatmentAnimalBilling>(mainTreatmentAnimalBillingQuery, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
 
                             singleAnimalWrapper.billing = new List<TreatmentAnimalBillingWrapper>();
-                            singleAnimalWrapper.insemination = conn.Query<TreatmentAnimalInsemination>(treatmentAnimalInsemination2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
-                            singleAnimalWrapper.inseminationRpt = conn.Query<TreatmentAnimalRptInsemination>(treatmentAnimalReportInsemination2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
-                            singleAnimalWrapper.vaccination = conn.Query<TreatmentAnimalVaccination>(treatmentAnimalVaccination2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
-                            singleAnimalWrapper.insurance = conn.Query<Insurance>(treatmentAnimalInsurance2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            singleAnimalWrapper.insemination = conn.Query<TreatmentAnimalInsemination>(mainTreatmentAnimalInsemination, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            singleAnimalWrapper.inseminationRpt = conn.Query<TreatmentAnimalRptInsemination>(mainTreatmentAnimalReportInsemination, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            singleAnimalWrapper.vaccination = conn.Query<TreatmentAnimalVaccination>(mainTreatmentAnimalVaccination, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
+                            singleAnimalWrapper.insurance = conn.Query<Insurance>(mainTreatmentAnimalInsurance, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo });
 
                             foreach (TreatmentAnimalBilling single_billing in billings)
                             {
@@ -399,7 +399,7 @@ namespace VetWebApi.Repository.Invoice
 
                                 billingWrapper.billing = single_billing;
 
-                                billingWrapper.serialNoByAnNo = conn.Query<TreatmentAnimalBillingSerialNo>(treatmentAnimalBillingSerialNoQuery2, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo, anSubNo = single_billing.anSubNo });
+                                billingWrapper.serialNoByAnNo = conn.Query<TreatmentAnimalBillingSerialNo>(mainTreatmentAnimalBillingSerialNoQuery, new { acKey = moveWrapper.move.acTreatment, anNo = single_animal.anNo, anSubNo = single_billing.anSubNo });
 
                                 singleAnimalWrapper.billing = singleAnimalWrapper.billing.Concat(new[] { billingWrapper });
                             }
@@ -614,10 +614,10 @@ namespace VetWebApi.Repository.Invoice
             cError = "";
             using (SqlConnection conn = GetOpenConnection())
             {
-                string sqlApprover = "select * from fVT_GEtMobileData((select dbo.fPA_UserGetCurrentUserId()),@uuid)";
+                string sqlMobileData = "select * from fVT_GEtMobileData((select dbo.fPA_UserGetCurrentUserId()),@uuid)";
                 // First() throws when the mobile data function returns no row for the current user
                 // and uuid. That happens before any transaction is opened.
-                Veterinarian veterinarian = conn.Query<Veterinarian>(sqlApprover, new { uuid }).First();
+                Veterinarian veterinarian = conn.Query<Veterinarian>(sqlMobileData, new { uuid }).First();
 
                 using (var trans = conn.BeginTransaction())
                 {
@@ -784,7 +784,7 @@ namespace VetWebApi.Repository.Invoice
                                 paymentTypes.ElementAt(i).anNo = i + 1;
                                 // The primary currency is read for today's date once per payment
                                 // line. Every line gets the same value within one call.
-                                var lastUsedCurrency = conn.Query<string>("Select dbo.fHE_GetPrimCurrency(getdate())", null, trans).ToList();
+                                var primaryCurrency = conn.Query<string>("Select dbo.fHE_GetPrimCurrency(getdate())", null, trans).ToList();
                                 var acName = conn.Query<string>("Select acName FROM tHE_SetPayMet WHERE acPayMethod=@acPayMethod", new { acPayMethod = paymentTypes.ElementAt(i).acPayMethod }, trans).ToList();
 
                                 var mi = paymentTypes.ElementAt(i);
@@ -796,7 +796,7 @@ namespace VetWebApi.Repository.Invoice
                                         mi.anNo,
                                         mi.acPayMethod,
                                         mi.anAmount,
-                                        acCurrency = lastUsedCurrency,
+                                        acCurrency = primaryCurrency,
                                         anAmountCurr = mi.anAmount,
                                         acName
                                     }, trans);
@@ -1021,10 +1021,10 @@ namespace VetWebApi.Repository.Invoice
                     {
                         fiscStatus = 4;
                     }
-                    var upMoveq = @"update the_move
+                    var updateMoveQuery = @"update the_move
 									  set acFiscStatus=@fiscStatus
 									  where acKey=@acKey and acFiscStatus not in ('4','5','6')";
-                    conn.Execute(upMoveq, new
+                    conn.Execute(updateMoveQuery, new
                     {
                         acKey = request.acKey,
                         fiscStatus = fiscStatus
@@ -1070,7 +1070,7 @@ namespace VetWebApi.Repository.Invoice
 
         private void InsertIntoTempLnkTable(LinkTreatmentAnimalBillingMoveItem linkBillingMoveItem, SqlConnection conn, SqlTransaction trans)
         {
-            string movequery = @"INSERT INTO [#tVT_LnkTreatmentAnimalBillingMoveItem]
+            string lnkInsertQuery = @"INSERT INTO [#tVT_LnkTreatmentAnimalBillingMoveItem]
                                                      ([acKey]
                                                      ,[anNo]
                                                      ,[anSubNo]
@@ -1083,7 +1083,7 @@ namespace VetWebApi.Repository.Invoice
                                                      ,@acLnkKey
                                                      ,@anLnkNo)";
 
-            conn.Execute(movequery, linkBillingMoveItem, trans);
+            conn.Execute(lnkInsertQuery, linkBillingMoveItem, trans);
         }
 
         /// <summary>
@@ -1197,7 +1197,7 @@ namespace VetWebApi.Repository.Invoice
 
             conn.Query(createTempTable, null, trans);
 
-            string movequery = @"INSERT INTO [#tHE_MoveCash]
+            string moveCashQuery = @"INSERT INTO [#tHE_MoveCash]
                                                      ([acKey]
                                                      ,[anNo]
                                                      ,[acPayMethod]
@@ -1318,7 +1318,7 @@ namespace VetWebApi.Repository.Invoice
                     {
                         invoice.moveCashItems.ElementAt(i).acKey = invoice.move.acKey;
                         invoice.moveCashItems.ElementAt(i).anNo = i + 1;
-                        conn.Execute(movequery, invoice.moveCashItems.ElementAt(i), trans);
+                        conn.Execute(moveCashQuery, invoice.moveCashItems.ElementAt(i), trans);
                     }
                 }
 
@@ -1398,9 +1398,9 @@ namespace VetWebApi.Repository.Invoice
         {
             using (SqlConnection conn = GetOpenConnection())
             {
-                string sqlApprover = "select max(anFiscalNumber) from the_MoveFiscalisation  where acDocType=@acDocType ";
+                string sqlMaxFiscalNumber = "select max(anFiscalNumber) from the_MoveFiscalisation  where acDocType=@acDocType ";
 
-                int? maxNumber = conn.Query<int?>(sqlApprover, new { acDocType = acDocType }).FirstOrDefault();
+                int? maxNumber = conn.Query<int?>(sqlMaxFiscalNumber, new { acDocType = acDocType }).FirstOrDefault();
                 return maxNumber;
             }
         }
